@@ -1,0 +1,7 @@
+namespace TrainingByRalsaro.Models.TraineeRegistration
+{
+    public class TraineeRegistrationResult
+    {
+        public bool IsOk { get; set; }
+    }
+}

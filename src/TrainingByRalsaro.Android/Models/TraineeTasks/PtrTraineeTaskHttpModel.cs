@@ -1,0 +1,20 @@
+using System;
+
+namespace TrainingByRalsaro.Models.TraineeTasks
+{
+    public class PtrTraineeTaskHttpModel : IVersionControl
+    {
+        public DateTime Date { get; set; }
+        public string DateStr { get; set; }
+        public string Equipment { get; set; }
+        public int Id { get; set; }
+        public string Reference { get; set; }
+        public string ReleasedBy { get; set; }
+        public DateTime ReleasedOn { get; set; }
+        public string ReleasedOnStr { get; set; }
+        public int SeatId { get; set; }
+        public string Subject { get; set; }
+        public int TaskOrder { get; set; }
+        public string AppVersion { get; set; }
+    }
+}

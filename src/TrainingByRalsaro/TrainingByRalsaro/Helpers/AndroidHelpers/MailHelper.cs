@@ -1,0 +1,27 @@
+using System;
+using Android.App;
+using Android.Content;
+using TrainingByRalsaro.Droid;
+
+namespace TrainingByRalsaro.Helpers
+{
+    public class MailHelper : IMailHelper
+    {
+        public void Send(string addressMail)
+        {
+            try
+            {
+                Intent intent = new Intent(Android.Content.Intent.ActionSend);
+                intent.PutExtra(Intent.ExtraEmail, new string[] { addressMail });
+                intent.SetType("message/rfc822");
+                Android.App.Application.Context.StartActivity(intent);
+            }
+            catch (Exception ex)
+            {
+                GoogleAnalyticsHelper googleAnalyticsHelper = new GoogleAnalyticsHelper();
+                googleAnalyticsHelper.TrackException(ex, false);
+                new AlertDialog.Builder(Android.App.Application.Context).SetPositiveButton("Ok", (sender, args) => { return; }).SetMessage(ex.ToString()).SetTitle("Android exception").Show();
+            }
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Xamarin.Forms.Internals;
+using TrainingByRalsaro.Helpers;
+using TrainingByRalsaro.ViewModels;
+using TrainingByRalsaro.Database;
+using TrainingByRalsaro.Services;
+using Plugin.Connectivity;
+using Plugin.Connectivity.Abstractions;
+using Rg.Plugins.Popup.Extensions;
+using Analytics;
+
+namespace TrainingByRalsaro.Views.Tablet
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class GradeSheetPage : BaseContentPage
+    {     
+        
+        public GradeSheetPage(GradeSheetPageViewModel vm)
+        {                                                
+            InitializeComponent();            
+
+            SetViewModel(vm);
+        }        
+
+        private void SetViewModel(GradeSheetPageViewModel vm)
+        {
+            this.Content.BindingContext = vm;
+                        
+            MessagingCenter.Send(vm, Enums.MessagingCenterKey.RefreshGradeSheetHeader.ToString());            
+        }
+    }
+}
