@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using TrainingByRalsaro.ViewModels;
 using TrainingByRalsaro.Models.GradeSheet;
-using static TrainingByRalsaro.Helpers.DBService;
 
 namespace TrainingByRalsaro.Helpers
 {

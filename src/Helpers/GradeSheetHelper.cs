@@ -307,7 +307,7 @@ namespace TrainingByRalsaro.Helpers
                     }
 
                     // Removing assessment values
-                    var unmatchedAssessments = gsModel.Assessments.Where(o => !unmatchedSessionIds.Contains(o.SessionId) && o.SaveStatus != GradeSheetSaveStatus.SavedLocally.GetStringValue()).ToList();
+                    var unmatchedAssessments = gsModel.Assessments.Where(o => unmatchedSessionIds.Contains(o.SessionId) && o.SaveStatus != GradeSheetSaveStatus.SavedLocally.GetStringValue()).ToList();
                     if (unmatchedAssessments != null && unmatchedAssessments.Count > 0)
                     {
                         foreach (var assessment in unmatchedAssessments)
@@ -317,7 +317,7 @@ namespace TrainingByRalsaro.Helpers
                     }
 
                     // Removing grade sheets
-                    var unmatchedGradeSheets = gsModel.GradeSheets.Where(o => !unmatchedSessionIds.Contains(o.SessionId) && o.SaveStatus != GradeSheetSaveStatus.SavedLocally.GetStringValue()).ToList();
+                    var unmatchedGradeSheets = gsModel.GradeSheets.Where(o => unmatchedSessionIds.Contains(o.SessionId) && o.SaveStatus != GradeSheetSaveStatus.SavedLocally.GetStringValue()).ToList();
                     if (unmatchedGradeSheets != null && unmatchedGradeSheets.Count > 0)
                     {
                         var unmatchedTraineeIds = unmatchedGradeSheets.Select(o => o.TraineeId).ToList();
@@ -327,7 +327,7 @@ namespace TrainingByRalsaro.Helpers
                         }
 
                         // Removing trainees
-                        var unmatchedTrainees = gsModel.Trainees.Where(o => !unmatchedTraineeIds.Contains(o.TraineeId)).ToList();
+                        var unmatchedTrainees = gsModel.Trainees.Where(o => unmatchedTraineeIds.Contains(o.TraineeId) && !gsModel.GradeSheets.Any(g => g.TraineeId == o.TraineeId)).ToList();
                         if (unmatchedTrainees != null && unmatchedTrainees.Count > 0)
                         {
                             foreach (var trainee in unmatchedTrainees)

@@ -57,7 +57,7 @@ namespace TrainingByRalsaro.Helpers
                         string jsonString = await response.Content.ReadAsStringAsync();
 
                         MctResponseHttpModel<PlanningHttpModel> mctResponse = JsonConvert.DeserializeObject<MctResponseHttpModel<PlanningHttpModel>>(jsonString);
-                        if (mctResponse.ResponseType == Enums.MctResponseTypeEnum.OK)
+                        if (mctResponse.ResponseType == Enums.MctResponseTypeEnum.Success)
                         {
                             PlanningHttpModel planning = mctResponse.Data;
                             List<CourseViewModel> oldCourses = new List<CourseViewModel>();
@@ -306,7 +306,7 @@ namespace TrainingByRalsaro.Helpers
                         string jsonString = await response.Content.ReadAsStringAsync();
 
                         MctResponseHttpModel<PlanningHttpModel> mctResponse = JsonConvert.DeserializeObject<MctResponseHttpModel<PlanningHttpModel>>(jsonString);
-                        if (mctResponse.ResponseType == Enums.MctResponseTypeEnum.OK)
+                        if (mctResponse.ResponseType == Enums.MctResponseTypeEnum.Success)
                         {
                             PlanningHttpModel planning = mctResponse.Data;
                             foreach (TrainingCenterHttpModel tc in planning.TCs)
@@ -478,7 +478,7 @@ namespace TrainingByRalsaro.Helpers
                         string jsonString = await response.Content.ReadAsStringAsync();
 
                         MctResponseHttpModel<SessionConflictsHttpModel> mctResponse = JsonConvert.DeserializeObject<MctResponseHttpModel<SessionConflictsHttpModel>>(jsonString);
-                        if (mctResponse.ResponseType == Enums.MctResponseTypeEnum.OK)
+                        if (mctResponse.ResponseType == Enums.MctResponseTypeEnum.Success)
                         {
                             conflicts = mctResponse.Data.Conflicts;
                         }
@@ -893,7 +893,7 @@ namespace TrainingByRalsaro.Helpers
                     }
                 }
                 sessionVM.Location = course.Loc;
-                sessionVM.DaysOffset = (int)(flightHttpModel.InitialDatetimeStart - flightHttpModel.InitialDatetimeEnd).TotalDays;
+                sessionVM.DaysOffset = (int)(flightHttpModel.InitialDatetimeEnd - flightHttpModel.InitialDatetimeStart).TotalDays;
                 sessionVM.Promo = flightHttpModel.Promo;
                 sessionVM.AirportFrom = new AirportViewModel
                 {

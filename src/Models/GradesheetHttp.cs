@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TrainingByRalsaro.Constants.Enumerations.GradeSheet;
 using TrainingByRalsaro.Services;
 
 namespace TrainingByRalsaro.Models.GradeSheet
@@ -15,6 +14,15 @@ namespace TrainingByRalsaro.Models.GradeSheet
         public GradeSheetHttpModel()
         {
             AppVersion = VersionHelper.AppVersion;
+            Sessions = new List<SessionMainInformation>();
+            Assessments = new List<AssessmentValue>();
+            GradeSheets = new List<GradeSheetInformation>();
+            SessionInformations = new List<SessionInformation>();
+            CourseInformations = new List<CourseInformation>();
+            Topics = new List<TopicInformation>();
+            Instructors = new List<InstructorInformation>();
+            Trainees = new List<TraineeInformation>();
+            GradeSheetTypes = new List<GradeSheetType>();
         }
         public string AppVersion { get; set; }
         public List<SessionMainInformation> Sessions { get; set; }
@@ -181,6 +189,7 @@ namespace TrainingByRalsaro.Models.GradeSheet
         public int TraineeId { get; set; }
         public int TopicId { get; set; }
         public string TopicCode { get; set; }
+        public int AssessmentType { get; set; }
         public int GradeSheetId { get; set; }
         public int Value { get; set; }
         public string Obs { get; set; }

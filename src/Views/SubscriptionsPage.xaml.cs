@@ -141,7 +141,7 @@ namespace TrainingByRalsaro.Views
         #region OnDeleteSubscription
         private async void OnDeleteSubscriptionTapped(object sender, EventArgs e)
         {
-            if (await TrainingByRalsaro.Helpers.BackendHelper.IsReachable(cancelToken: null, isShowMessage: true, isAppInBackground: true))
+            if (await TrainingByRalsaro.Helpers.BackendHelper.IsReachable(null, true, true))
             {
                 SubscriptionModel subscription = (e as TappedEventArgs).Parameter as SubscriptionModel;
 
@@ -187,7 +187,7 @@ namespace TrainingByRalsaro.Views
 
                     if (subscriptionsLinkedOtherThanThisOne.Count > 0)
                     {
-                        listOfProfileOfLinkedSubscription = " (type of profile of the linked subscription " + string.Join(",", subscriptionsLinkedOtherThanThisOne.Select(o => (int)o.Profile == (int)Profile.TRAINEE ? "Trainee" : "Instructor")) + ")";
+                        listOfProfileOfLinkedSubscription = " (type of profile of the linked subscription " + string.Join(",", subscriptionsLinkedOtherThanThisOne.Select(o => (int)o.Profile == (int)Profile.TRN ? "Trainee" : "Instructor")) + ")";
                     }
                 }
 
@@ -209,7 +209,7 @@ namespace TrainingByRalsaro.Views
 
             _userClicked = true;
 
-            if (await TrainingByRalsaro.Helpers.BackendHelper.IsReachable(cancelToken: null, isShowMessage: true, isAppInBackground: true))
+            if (await TrainingByRalsaro.Helpers.BackendHelper.IsReachable(null, true, true))
             {
                 SubscriptionModel subscription = (SubscriptionModel)((Button)sender).CommandParameter;
                 if (subscription != null)
@@ -252,6 +252,10 @@ namespace TrainingByRalsaro.Views
         private void RefreshSubscriptions()
         {
             SubscriptionViewModel viewModel = (SubscriptionViewModel)Content.BindingContext;
+            if (viewModel == null)
+            {
+                return;
+            }
 
             // We need to clear subscriptions cache
             viewModel.Subscriptions.Clear();
@@ -317,11 +321,11 @@ namespace TrainingByRalsaro.Views
             }
 
             LoginResult login = await SubscriptionHelper.Login(SubscriptionViewModel.Subscriptions.ToList(), null, true);
-            PlanningResult planningResult = await PlanningHelper.LoadPlanning(forceRefresh: true);
+            PlanningResult planningResult = await PlanningHelper.LoadPlanning(true);
 
             if (SubscriptionHelper.HasAtLeastOneTraineeSubscription)
             {
-                MyTasksViewModel tasks = await TraineeTasksHelper.LoadTraineeTasks(planningResult.HasPtrTasks, planningResult.HasAttendance, planningResult.HasAssessment, forceRefresh: true);
+                MyTasksViewModel tasks = await TraineeTasksHelper.LoadTraineeTasks(planningResult.HasPtrTasks, planningResult.HasAttendance, planningResult.HasAssessment, true);
                 MessagingCenter.Send<MyTasksViewModel>(tasks, Enums.MessagingCenterKey.MyTasksLoaded.ToString());
             }
 

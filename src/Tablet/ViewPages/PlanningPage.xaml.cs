@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using TrainingByRalsaro.Helpers;
 using TrainingByRalsaro.Models;
 using TrainingByRalsaro.ViewModels;
-using Validations;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -38,7 +37,7 @@ namespace TrainingByRalsaro.Views.Tablet
 
             if (isExpiredToken)
             {
-                LoginResult loginResult = await SubscriptionHelper.Login(null, null, isBlocking: true);
+                LoginResult loginResult = await SubscriptionHelper.Login(null, null, isFirstTry: true);
                 if (loginResult.IsOk)
                 {
                     PlanningResult planningResult = await PlanningHelper.LoadPlanning();
@@ -332,7 +331,7 @@ namespace TrainingByRalsaro.Views.Tablet
         }
         private void TestSynchro(object sender, EventArgs args)
         {
-            AbInitioHelper.SaveFlightToBeSynchronizedToMyTeam().ContinueWith(delegate (System.Threading.Tasks.Task<bool> data)
+            AbInitioHelper.SaveFlightToBeSynchronizedToMyTeam().ContinueWith(delegate (System.Threading.Tasks.Task data)
             {
             }, TaskContinuationOptions.OnlyOnRanToCompletion);
         }

@@ -34,7 +34,7 @@ namespace TrainingByRalsaro.Helpers
                     var CoursesList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ViewModels.CourseViewModel>>(courses).OrderBy(o => o.From).ToList();
                     
                     //we filter the courses 
-                    CoursesList = CoursesList.Where(c => (c.Profile == Enums.Profile.Trainee) &&
+                    CoursesList = CoursesList.Where(c => (c.Profile == Enums.CourseProfile.Trainee) &&
                                                         (DateTime.Now >= c.To.AddDays(FeedbackStartDayCourse)) &&
                                                         (DateTime.Now <= c.To.AddDays(FeedbackEndDayCourse))).ToList();
 

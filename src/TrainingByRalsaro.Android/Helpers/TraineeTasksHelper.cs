@@ -47,7 +47,7 @@ namespace TrainingByRalsaro.Helpers
                         var responseResult = await response.Content.ReadAsStringAsync();
                         var result = JsonConvert.DeserializeObject<MctResponseHttpModel<TraineeTasksResult>>(responseResult);
 
-                        if (result.ResponseType == MctResponseTypeEnum.Ok)
+                        if (result.ResponseType == MctResponseTypeEnum.Success)
                         {
                             //Save task in file
 
@@ -111,7 +111,7 @@ namespace TrainingByRalsaro.Helpers
                     {
                         await Task.Delay(TimeSpan.FromSeconds(0.4));
 
-                        var retry = await LoadTraineeTasks(false, true, true, false);
+                        var retry = await LoadTraineeTasks(getPtrTask, getAttendance, getAssessment, false);
                         return retry;
                     }
                 }
@@ -148,7 +148,7 @@ namespace TrainingByRalsaro.Helpers
                         var responseResult = await response.Content.ReadAsStringAsync();
                         var result = JsonConvert.DeserializeObject<MctResponseHttpModel<TraineeTasksResult>>(responseResult);
 
-                        if (result.ResponseType == MctResponseTypeEnum.Ok)
+                        if (result.ResponseType == MctResponseTypeEnum.Success)
                         {
                             var traineeTasksHistory = result.Data;
 
@@ -529,7 +529,7 @@ namespace TrainingByRalsaro.Helpers
                     {
                         var result = JsonConvert.DeserializeObject<MctResponseHttpModel<List<UpdateToDoListResultHttp>>>(responseResult);
 
-                        if (result.ResponseType == MctResponseTypeEnum.Ok)
+                        if (result.ResponseType == MctResponseTypeEnum.Success)
                         {
                             var existingTraineeTasks = GetAllTraineeTasks();
 
@@ -609,7 +609,7 @@ namespace TrainingByRalsaro.Helpers
                             LoginResult loginResult = await SubscriptionHelper.Login(null, null, true);
                             if (loginResult.IsOk)
                             {
-                                await SaveTraineeTasks(listAttendance, listPTR, listAssessment);
+                                await SaveTraineeTasks(listAttendance, listPTR, listAssessment, selectedMyTasksType);
                             }
                         }
                         else

@@ -211,6 +211,11 @@ namespace TrainingByRalsaro.ViewModels
         [JsonIgnore]
         public bool HasError => TraineeValue != null && TraineeValue.HasError;
 
+        /// <summary>
+        /// Gets a value indicating whether the grade of the topic can no longer be changed.
+        /// </summary>
+        public bool IsNotEditable => TraineeValue != null && TraineeValue.IsNotEditable;
+
         public GradeSheetSaveStatus SaveStatus => TraineeValue != null ? TraineeValue.SaveStatus : GradeSheetSaveStatus.New;
 
         public bool IsModified => SaveStatus == GradeSheetSaveStatus.Draft;

@@ -35,7 +35,8 @@ namespace TrainingByRalsaro.ViewModels
             set
             {
                 _currentGradeSheet = value;
-                _currentGradeSheet.PropertyChanged += CurrentGradeSheetPropertyChanged;
+                if (_currentGradeSheet != null)
+                    _currentGradeSheet.PropertyChanged += CurrentGradeSheetPropertyChanged;
                 OnPropertyChanged(nameof(CurrentGradeSheet));
             }
         }
@@ -124,7 +125,7 @@ namespace TrainingByRalsaro.ViewModels
             set
             {
                 _isNetwork = value;
-                OnPropertyChanged("IsNetwork");
+                OnPropertyChanged(nameof(NoNetwork));
             }
         }
 

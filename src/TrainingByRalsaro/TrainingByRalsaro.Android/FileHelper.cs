@@ -11,6 +11,7 @@ using AndroidX.Core.Content;
 using Android.Graphics;
 using Path = System.IO.Path;
 
+[assembly: Dependency(typeof(TrainingByRalsaro.Helpers.FileHelper))]
 namespace TrainingByRalsaro.Helpers
 {
     /// <summary>

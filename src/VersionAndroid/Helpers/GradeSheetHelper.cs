@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TrainingByRalsaro.BLL;
 using TrainingByRalsaro.Models;
 using TrainingByRalsaro.Models.GradeSheet;
-using TrainingByRalsaro.Resx;
 using TrainingByRalsaro.Services;
-using TrainingByRalsaro.Services.OpenXMLService;
-using TrainingByRalsaro.UseCases.InitData;
 using TrainingByRalsaro.ViewModels;
 
 namespace TrainingByRalsaro.Helpers
@@ -25,7 +21,7 @@ namespace TrainingByRalsaro.Helpers
             {
                 #region MainInformation
 
-                var sessionMainInfos = gradeSheetHttpModel.Sessions?.FirstOrDefault(s => s.Id == sessionId);
+                var sessionMainInfos = gradeSheetHttpModel.Sessions?.FirstOrDefault(s => s.SessionId == sessionId);
                 var sessionInfos = gradeSheetHttpModel.SessionInformations?.FirstOrDefault(s => s.Id == sessionId);
 
                 if(sessionInfos == null)
@@ -45,7 +41,8 @@ namespace TrainingByRalsaro.Helpers
                     return new GradeSheetPageViewModel();
                 }
 
-                var subscriptionForCurrentInstructor = subscriptions.Where(s => s.TenantCode == Tenant.CodeInstructor).FirstOrDefault();
+                var tcCode = sessionInfos.TCCode;
+                var subscriptionForCurrentInstructor = subscriptions.Where(s => s.TC == tcCode).FirstOrDefault();
 
                 if (subscriptionForCurrentInstructor == null)
                 {
@@ -53,19 +50,24 @@ namespace TrainingByRalsaro.Helpers
                 }
 
                 var instructorId = subscriptionForCurrentInstructor.SubscriberId;
-                var courseInfos = gradeSheetHttpModel.CourseInformations?.FirstOrDefault(c => c.Id == sessionMainInfos?.CourseId);
-                var topicInfos = gradeSheetHttpModel.Topics?.Where(t => t.CourseId == courseInfos?.Id).ToList();
-                var instructor = gradeSheetHttpModel.Instructors?.FirstOrDefault(i => i.InstructorTenantId == sessionMainInfos?.InstructorId);
-                var trainees = gradeSheetHttpModel.Trainees?.Where(ts => sessionMainInfos?.TraineesId.Contains(ts.Id) == true).ToList();
-                var gradeSheets = gradeSheetHttpModel.GradeSheets.Where(g => g.SessionId == sessionId).ToList();
-                var gradeSheetTypes = gradeSheetHttpModel.GradeSheetTypes.Where(g => g.CourseId == courseInfos?.Id).ToList();
+                var courseInfos = gradeSheetHttpModel.CourseInformations?.FirstOrDefault(c => c.Id == sessionInfos.CourseId) ?? new CourseInformation { Id = sessionInfos.CourseId, Code = sessionInfos.CourseCode };
+                var sessionTopicIds = sessionMainInfos?.Topics?.Select(t => t.Id).ToList();
+                var topicInfos = gradeSheetHttpModel.Topics?.Where(t => sessionTopicIds == null || sessionTopicIds.Count == 0 || sessionTopicIds.Contains(t.Id)).ToList();
+                var instructor = gradeSheetHttpModel.Instructors?.FirstOrDefault(i => i.Id == instructorId);
+                var sessionTraineeIds = (sessionMainInfos?.Trainees ?? sessionInfos.Trainees ?? new List<SimpleElement>()).Select(t => t.Id).ToList();
+                var trainees = gradeSheetHttpModel.Trainees?.Where(ts => sessionTraineeIds.Contains(ts.TraineeId)).ToList() ?? new List<TraineeInformation>();
+                var gradeSheets = gradeSheetHttpModel.GradeSheets?.Where(g => g.SessionId == sessionId).ToList() ?? new List<GradeSheetInformation>();
+                var eligibleGradeSheetTypes = sessionMainInfos?.EligibleGSTypes ?? new List<EligibleGST>();
+                var gradeSheetTypes = gradeSheetHttpModel.GradeSheetTypes.Where(g => eligibleGradeSheetTypes.Any(e => e.Id == g.Id && e.Ver == g.Ver)).ToList();
                 
                 if (gradeSheetTypes == null || gradeSheetTypes.Count == 0) return new GradeSheetPageViewModel();
                 
                 #endregion
 
                 #region Histo
-                var histoSessionsInfos = gradeSheetHttpModel.SessionInformations?.Where(ss => ss.TU == sessionInfos?.TU && ss.IsGradeSheetTraining == true)
+                // Previous sessions of the same course
+                var sessionStartDateTime = DateTime.Parse(sessionInfos.StartDateTime);
+                var histoSessionsInfos = gradeSheetHttpModel.SessionInformations.Where(ss => ss.CourseId == sessionInfos.CourseId && ss.StartDateTime != null && DateTime.Parse(ss.StartDateTime) < sessionStartDateTime)
                                                                                 .Select(t => new
                                                                                 {
                                                                                     t.Id,
@@ -75,17 +77,14 @@ namespace TrainingByRalsaro.Helpers
                                                                                     t.Trainees
                                                                                 })
                                                                                 .ToList();
-                var histoSessionsAssessments = gradeSheetHttpModel.Assessments?.Where(a => a.SessionId == sessionId).ToList();
-                var histoGradeSheetInfos = gradeSheetHttpModel.GradeSheets?.Where(gs => gs.SessionId == sessionId).ToList();
+                var histoSessionsAssessments = gradeSheetHttpModel.Assessments?.Where(a => a.Value != -1 && histoSessionsInfos.Any(h => h.Id == a.SessionId)).ToList() ?? new List<AssessmentValue>();
+                var histoGradeSheetInfos = gradeSheetHttpModel.GradeSheets?.Where(gs => histoSessionsInfos.Any(h => h.Id == gs.SessionId)).ToList() ?? new List<GradeSheetInformation>();
                
-                var lastSessionStartDateTime = histoSessionsInfos?.Select(o => o.StartDateTime).Max();
-                var previousHistoSessionInfos = histoSessionsInfos?.Where(hsi => hsi.StartDateTime == lastSessionStartDateTime).FirstOrDefault();
-                List<AssessmentValue>? previousHistoSessionsAssessments = null;
-                List<GradeSheetInformation>? previousHistoGradeSheetInfos = null;
+                var previousHistoSessionInfos = histoSessionsInfos.OrderBy(o => DateTime.Parse(o.StartDateTime)).LastOrDefault();
+                List<GradeSheetInformation> previousHistoGradeSheetInfos = null;
                 if (previousHistoSessionInfos != null)
                 {
-                    previousHistoSessionsAssessments = gradeSheetHttpModel.Assessments?.Where(a => a.SessionId == previousHistoSessionInfos.Id).ToList();
-                    previousHistoGradeSheetInfos = gradeSheetHttpModel.GradeSheets?.Where(gs => gs.SessionId == previousHistoSessionInfos.Id).ToList();
+                    previousHistoGradeSheetInfos = histoGradeSheetInfos.Where(gs => gs.SessionId == previousHistoSessionInfos.Id).ToList();
                 }
 
 
@@ -103,23 +102,26 @@ namespace TrainingByRalsaro.Helpers
                     {
                         Id = sessionInfos.Id.ToString(),
                         SessionId = sessionId,
-                        From = DateTime.Parse(sessionInfos.StartDateTime),
+                        From = sessionStartDateTime,
                         To = DateTime.Parse(sessionInfos.EndDateTime),
                         CourseRealId = courseInfos.Id,
                         CourseCode = courseInfos.Code,
                         TU = sessionInfos.TU,
-                        TcCode = courseInfos.Code?.Substring(0, 3), //ex HO1300 pour FC
+                        TcCode = tcCode,
                     },
                     Trainees = trainees.Select(ts => new TraineeViewModel
                     {
-                        Id = ts.Id,
-                        ActivityCode = ts.ActivityCode,
+                        Id = ts.TraineeId,
+                        Crew = ts.Crew,
                         FirstName = ts.FirstName,
                         LastName = ts.LastName,
                         IsPhoto = ts.IsPhoto,
-                        TrainingDateLocal = ts.TrainingDateLocal,
-                        TrainingSite = ts.TrainingSite,
-                        IsTheoretical = ts.IsTheoretical
+                        Position = ts.Position,
+                        DisplayLastGradeSheetComment = true,
+                        ValidationCommentPreviousGradeSheet = previousHistoGradeSheetInfos?.LastOrDefault(x => x.TraineeId == ts.TraineeId)?.ValidationComment,
+                        MissingMissionPreviousGradeSheet = previousHistoGradeSheetInfos?.LastOrDefault(x => x.TraineeId == ts.TraineeId)?.MissingMission,
+                        IsLastGradeSheetValidated = previousHistoGradeSheetInfos?.LastOrDefault(x => x.TraineeId == ts.TraineeId)?.IsValidated ?? false,
+                        IsLastGradeSheetAvailable = previousHistoSessionInfos?.Trainees != null && previousHistoSessionInfos.Trainees.Any(p => p.Id == ts.TraineeId)
                     }).ToList(),
 
                     GradeSheetTypes = gradeSheetTypes.Select(gst => new GradeSheetTypeViewModel
@@ -127,7 +129,22 @@ namespace TrainingByRalsaro.Helpers
                         Id = gst.Id,
                         Name = gst.Name,
                         Code = gst.Code,
-                        Order = gst.Order
+                        IsGradeSheetCheck = gst.IsGradeSheetCheck,
+                        IsGradeSheetTraining = gst.IsGradeSheetTraining,
+                        IsNO = gst.IsNO,
+                        IsNA = gst.IsNA,
+                        Version = gst.Ver,
+                        Topics = (topicInfos ?? new List<TopicInformation>()).Where(t => t.GradeSheetTypeId == gst.Id && t.Version == gst.Ver).Select(t => new GradeSheetAssessmentTopicViewModel
+                        {
+                            Id = t.Id,
+                            Code = t.Code,
+                            Name = t.Name,
+                            Description = t.Description,
+                            TotalNumberOfPoint = t.TotalNumberOfPoint,
+                            Version = t.Version,
+                            IsVersion1Visible = t.Version == 1,
+                            Order = t.Order
+                        }).ToList()
                     }).ToList(),
 
                     Instructor = new InstructorViewModel
@@ -136,44 +153,53 @@ namespace TrainingByRalsaro.Helpers
                         FirstName = instructor?.FirstName,
                         LastName = instructor?.LastName,
                         IsPhoto = instructor?.IsPhoto ?? false,
-                        Id = instructor?.Id ?? 0
+                        Id = instructorId
                     },
-                    GradeSheets = gradeSheets == null ? new List<GradeSheetViewModel>() : gradeSheets?.Select(gs => new GradeSheetViewModel
-                    {
-                        Id = gs.Id,
-                        Trainee = new TraineeViewModel { Id = gs.TraineeId },
-                        GradeSheetType = new GradeSheetTypeViewModel { Id = gs.GradeSheetTypeId }, // ! OBSOLETE
-                        GradeSheetTypeId = gs.GradeSheetTypeId,
-                        IsValidated = gs.IsValidated,
-                        ValidationComment = gs.ValidationComment,
-                        ValidationDate = gs.ValidationDate,
-                        MissingMission = gs.MissingMission,
-                        Validate = gs.Validate || gs.IsValidated,
-                        RowVerStr = gs.RowVerStr,
-                        NeedExtraTraining = gs.NeedExtraTraining,
-                        IsPassed = gs.IsPassed,
-                        Version = gs.Version,
-                        SaveWithoutValidation = gs.SaveWithoutValidation,
-                        IsEditable = !VersionHelper.IsObsoleteVersion
-                    }).ToList()
+                    GradeSheets = new List<GradeSheetViewModel>()
                 };
 
                 foreach (var trainee in result.Trainees)
                 {
-                    var currentGradeSheet = result.GradeSheets.FirstOrDefault(gs => gs.Trainee.Id == trainee.Id);
+                    var gradeSheetInfo = gradeSheets.LastOrDefault(gs => gs.TraineeId == trainee.Id);
+                    var currentGradeSheet = null as GradeSheetViewModel;
 
                     // if there is no grade sheet, we create a new one
-                    if (currentGradeSheet == null)
+                    if (gradeSheetInfo == null)
                     {
+                        var defaultGradeSheetType = result.GradeSheetTypes.FirstOrDefault(gst => gst.IsGradeSheetCheck) ?? result.GradeSheetTypes.FirstOrDefault();
                         currentGradeSheet = new GradeSheetViewModel
                         {
-                            GradeSheetType = result.GradeSheetTypes.FirstOrDefault(),
-                            GradeSheetTypeId = result.GradeSheetTypes.FirstOrDefault().Id
+                            GradeSheetType = defaultGradeSheetType,
+                            GradeSheetTypeId = defaultGradeSheetType.Id,
+                            Version = defaultGradeSheetType.Version,
+                            IsEditable = !VersionHelper.IsObsoleteVersion
                         };
                     }
                     else
                     {
-                        currentGradeSheet.GradeSheetType = result.GradeSheetTypes.Where(gst => gst.Id == currentGradeSheet.GradeSheetTypeId).FirstOrDefault();
+                        currentGradeSheet = new GradeSheetViewModel
+                        {
+                            Id = gradeSheetInfo.Id,
+                            GradeSheetTypeId = gradeSheetInfo.GradeSheetTypeId,
+                            IsValidated = gradeSheetInfo.IsValidated,
+                            ValidationComment = gradeSheetInfo.ValidationComment,
+                            ValidationDate = gradeSheetInfo.ValidationDate,
+                            MissingMission = gradeSheetInfo.MissingMission,
+                            Validate = gradeSheetInfo.Validate || gradeSheetInfo.IsValidated,
+                            RowVerStr = gradeSheetInfo.RowVerStr,
+                            NeedExtraTraining = gradeSheetInfo.NeedExtraTraining,
+                            IsPassed = gradeSheetInfo.IsPassed,
+                            Version = gradeSheetInfo.Version,
+                            SaveWithoutValidation = gradeSheetInfo.SaveWithoutValidation,
+                            SaveStatus = fromMyTeam ? GradeSheetSaveStatus.SavedInDatabase : ParseSaveStatus(gradeSheetInfo.SaveStatus),
+                            HasError = gradeSheetInfo.HasError,
+                            IsEditable = !VersionHelper.IsObsoleteVersion
+                        };
+                        currentGradeSheet.GradeSheetType = result.GradeSheetTypes.Where(gst => gst.Id == currentGradeSheet.GradeSheetTypeId && gst.Version == currentGradeSheet.Version).FirstOrDefault()
+                                                           ?? result.GradeSheetTypes.Where(gst => gst.Id == currentGradeSheet.GradeSheetTypeId).FirstOrDefault()
+                                                           ?? result.GradeSheetTypes.FirstOrDefault();
+                        currentGradeSheet.GradeSheetTypeId = currentGradeSheet.GradeSheetType.Id;
+                        currentGradeSheet.Version = currentGradeSheet.GradeSheetType.Version;
                     }
 
                     bool currentGrSheetIsv2 = false;
@@ -182,47 +208,72 @@ namespace TrainingByRalsaro.Helpers
                     currentGradeSheet.Instructor = result.Instructor;
                     currentGradeSheet.HistoInstructors = new List<InstructorViewModel>();
 
-                    foreach (var currentInstructor in gradeSheetHttpModel.Instructors)
+                    foreach (var currentInstructor in gradeSheetHttpModel.Instructors ?? new List<InstructorInformation>())
                     {
                         InstructorViewModel currentInstructorVm = new InstructorViewModel { Id = currentInstructor.Id, Code = currentInstructor.Code };
                         currentGradeSheet.HistoInstructors.Add(currentInstructorVm);
                     }
 
                     var currentGradeSheetType = currentGradeSheet.GradeSheetType;
+                    var isNotEditable = currentGradeSheet.Validate || currentGradeSheet.IsValidated || VersionHelper.IsObsoleteVersion;
 
-                    currentGradeSheet.GradeSheetAssessmentsTopics = topicInfos != null ?
-                                                                        new System.Collections.ObjectModel.ObservableCollection<GradeSheetAssessmentTopicViewModel>(
-                                                                                            topicInfos.Where(t => t.GradeSheetTypeId == currentGradeSheetType.Id.ToString())
+                    currentGradeSheet.GradeSheetAssessmentsTopics = new System.Collections.ObjectModel.ObservableCollection<GradeSheetAssessmentTopicViewModel>(
+                                                                                            currentGradeSheetType.Topics
                                                                                                         .OrderBy(t => t.Order)
-                                                                                                        .Select(t => new GradeSheetAssessmentTopicViewModel
+                                                                                                        .Select(t =>
                                                                                                         {
-                                                                                                            Id = t.Id,
-                                                                                                            TopicId = t.Id,
-                                                                                                            Name = t.Name,
-                                                                                                            Code = t.Code,
-                                                                                                            TopicCode = t.Code,
-                                                                                                            MinimumGradeCanBeGreaterThanZero = t.MinimumGradeCanBeGreaterThanZero,
-                                                                                                            HasMinimumGradeToValidate = t.HasMinimumGradeToValidate,
-                                                                                                            MinimumGradeToValidate = t.MinimumGradeToValidate,
-                                                                                                            MinimumGrade = t.MinimumGradeCanBeGreaterThanZero ? t.MinimumGradeValue : 0, // Cf. spec fonctionnelle
-                                                                                                            ScorePerGradeSheetType = t.ScorePerGradeSheetType,
-                                                                                                            HasBriefingNames = t.HasBriefingNames,
-                                                                                                            Order = t.Order,
-                                                                                                            Version = t.Version,
-                                                                                                            ElementId = t.ElementId,
-                                                                                                            ElementCode = t.ElementCode,
-                                                                                                            ErrorCodeAllowed = t.ErrorCodeAllowed,
-                                                                                                            Observables = t.Observables == null ? null : t.Observables?.Select(
-                                                                                                                                                            o => new ObservableItem
-                                                                                                                                                            {
-                                                                                                                                                                Id = o.Id,
-                                                                                                                                                                Code = o.Code,
-                                                                                                                                                                Description = o.Description,
-                                                                                                                                                                Order = o.Order
-                                                                                                                                                            })
-                                                                                                                                                    .ToList()
-                                                                                                        })
-                                                                                        ) : new System.Collections.ObjectModel.ObservableCollection<GradeSheetAssessmentTopicViewModel>();
+                                                                                                            var assessment = gradeSheetHttpModel.Assessments?.FirstOrDefault(a => a.SessionId == sessionId && a.TopicId == t.Id && a.TraineeId == trainee.Id);
+                                                                                                            return new GradeSheetAssessmentTopicViewModel
+                                                                                                            {
+                                                                                                                Id = t.Id,
+                                                                                                                Code = t.Code,
+                                                                                                                Name = FormatTopicNameAccordingToGradeSheetType(currentGradeSheetType, t.Code, t.Name),
+                                                                                                                Order = t.Order,
+                                                                                                                Description = t.Description,
+                                                                                                                IsGradeSheetTraining = currentGradeSheetType.IsGradeSheetTraining,
+                                                                                                                IsNO = currentGradeSheetType.IsNO,
+                                                                                                                IsNA = currentGradeSheetType.IsNA,
+                                                                                                                TotalNumberOfPoint = t.TotalNumberOfPoint,
+                                                                                                                Version = t.Version,
+                                                                                                                IsVersion1Visible = t.Version == 1,
+                                                                                                                OBTitle = FormatOBTitleAccordingToGradeSheetType(currentGradeSheetType),
+                                                                                                                SelectedObservables = string.IsNullOrEmpty(assessment?.Obs) ? null : assessment.Obs.Split(',').Select(int.Parse).ToList(),
+                                                                                                                TraineeValue = assessment == null
+                                                                                                                    ? new TraineeValueViewModel
+                                                                                                                    {
+                                                                                                                        GradeSheetId = currentGradeSheet.Id,
+                                                                                                                        TraineeId = trainee.Id,
+                                                                                                                        GradeSheetTypeId = currentGradeSheetType.Id,
+                                                                                                                        IsNotEditable = isNotEditable
+                                                                                                                    }
+                                                                                                                    : new TraineeValueViewModel
+                                                                                                                    {
+                                                                                                                        GradeSheetId = assessment.GradeSheetId,
+                                                                                                                        TraineeId = assessment.TraineeId,
+                                                                                                                        Value = assessment.Value,
+                                                                                                                        SaveStatus = fromMyTeam ? GradeSheetSaveStatus.SavedInDatabase : ParseSaveStatus(assessment.SaveStatus),
+                                                                                                                        Result = assessment.Result,
+                                                                                                                        IsNotEditable = isNotEditable,
+                                                                                                                        GradeSheetTypeId = currentGradeSheetType.Id,
+                                                                                                                        RowVerStr = assessment.RowVerStr
+                                                                                                                    },
+                                                                                                                HistoSessions = histoSessionsAssessments.Where(a => a.TopicCode == t.Code && a.TraineeId == trainee.Id)
+                                                                                                                    .Select(p => new HistoSessionViewModel
+                                                                                                                    {
+                                                                                                                        TraineeId = p.TraineeId,
+                                                                                                                        Value = p.Value,
+                                                                                                                        SessionStart = histoSessionsInfos.FirstOrDefault(h => h.Id == p.SessionId)?.StartDateTime,
+                                                                                                                        TotalNumberOfPoint = t.TotalNumberOfPoint,
+                                                                                                                        TU = histoSessionsInfos.FirstOrDefault(h => h.Id == p.SessionId)?.TU,
+                                                                                                                        Comment = histoGradeSheetInfos.FirstOrDefault(g => g.SessionId == p.SessionId && g.TraineeId == p.TraineeId)?.ValidationComment,
+                                                                                                                        MissingMission = histoGradeSheetInfos.FirstOrDefault(g => g.SessionId == p.SessionId && g.TraineeId == p.TraineeId)?.MissingMission,
+                                                                                                                        IsGradeSheetTraining = histoSessionsInfos.FirstOrDefault(h => h.Id == p.SessionId)?.IsGradeSheetTraining,
+                                                                                                                        ObservableCodesListStr = p.Obs != null ? GetObservablesCodeListForTopic(p.TopicId, p.Obs) : null,
+                                                                                                                        InstructorCode = currentGradeSheet.HistoInstructors.FirstOrDefault(i => i.Id == histoGradeSheetInfos.FirstOrDefault(g => g.SessionId == p.SessionId && g.TraineeId == p.TraineeId)?.InstructorId)?.Code
+                                                                                                                    })
+                                                                                                                    .OrderBy(a => a.SessionStartDate).ToList()
+                                                                                                            };
+                                                                                                        }));
 
                     foreach (var topic in currentGradeSheet.GradeSheetAssessmentsTopics)
                     {
@@ -272,8 +323,7 @@ namespace TrainingByRalsaro.Helpers
                         currentGradeSheet.IsVersion2 = currentGrSheetIsv2;
                     }
 
-                    if (currentGradeSheet.Id == 0)
-                        result.GradeSheets.Add(currentGradeSheet);
+                    result.GradeSheets.Add(currentGradeSheet);
                 }
 
                 return result;
@@ -282,6 +332,11 @@ namespace TrainingByRalsaro.Helpers
             {
                 throw new Exception(ex.Message, ex);
             }
+        }
+
+        private static GradeSheetSaveStatus ParseSaveStatus(string saveStatus)
+        {
+            return Enum.TryParse(saveStatus, out GradeSheetSaveStatus result) ? result : GradeSheetSaveStatus.New;
         }
 
         public static string FormatOBTitleAccordingToGradeSheetType(GradeSheetTypeViewModel gsTypeVm)

@@ -5,10 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TrainingByRalsaro.ViewModels;
 using Rg.Plugins.Popup.Services;
-using TrainingByRalsaro.ViewModels.CrewManagement;
 using System.Linq;
-using TrainingByRalsaro.Data;
-using TrainingByRalsaro.Controls;
 using TrainingByRalsaro.Helpers;
 
 namespace TrainingByRalsaro.Views.Tablet

@@ -10,11 +10,8 @@ using Xamarin.Forms.Xaml;
 
 namespace TrainingByRalsaro.Views.Tablet
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FlightHourRecordPage : BaseContentPage
     {
-        bool _userTapped;
-
         async void NightDurationButtonClicked(object sender, EventArgs args)
         {
             if (_userTapped)

@@ -1,4 +1,4 @@
-using TrainingByRalsaro.ModelsTableStorage;
+using TrainingByRalsaro.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -13,6 +13,17 @@ namespace TrainingByRalsaro.Views.Tablet
             : base()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Shows the history of a topic: its previous sessions, latest first.
+        /// </summary>
+        /// <param name="vm">The topic.</param>
+        public GradeSheetHistoryPage(GradeSheetAssessmentTopicViewModel vm)
+            : this()
+        {
+            HistoryList.ItemTemplate = new DataTemplate(CreateHistoryItemCell);
+            Content.BindingContext = vm;
         }
 
         #endregion

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using TrainingByRalsaro.Views.Popup;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -192,7 +191,7 @@ namespace TrainingByRalsaro.Views.Tablet
         private void CurrentDatePicker_DateSelected(object sender, DateChangedEventArgs e)
         {
             PlanningViewModel.CurrentSelectedDate = e.NewDate;
-            ScrollSessionsToDate();
+            ScrollSessionsToDate(false);
 
             if (Device.RuntimePlatform == "UWP")
             {
@@ -323,7 +322,7 @@ namespace TrainingByRalsaro.Views.Tablet
 
                 Content.BindingContext = PlanningViewModel;
 
-                ScrollSessionsToDate();
+                ScrollSessionsToDate(false);
             }
         }
     }

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using TrainingByRalsaro.Enums;
 using TrainingByRalsaro.Models;
-using TrainingByRalsaro.ResourceUtils;
 using TrainingByRalsaro.ViewModels;
 
 namespace TrainingByRalsaro.Helpers
@@ -44,7 +43,7 @@ namespace TrainingByRalsaro.Helpers
                 DependencyService.Get<IGoogleAnalyticsHelper>().TrackException(e);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    MessagingCenter.Send("An error occured while trying to get course planning. Please try later.", MessagingCenterKey.ApplicationMessage.ToString());
+                    MessagingCenter.Send("An error occured while trying to register subscription.", MessagingCenterKey.ApplicationMessage.ToString());
                 });
                 return null;
             }
@@ -376,6 +375,7 @@ namespace TrainingByRalsaro.Helpers
                         });
 
                         await Task.Delay(TimeSpan.FromSeconds(0.4));
+                        listSubscriptions.Remove(newSubscription);
                         var result2 = await Login(listSubscriptions, newSubscription, false);
                         return result2;
                     }
@@ -386,6 +386,7 @@ namespace TrainingByRalsaro.Helpers
                 {
                     listSubscriptions.Remove(newSubscription);
                 }
+                result.ListSubscriptions = listSubscriptions;
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     MessagingCenter.Send("An error occured while trying to register subscription.: an exception was thrown", MessagingCenterKey.ApplicationMessage.ToString());
@@ -503,7 +504,7 @@ namespace TrainingByRalsaro.Helpers
                                 try
                                 {
                                     //Retry after login again
-                                    if (SubscriptionHelper.Login().Result.IsOk)
+                                    if ((await SubscriptionHelper.Login()).IsOk)
                                     {
                                         //Retry 1 time after a successfull login
                                         var newResponse = await SubscriptionHelper.ResetPIN(subscription, newMailAddress, false);

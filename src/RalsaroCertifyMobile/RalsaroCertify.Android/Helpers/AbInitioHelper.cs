@@ -43,7 +43,7 @@ namespace TrainingByRalsaro.Helpers
                         {
                             TrainingCenterCode = tcCode,
                             InstructorId = instructorId,
-                            ListOfSessionId = sessions.Select(o => o.SessionId).ToList()
+                            ListOfSessionId = group.Select(o => o.SessionId).ToList()
                         };
                         string json = JsonConvert.SerializeObject(request);
                         var response = await RequestHelper.PostAsync(BackendHelper.UrlWebServiceGetFlightHourRecord, json);
@@ -689,6 +689,7 @@ namespace TrainingByRalsaro.Helpers
             sessionVm.Flight.IsEditable = false;
             sessionVm.Flight.SelectedFlightHourRecord.IsEditable = false;
             sessionVm.Pilots.ForEach(x => x.IsEditable = false);
+            sessionVm.Pilots.ForEach(x => x.Missions?.ForEach(o => o.IsEditable = false));
             sessionVm.Instructors.ForEach(x => x.IsEditable = false);
             foreach (FhrSavedEntryViewModel savedEntry in sessionVm.Flight.FhrSavedEntries)
             {
@@ -1861,10 +1862,12 @@ namespace TrainingByRalsaro.Helpers
             foreach (TraineeViewModel trainee in sessionVM.Trainees)
             {
                 trainee.IsEditable = editable;
+                trainee.Missions?.ForEach(o => o.IsEditable = editable);
             }
             foreach (InstructorViewModel instructor in sessionVM.Instructors)
             {
                 instructor.IsEditable = editable;
+                instructor.Missions?.ForEach(o => o.IsEditable = editable);
             }
             if (sessionVM.Flight != null && sessionVM.Flight.SelectedFlightHourRecord != null)
             {
@@ -2286,7 +2289,7 @@ namespace TrainingByRalsaro.Helpers
                             {
                                 if (sessionVm.Flight.SingleMultiEngine.HasValue)
                                 {
-                                    if (sessionVm.Flight.SingleMultiEngine.Value)
+                                    if (!sessionVm.Flight.SingleMultiEngine.Value)
                                     {
                                         fhr.SeDuration = fhr.MeDuration;
                                         fhr.MeDuration = TimeSpan.Zero;
@@ -2296,7 +2299,7 @@ namespace TrainingByRalsaro.Helpers
 
                             if (fhr.SeDuration > TimeSpan.Zero)
                             {
-                                if (!sessionVm.Flight.SingleMultiEngine.HasValue || (sessionVm.Flight.SingleMultiEngine.HasValue && !sessionVm.Flight.SingleMultiEngine.Value))
+                                if (sessionVm.Flight.SingleMultiEngine == true)
                                 {
                                     fhr.MeDuration = fhr.SeDuration;
                                     fhr.SeDuration = TimeSpan.Zero;
@@ -2475,7 +2478,7 @@ namespace TrainingByRalsaro.Helpers
 
             if (missionsNotStarted != null && missionsNotStarted.Count > 0)
             {
-                List<int> traineeIds = missionsNotStarted.Select(o => o.TraineeId).ToList();
+                List<int> traineeIds = missionsNotStarted.Select(o => o.TraineeId).Distinct().ToList();
                 foreach (int traineeId in traineeIds)
                 {
                     string traineeName = trainees.FirstOrDefault(o => o.Id == traineeId).FirstName + " " + trainees.FirstOrDefault(o => o.Id == traineeId).LastName;

@@ -11,7 +11,16 @@ namespace TrainingByRalsaro.ViewModels
             
         }
 
-        public SessionViewModel Session { get; set; }
+        private SessionViewModel _Session;
+        public SessionViewModel Session
+        {
+            get { return _Session; }
+            set
+            {
+                _Session = value;
+                OnPropertyChanged("Session");
+            }
+        }
 
         public bool HasError { get; set; }
 

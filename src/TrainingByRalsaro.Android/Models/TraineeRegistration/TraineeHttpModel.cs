@@ -1,5 +1,3 @@
-using TrainingByRalsaro.ModelsTrainingByRalsaro.Models.TraineeRegistration;
-
 namespace TrainingByRalsaro.Models.TraineeRegistration
 {
     public class TraineeHttpModel : IVersionControl

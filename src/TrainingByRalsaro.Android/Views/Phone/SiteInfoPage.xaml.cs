@@ -68,7 +68,9 @@ namespace TrainingByRalsaro.Views.Phone
         {
             base.OnDisappearing();
 
-            Content = _stackLayoutLoading;
+            // x:Name "Content" hides Page.Content: put the loading indicator back in the named layout.
+            Content.Children.Clear();
+            Content.Children.Add(_stackLayoutLoading);
         }
 
         private async Task RefreshSitesAsync()
@@ -82,6 +84,11 @@ namespace TrainingByRalsaro.Views.Phone
 
         private void RefreshSites(List<CompanyInfoModel> listCompanyInfoModel)
         {
+            if (listCompanyInfoModel == null)
+            {
+                return;
+            }
+
             ScrollView scroll = new ScrollView();
             StackLayout entireSecondStackLayout = new StackLayout() { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(15, 15, 15, 15), Spacing = 10 };
 

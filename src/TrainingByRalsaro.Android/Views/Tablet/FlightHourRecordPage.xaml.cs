@@ -1,24 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TrainingByRalsaro.Common.Entities;
 using TrainingByRalsaro.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Enums = TrainingByRalsaro.Common.Enums;
-using TState = TrainingByRalsaro.ViewModels.SessionManagementPageViewModel.TabbedPageState;
 using TrainingByRalsaro.Helpers;
 
 namespace TrainingByRalsaro.Views.Tablet
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FlightHourRecordPage : BaseContentPage
     {
         private void LoadSavedEntryData(FhrSavedEntryViewModel selectedFhrSavedEntry, FlightHourRecordPageViewModel fhrVm)
         {
             try
             {
-                int? pilotType = selectedFhrSavedEntry.PilotType;
+                var pilotType = selectedFhrSavedEntry.PilotType;
                 var traineeFhrId = selectedFhrSavedEntry.TraineeId;
                 var instructorFhrId = selectedFhrSavedEntry.InstructorId;
                 string traineeFhrRoleCode = selectedFhrSavedEntry.TraineeRoleCode;
@@ -56,7 +52,7 @@ namespace TrainingByRalsaro.Views.Tablet
                     {
                         if (flightHourRecord.TraineeId == pilot.Id || (flightHourRecord.TraineeId == null && flightHourRecord.InstructorId == pilot.Id))
                         {
-                            var foundTraineeRole = pilot.TraineeFhrRoles.FirstOrDefault(tfr => tfr.Code == flightHourRecord.TraineeRoleCode);
+                            var foundTraineeRole = pilot.TraineeFhrRoles.FirstOrDefault(tfr => tfr.Role == flightHourRecord.TraineeRoleCode);
                             if (foundTraineeRole != null)
                             {
                                 if (listRoleFirstOffCaptain.Contains(foundTraineeRole.Role) || listRolePicDcSpica.Contains(foundTraineeRole.Role))
@@ -125,7 +121,7 @@ namespace TrainingByRalsaro.Views.Tablet
                     {
                         if (instructor.Id == flightHourRecord.InstructorId)
                         {
-                            var foundInstructorRole = instructor.InstructorFhrRoles?.FirstOrDefault(infr => infr.Code == flightHourRecord.InstructorRoleCode);
+                            var foundInstructorRole = instructor.InstructorFhrRoles?.FirstOrDefault(infr => infr.Role == flightHourRecord.InstructorRoleCode);
                             if (foundInstructorRole != null)
                             {
                                 instructor.SelectedInstructorFhrRole = foundInstructorRole;
@@ -154,8 +150,8 @@ namespace TrainingByRalsaro.Views.Tablet
                 }
                 fhrVm.Session.Flight.SelectedFlightHourRecord.DatetimeStart = selectedFlightRecord.DatetimeStart;
                 fhrVm.Session.Flight.SelectedFlightHourRecord.DatetimeEnd = selectedFlightRecord.DatetimeEnd;
-                ChangeAddSaveEntryButtonValue(fhrVm.Session.Flight);
-                fhrVm.Session.MakeFhrReadOnly();
+                ChangeAddSaveEntryButtonValue(fhrVm.Session.Flight, fhrVm.Session.Flight.IsEditable, false);
+                AbInitioHelper.MakeFhrReadOnly(fhrVm.Session);
 
                 #endregion
 

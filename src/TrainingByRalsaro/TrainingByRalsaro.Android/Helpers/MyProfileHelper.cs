@@ -104,7 +104,7 @@ namespace TrainingByRalsaro.Helpers
                             TC = vm.SelectedSubscription.TC               
                         };
 
-                        myExportFhrModel.TraineeId = vm.SelectedSubscription.Profile == Profile.STU ? (int?)vm.SelectedSubscription.Id : null;
+                        myExportFhrModel.TraineeId = vm.SelectedSubscription.Profile == Profile.TRN ? (int?)vm.SelectedSubscription.Id : null;
                         myExportFhrModel.InstructorId = vm.SelectedSubscription.Profile == Profile.INS ? (int?)vm.SelectedSubscription.Id : null;
                         myExportFhrModel.RequestedOn = DateTime.Now;
                         myExportFhrModel.JobTaskStatusId = 1;
@@ -203,7 +203,7 @@ namespace TrainingByRalsaro.Helpers
             try
             {
 
-                if (SubscriptionHelper.DeviceHasActiveSubscriptions() && await BackendHelper.IsReachable(null) && SubscriptionHelper.IsTokenPresent())
+                if (SubscriptionHelper.DeviceHasActiveSubscriptions() && await BackendHelper.IsReachable(null) && Application.Current.Properties.ContainsKey(ApplicationProperties.Token.ToString()))
                 {
 
                     GetPersonalDataRequestHttpModel myRequest = new GetPersonalDataRequestHttpModel()

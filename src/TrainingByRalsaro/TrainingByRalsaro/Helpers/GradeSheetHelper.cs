@@ -10,7 +10,6 @@ using TrainingByRalsaro.Enums;
 using TrainingByRalsaro.Models;
 using TrainingByRalsaro.Models.GradeSheet;
 using TrainingByRalsaro.ViewModels;
-using TrainingByRalsaro.IHelpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -22,7 +21,7 @@ namespace TrainingByRalsaro.Helpers
     {
         public static async Task<GradeSheetViewModel> SaveGradeSheetToHttpRequest(GradeSheetViewModel gradeSheetViewModel)
         {
-            var dsg = new GradeSheetViewModel();
+            GradeSheetViewModel dsg = null;
 
             try
             {
@@ -129,7 +128,7 @@ namespace TrainingByRalsaro.Helpers
                                     {
                                         var sessionExplorer = FormatResultToGradeSheetPageViewModel(jsonResult.Data, gradeSheetViewModel.Session.SessionId, true);
 
-                                        dsg = sessionExplorer.GradeSheets.FirstOrDefault(gr => gr.Id == gradeSheetViewModel.Id);
+                                        dsg = sessionExplorer.GradeSheets.FirstOrDefault(gr => gr.Trainee.Id == gradeSheetViewModel.Trainee.Id);
 
                                         var traineeGradeSheetAssessmentTopicViewModels = dsg.GradeSheetAssessmentsTopics.ToList();
 

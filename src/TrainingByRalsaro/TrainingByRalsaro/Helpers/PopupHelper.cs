@@ -1,7 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using TrainingByRalsaro.IHelpers;
 using TrainingByRalsaro.Views;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;

@@ -7,7 +7,7 @@ using TrainingByRalsaro.Helpers;
 using TrainingByRalsaro.Models.TraineeRegistration;
 using TrainingByRalsaro.Views;
 using Xamarin.Forms;
-using TraineeRegistrationModel = TrainingByRalsaro.ModelsTrainingByRalsaro.Models.TraineeRegistration.TraineeRegistrationModel;
+using TraineeRegistrationModel = TrainingByRalsaro.Models.TraineeRegistration.TraineeRegistrationModel;
 
 namespace TrainingByRalsaro.ViewModels
 {
@@ -206,7 +206,7 @@ namespace TrainingByRalsaro.ViewModels
                 var missingFields = new List<string>();
                 var current = TraineeRegistrationCurrent;
 
-                if (current.GenderSelected == null)
+                if (current.GenderSelected == null || !current.GenderSelected.Id.HasValue)
                 {
                     hasMissingField = true;
                     missingFields.Add("Sex");
@@ -258,12 +258,12 @@ namespace TrainingByRalsaro.ViewModels
                 }
                 if (IsFlight)
                 {
-                    if (current.LicenseNationalitySelected == null)
+                    if (current.LicenseNationalitySelected == null || string.IsNullOrEmpty(current.LicenseNationalitySelected.Code))
                     {
                         hasMissingField = true;
                         missingFields.Add("License Nationality");
                     }
-                    if (current.PrefixRankSelected == null)
+                    if (current.PrefixRankSelected == null || !current.PrefixRankSelected.Id.HasValue)
                     {
                         hasMissingField = true;
                         missingFields.Add("Prefix Rank");

@@ -56,6 +56,7 @@ namespace TrainingByRalsaro.Views
 
             //Start buttons send disable
             ButtonSendRegistration.IsEnabled = false;
+            TraineeRegistrationScreenViewModel.PropertyChanged += (s, e) => { if (e.PropertyName == "ClickButtonProhibited") EnableRegistrationButton(); };
         }
         #endregion
 

@@ -1,4 +1,5 @@
 using System;
+using TrainingByRalsaro.Enums;
 using Xamarin.Forms;
 
 namespace TrainingByRalsaro.Helpers
@@ -113,6 +114,13 @@ namespace TrainingByRalsaro.Helpers
         {
             get
             {
+                // Setting RALSARO_BACKEND_URL replaces the host of the environment.
+                string urlSetting = Environment.GetEnvironmentVariable("RALSARO_BACKEND_URL");
+                if (!string.IsNullOrEmpty(urlSetting))
+                {
+                    return urlSetting.EndsWith("/") ? urlSetting : urlSetting + "/";
+                }
+
                 switch (ApplicationEnvironment)
                 {
                     case ApplicationEnvironment.DEV:
@@ -228,7 +236,7 @@ namespace TrainingByRalsaro.Helpers
         /// <value>The URL API RSS.</value>
         public static string UrlApiRss
         {
-            get { return "https://api.rss2json.com/v1/api.json"; }
+            get { return Environment.GetEnvironmentVariable("RALSARO_RSS_URL") ?? "https://api.rss2json.com/v1/api.json"; }
         }
 
         /// <summary>

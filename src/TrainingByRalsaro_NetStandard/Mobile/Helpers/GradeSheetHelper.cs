@@ -200,6 +200,7 @@ namespace TrainingByRalsaro.Helpers
                     SessionId = data.Session.SessionId,
                     TraineeId = data.Trainee.Id,
                     TopicId = topic.Id,
+                    TopicCode = topic.Code,
                     Value = topic.TraineeValue.Value,
                     Obs = topic.SelectedObservables != null ? string.Join(",", topic.SelectedObservables) : null,
                     SaveStatus = topic.TraineeValue.SaveStatus.GetStringValue(),
@@ -349,7 +350,7 @@ namespace TrainingByRalsaro.Helpers
 
         private static async Task<GradeSheetViewModel> SaveGradeSheetToMyTeam(GradeSheetViewModel gradeSheetViewModel)
         {
-            return await ApiHelper<EndPoint.SaveGradeSheet>.Current.SaveGradeSheet(new SaveGradeSheetModel(gradeSheetViewModel));
+            return await SaveGradeSheetToHttpRequest(gradeSheetViewModel);
         }
         #endregion
 

@@ -12,7 +12,7 @@ using TrainingByRalsaro.ViewModels;
 using TrainingByRalsaro.Services;
 using TrainingByRalsaro.Views;
 using Xamarin.Forms;
-using static TrainingByRalsaro.Helpers.Enums;
+using TrainingByRalsaro.Enums;
 
 namespace TrainingByRalsaro.Helpers
 {
@@ -190,7 +190,7 @@ namespace TrainingByRalsaro.Helpers
                         {
                             MessagingCenter.Send<string>("False", MessagingCenterKey.NetworkConnectivityChanged.ToString());
 
-                            var fileSitesInfoContent = DependencyService.Get<IFileHelper>().LoadText(ApplicationFiles.SitesInfo.ToString());
+                            var fileSitesInfoContent = DependencyService.Get<IFileHelper>().Exists(ApplicationFiles.SitesInfo.ToString()) ? DependencyService.Get<IFileHelper>().LoadText(ApplicationFiles.SitesInfo.ToString()) : "[]";
                             var sitesInfo = JsonConvert.DeserializeObject<List<CompanyInfoModel>>(fileSitesInfoContent);
                             MessagingCenter.Send<List<CompanyInfoModel>>(sitesInfo, MessagingCenterKey.RefreshSiteInfo.ToString());
                             MessagingCenter.Send<List<CompanyInfoModel>>(sitesInfo, MessagingCenterKey.InitSubscriptions.ToString());
@@ -232,18 +232,18 @@ namespace TrainingByRalsaro.Helpers
 
                         MctResponseHttpModel<List<CompanyInfoModel>> response = JsonConvert.DeserializeObject<MctResponseHttpModel<List<CompanyInfoModel>>>(resultContent);
 
-                        if (response.ResponseType == Enums.HttpResponseType.Success)
+                        if (response.ResponseType == Enums.MctResponseTypeEnum.Success)
                         {
                             StoreGlobaInfo(page, response.Data, listExistingCompanyInfo);
                         }
                         else
                         {
-                            await page.DisplayAlert("global information", "An error occured while trying to load global information.", "Cancel");
+                            Device.BeginInvokeOnMainThread(async () => { await page.DisplayAlert("global information", "An error occured while trying to load global information.", "Cancel"); });
                         }
                     }
                     else
                     {
-                        await page.DisplayAlert("global information", "An error occured while trying to load global information.", "Cancel");
+                        Device.BeginInvokeOnMainThread(async () => { await page.DisplayAlert("global information", "An error occured while trying to load global information.", "Cancel"); });
                     }
                 }
             }
@@ -257,10 +257,11 @@ namespace TrainingByRalsaro.Helpers
                     {
                         await Task.Delay(TimeSpan.FromSeconds(0.4));
                         await GetGlobalInfo(page, globalInfoRequestModel, listExistingCompanyInfo, false);
+                        return;
                     }
                 }
 
-                await page.DisplayAlert("global information", "An error occured while trying to load global information.", "Cancel");
+                Device.BeginInvokeOnMainThread(async () => { await page.DisplayAlert("global information", "An error occured while trying to load global information.", "Cancel"); });
             }
         }
 
@@ -291,7 +292,7 @@ namespace TrainingByRalsaro.Helpers
 
                         var response = JsonConvert.DeserializeObject<MctResponseHttpModel<GradeSheetGlobalInfosModel>>(responseContent);
 
-                        if (response.ResponseType == Enums.HttpResponseType.Success)
+                        if (response.ResponseType == Enums.MctResponseTypeEnum.Success)
                         {
                             StoreGradeSheetGlobalInfos(response.Data);
                         }
@@ -322,6 +323,7 @@ namespace TrainingByRalsaro.Helpers
                     {
                         await Task.Delay(TimeSpan.FromSeconds(0.4));
                         await GetGradeSheetGlobalInfos(false);
+                        return;
                     }
                 }
 
@@ -359,7 +361,7 @@ namespace TrainingByRalsaro.Helpers
 
                         var response = JsonConvert.DeserializeObject<MctResponseHttpModel<GetSurveyTemplates>>(responseContent);
 
-                        if (response.ResponseType == Enums.HttpResponseType.Success)
+                        if (response.ResponseType == Enums.MctResponseTypeEnum.Success)
                         {
                             StoreSurveyTemplates(response.Data);
                         }
@@ -390,6 +392,7 @@ namespace TrainingByRalsaro.Helpers
                     {
                         await Task.Delay(TimeSpan.FromSeconds(0.4));
                         await GetSurveyTemplatesInfos(false);
+                        return;
                     }
                 }
 
@@ -423,7 +426,7 @@ namespace TrainingByRalsaro.Helpers
 
                         MctResponseHttpModel<AirportsModel> response = JsonConvert.DeserializeObject<MctResponseHttpModel<AirportsModel>>(resultContent);
 
-                        if (response.ResponseType == Enums.HttpResponseType.Success)
+                        if (response.ResponseType == Enums.MctResponseTypeEnum.Success)
                         {
                             StoreAirports(response.Data, existingAirports);
                         }
@@ -448,6 +451,7 @@ namespace TrainingByRalsaro.Helpers
                     {
                         await Task.Delay(TimeSpan.FromSeconds(0.4));
                         await GetAirports(page, getAirportsRequestModel, existingAirports, false);
+                        return;
                     }
                 }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using TrainingByRalsaro.Utils;
 using Xamarin.Forms;
 
 namespace TrainingByRalsaro.Helpers

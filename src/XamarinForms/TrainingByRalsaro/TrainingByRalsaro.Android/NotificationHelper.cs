@@ -11,6 +11,7 @@ using Xamarin.Forms;
 using Microsoft.Azure.NotificationHubs;
 using Application = Xamarin.Forms.Application;
 
+[assembly: Dependency(typeof(TrainingByRalsaro.Helpers.NotificationHelper))]
 namespace TrainingByRalsaro.Helpers
 {
     [Service]

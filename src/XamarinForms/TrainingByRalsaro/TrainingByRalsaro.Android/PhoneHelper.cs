@@ -3,6 +3,7 @@ using Android.App;
 using Android.Content;
 using Android.Net;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TrainingByRalsaro.Helpers.PhoneHelper))]
 namespace TrainingByRalsaro.Helpers
 {
     public class PhoneHelper : IPhoneHelper
@@ -13,6 +14,7 @@ namespace TrainingByRalsaro.Helpers
             {
                 var uri = Android.Net.Uri.Parse(String.Format("tel:{0}", number));
                 var intent = new Intent(Intent.ActionDial, uri);
+                intent.SetFlags(ActivityFlags.NewTask);
                 Android.App.Application.Context.StartActivity(intent);
             }
             catch (Exception ex)

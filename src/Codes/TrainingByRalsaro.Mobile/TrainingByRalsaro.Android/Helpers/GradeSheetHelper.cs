@@ -13,7 +13,7 @@ namespace TrainingByRalsaro.Helpers
 {
     public partial class GradeSheetHelper
     {
-        public static async Task<GradeSheetPageViewModel> LoadGradeSheet(string tcCode, int sessionId)
+        public static async Task<GradeSheetPageViewModel> LoadSingleGradeSheet(string tcCode, int sessionId)
         {
             GradeSheetPageViewModel result = null;
 
@@ -40,7 +40,7 @@ namespace TrainingByRalsaro.Helpers
                 };
 
                 var json = JsonConvert
-                    .SerializeObject(new { GetGradeSheetRequest = getGradeSheetRequestHttpModel });
+                    .SerializeObject(new MctRequestHttpModel<GetGradeSheetRequestHttpModel>(getGradeSheetRequestHttpModel));
 
                 var responseMessage = await RequestHelper.PostAsync(BackendHelper.UrlWebServiceGetGradeSheet, json);
 
@@ -62,7 +62,7 @@ namespace TrainingByRalsaro.Helpers
                             {
                                 RemoveOldTopicRowVerStrFromLocalFile(gradeSheet);
 
-                                var gradeSheetLocal = localResult?.GradeSheets?.FirstOrDefault(o => o.Id == gradeSheet.Id);
+                                var gradeSheetLocal = localResult?.GradeSheets?.FirstOrDefault(o => o.Trainee.Id == gradeSheet.Trainee.Id);
 
                                 //Les résultats reçus viennent écraser les graduations locales non encore synchronisées
                                 if (gradeSheetLocal != null)

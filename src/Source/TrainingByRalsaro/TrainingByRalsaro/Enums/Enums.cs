@@ -1,8 +1,9 @@
 using System.Collections.Generic;
+using TrainingByRalsaro.Utils;
 
 namespace TrainingByRalsaro
 {
-    public class Enums
+    namespace Enums
     {
         public enum ApplicationEnvironment
         {
@@ -112,6 +113,17 @@ namespace TrainingByRalsaro
             None,
             Pending,
             Validated
+        }
+        public static class GradeSheetTrainingTopicValue
+        {
+            public const int None = -1;
+            public const int NotAcceptable = 1;
+            public const int AcceptableWithRemark = 2;
+        }
+        public enum MenuTagId
+        {
+            MyTasks = 6,
+            Feedback = 7
         }
         public enum MctResponseTypeEnum {
             Success,
@@ -240,5 +252,22 @@ namespace TrainingByRalsaro
             [StringValue("Synchronization")]
             Synchronization
         }
+    }
+
+    public enum GradeSheetSaveStatus
+    {
+        [StringValue("New")]
+        New,
+        [StringValue("Draft")]
+        Draft,
+        [StringValue("SavedLocally")]
+        SavedLocally,
+        [StringValue("SavedInDatabase")]
+        SavedInDatabase
+    }
+
+    public enum SaveStatus
+    {
+        SavingAndNotMandatory = 2
     }
 }

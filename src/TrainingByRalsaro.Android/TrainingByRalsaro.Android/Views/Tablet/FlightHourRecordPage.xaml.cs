@@ -5,9 +5,7 @@ using TrainingByRalsaro.ViewModels;
 using TrainingByRalsaro.Models;
 using TrainingByRalsaro.Common;
 using TrainingByRalsaro.Services;
-using TrainingByRalsaro.Common.Helpers;
 using TrainingByRalsaro.Views.Tablet;
-using static FontAwesome.FontAwesomeIcons;
 
 namespace TrainingByRalsaro.Views.Tablet
 {

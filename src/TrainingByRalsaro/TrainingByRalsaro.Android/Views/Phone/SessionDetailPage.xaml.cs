@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TrainingByRalsaro.Views.Phone
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SessionDetailPage : ContentPage
     {
         private static DataTemplate CreateViaCodeTemplate()

@@ -7,6 +7,8 @@ namespace TrainingByRalsaro.Views.Tablet
 	{
 		private sealed partial class dk
 		{
+			internal FlightHourRecordPage root;
+
 			internal object LoadDataTemplate()
 			{
 				var frame = new Frame

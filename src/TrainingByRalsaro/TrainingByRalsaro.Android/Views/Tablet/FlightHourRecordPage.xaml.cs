@@ -4,7 +4,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
 using TrainingByRalsaro.Common.Controls;
-using TrainingByRalsaro.Common.Messaging;
 using TrainingByRalsaro.Helpers;
 using TrainingByRalsaro.Models;
 using TrainingByRalsaro.ViewModels;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using TrainingByRalsaro.Helpers;
-using TrainingByRalsaro.Interfaces;
 using TrainingByRalsaro.Models;
 using TrainingByRalsaro.ViewModels;
 using Xamarin.Forms;
@@ -48,17 +47,17 @@ namespace TrainingByRalsaro.Views.Tablet
 
         private void FilterShowSessionsWithValidatedGradeSheet_Toggled(object sender, EventArgs e)
         {
-            ReloadSessions();
+            Device.BeginInvokeOnMainThread(ReloadSessions);
         }
 
         private void FilterShowSessionsWithValidatedFHR_Toggled(object sender, EventArgs e)
         {
-            ReloadSessions();
+            Device.BeginInvokeOnMainThread(ReloadSessions);
         }
 
         private void FilterShowCancelledFlight_Toggled(object sender, EventArgs e)
         {
-            ReloadSessions();
+            Device.BeginInvokeOnMainThread(ReloadSessions);
         }
 
         private void ReloadSessions()

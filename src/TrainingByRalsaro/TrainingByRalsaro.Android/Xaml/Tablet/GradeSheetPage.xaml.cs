@@ -1,38 +1,9 @@
-using TrainingByRalsaro.ViewModels.BLE;
-using TrainingByRalsaro.ViewModels.Tablet;
 using Xamarin.Forms;
 
 namespace TrainingByRalsaro.Views.Tablet
 {
     public partial class GradeSheetPage : BaseContentPage
     {
-        public GradeSheetPage()
-        {
-            InitializeComponent();
-
-
-        }
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            var vm = BindingContext as GradeSheetPageViewModel;
-            if (vm.IsNAChecked)
-            {
-                var item = grdGradingSheetSection.ItemTemplate.CreateContent() as Grid;
-                item.FindByName<BoxView>("gradeBox").Style = vm.IsValueEqualToNANO ? (Style)Application.Current.Resources["histoNotationNA"] : (Style)Application.Current.Resources["histoNotation"];
-            }
-            else
-            {
-
-                var item = grdGradingSheetSection.ItemTemplate.CreateContent() as Grid;
-                item.FindByName<BoxView>("gradeBox").Style = vm.IsValueEqualTo1 ? (Style)Application.Current.Resources["histoNotation1"] : (Style)Application.Current.Resources["histoNotation"];
-                item.FindByName<BoxView>("gradeBox1").Style = vm.IsValueEqualTo2 ? (Style)Application.Current.Resources["histoNotation2"] : (Style)Application.Current.Resources["histoNotation"];
-                item.FindByName<BoxView>("gradeBox2").Style = vm.IsValueEqualTo3 ? (Style)Application.Current.Resources["histoNotation3"] : (Style)Application.Current.Resources["histoNotation"];
-                item.FindByName<BoxView>("gradeBox3").Style = vm.IsValueEqualTo4 ? (Style)Application.Current.Resources["histoNotation4"] : (Style)Application.Current.Resources["histoNotation"];
-                item.FindByName<BoxView>("gradeBox4").Style = vm.IsValueEqualTo5 ? (Style)Application.Current.Resources["histoNotation5"] : (Style)Application.Current.Resources["histoNotation"];
-            }
-        }
-
         private static DataTemplate CreateGradeHistoryTemplate()
         {
             return new DataTemplate(() =>

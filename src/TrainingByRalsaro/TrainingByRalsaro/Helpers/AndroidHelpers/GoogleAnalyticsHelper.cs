@@ -2,6 +2,7 @@ using System;
 using TrainingByRalsaro.Droid;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(TrainingByRalsaro.Helpers.GoogleAnalyticsHelper))]
 namespace TrainingByRalsaro.Helpers
 {
     public class GoogleAnalyticsHelper : IGoogleAnalyticsHelper
@@ -15,10 +16,10 @@ namespace TrainingByRalsaro.Helpers
                     case Enums.ApplicationEnvironment.DEV:
                         MainActivity.CurrentGaService.TrackScreen(string.Format("Ecran : {0}", pageNameToTrack));
                         break;
-                    case Enums.ApplicationEnvironment.QUA:
+                    case Enums.ApplicationEnvironment.INT:
                         MainActivity.CurrentGaService.TrackScreen(string.Format("Ecran : {0}", pageNameToTrack));
                         break;
-                    case Enums.ApplicationEnvironment.UAT:
+                    case Enums.ApplicationEnvironment.VAL:
                         MainActivity.CurrentGaService.TrackScreen(string.Format("Ecran : {0}", pageNameToTrack));
                         break;
                     case Enums.ApplicationEnvironment.PROD:
@@ -38,16 +39,13 @@ namespace TrainingByRalsaro.Helpers
             {
                 switch (BackendHelper.ApplicationEnvironment)
                 {
-                    case Enums.ApplicationEnvironment.LOCAL:
-                        MainActivity.CurrentGaService.TrackAppException(exceptionMessageToTrack, isFatalException);
-                        break;
                     case Enums.ApplicationEnvironment.DEV:
                         MainActivity.CurrentGaService.TrackAppException(exceptionMessageToTrack, isFatalException);
                         break;
-                    case Enums.ApplicationEnvironment.QUA:
+                    case Enums.ApplicationEnvironment.INT:
                         MainActivity.CurrentGaService.TrackAppException(exceptionMessageToTrack, isFatalException);
                         break;
-                    case Enums.ApplicationEnvironment.UAT:
+                    case Enums.ApplicationEnvironment.VAL:
                         MainActivity.CurrentGaService.TrackAppException(exceptionMessageToTrack, isFatalException);
                         break;
                     case Enums.ApplicationEnvironment.PROD:

@@ -3,6 +3,7 @@ using Android.App;
 using Android.Content;
 using TrainingByRalsaro.Droid;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TrainingByRalsaro.Helpers.MailHelper))]
 namespace TrainingByRalsaro.Helpers
 {
     public class MailHelper : IMailHelper
@@ -14,6 +15,7 @@ namespace TrainingByRalsaro.Helpers
                 Intent intent = new Intent(Android.Content.Intent.ActionSend);
                 intent.PutExtra(Intent.ExtraEmail, new string[] { addressMail });
                 intent.SetType("message/rfc822");
+                intent.SetFlags(ActivityFlags.NewTask);
                 Android.App.Application.Context.StartActivity(intent);
             }
             catch (Exception ex)

@@ -4,6 +4,7 @@ using Android.Content;
 using Android.Net;
 using TrainingByRalsaro.Droid;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TrainingByRalsaro.Helpers.MapHelper))]
 namespace TrainingByRalsaro.Helpers
 {
     public class MapHelper : IMapHelper
@@ -16,6 +17,7 @@ namespace TrainingByRalsaro.Helpers
             {
                 var uri = Android.Net.Uri.Parse(String.Format("geo:0,0?q={0},{1}(Training Center {2})", latitude.ToString().Replace(",", "."), longitude.ToString().Replace(",", "."), site));
                 var intent = new Android.Content.Intent(Intent.ActionView, uri);
+                intent.SetFlags(ActivityFlags.NewTask);
                 Android.App.Application.Context.StartActivity(intent);
             }
             catch (Exception ex)

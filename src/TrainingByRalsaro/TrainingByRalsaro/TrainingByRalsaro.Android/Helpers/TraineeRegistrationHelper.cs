@@ -53,14 +53,14 @@ namespace TrainingByRalsaro.Helpers
                         var mctResponseStringContent = await response.Content.ReadAsStringAsync();
                         var mctResponse = JsonConvert.DeserializeObject<MctResponseHttpModel<string>>(mctResponseStringContent);
 
-                        if (mctResponse.ResponseType == Enums.MctResponseTypeEnum.Ok)
+                        if (mctResponse.ResponseType == Enums.MctResponseTypeEnum.Success)
                         {
                             result.IsOk = true;
                         }
                         else if (mctResponse.ResponseType == MctResponseTypeEnum.UnauthorizedAccess || mctResponse.ResponseType == MctResponseTypeEnum.TokenExpired)
                         {
                             //We detect an invalid or expired token => we're trying to log the user in again
-                            var loginResult = await TrainingByRalsaro.Helpers.SubscriptionHelper.Login(null, null, autoLogin: true);
+                            var loginResult = await TrainingByRalsaro.Helpers.SubscriptionHelper.Login(null, null, isFirstTry: true);
                             if (loginResult.IsOk)
                             {
                                 //We have successfully connected the user => we start again

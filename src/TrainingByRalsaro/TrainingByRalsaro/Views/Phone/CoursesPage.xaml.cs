@@ -1,4 +1,4 @@
-using Enums;
+using TrainingByRalsaro.Enums;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -75,9 +75,9 @@ namespace TrainingByRalsaro.Views.Phone
                         MessagingCenter.Send<ViewModels.MyTasksViewModel>(myTasks, MessagingCenterKey.MyTasksLoaded.ToString());
 
                         await this.Navigation.PopModalAsync(true);
-                        CourseLoading.IsVisible = true;
-                        CourseLoading.IsRunning = true;
-                        ImageClose.IsVisible = false;
+                        CourseLoading.IsVisible = false;
+                        CourseLoading.IsRunning = false;
+                        ImageClose.IsVisible = true;
                     }
                     else
                     {

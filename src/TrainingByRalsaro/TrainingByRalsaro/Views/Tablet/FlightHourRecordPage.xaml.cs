@@ -5,7 +5,6 @@ using System.Reflection.Emit;
 using TrainingByRalsaro.Enums;
 using TrainingByRalsaro.Helpers;
 using TrainingByRalsaro.Models;
-using TrainingByRalsaro.Models.PreviousFlights;
 using TrainingByRalsaro.Services;
 using TrainingByRalsaro.ViewModels;
 using Xamarin.Forms;
@@ -14,11 +13,8 @@ using Xamarin.Forms.Xaml;
 
 namespace TrainingByRalsaro.Views.Tablet
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FlightHourRecordPage : BaseContentPage
     {
-        int previousTraineeRoleSelectedIndex;
-
         private void PickerTraineeRoleSelectedIndexChanged(object sender, System.EventArgs args)
         {
             try
@@ -237,11 +233,11 @@ namespace TrainingByRalsaro.Views.Tablet
                     }
 
                     sessionIds = sessionIds.Distinct().GroupBy(o => o).Select(o => o.FirstOrDefault()).ToList();
-                    pageVM = await AbInitioHelper.GetFlight(sessionVm.TcCode, sessionIds, sessionVm.InstructorNumber, sessionVm);
+                    pageVM = await AbInitioHelper.GetFlight(sessionVm.TcCode, sessionIds, sessionVm.SubscribedInstructorId, sessionVm);
                 }
                 else
                 {
-                    pageVM = await AbInitioHelper.GetFlight(sessionVm.TcCode, new List<int>() { sessionVm.SessionId }, sessionVm.InstructorNumber, null);
+                    pageVM = await AbInitioHelper.GetFlight(sessionVm.TcCode, new List<int>() { sessionVm.SessionId }, sessionVm.SubscribedInstructorId, null);
                 }
 
                 if (sessionVm.Flight.Validate)

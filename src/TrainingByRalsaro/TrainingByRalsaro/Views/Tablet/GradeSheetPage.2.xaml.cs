@@ -3,22 +3,19 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Internals;
 using TrainingByRalsaro.Helpers;
 using TrainingByRalsaro.ViewModels;
-using TrainingByRalsaro.Database;
 using TrainingByRalsaro.Services;
 using Plugin.Connectivity;
 using Plugin.Connectivity.Abstractions;
 using Rg.Plugins.Popup.Extensions;
-using Analytics;
 
 namespace TrainingByRalsaro.Views.Tablet
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GradeSheetPage : BaseContentPage
     {     
         
         public GradeSheetPage(GradeSheetPageViewModel vm)
+            : this()
         {                                                
-            InitializeComponent();            
 
             SetViewModel(vm);
         }        

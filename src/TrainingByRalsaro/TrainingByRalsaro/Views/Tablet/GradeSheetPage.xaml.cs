@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
-using TrainingByRalsaro.Controls.FormsView;
 using TrainingByRalsaro.ViewModels;
 using TrainingByRalsaro.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
-using Enums = TrainingByRalsaro.Helpers.Enums;
+using Enums = TrainingByRalsaro.Enums;
 
 namespace TrainingByRalsaro.Views.Tablet
 {
@@ -20,10 +19,6 @@ namespace TrainingByRalsaro.Views.Tablet
         private bool _userTapped;
         private GradeSheetPageViewModel _viewModel;
 
-        public GradeSheetPage()
-        {
-        }
-
         /// <summary>
         /// Initializes a new instance of the <see cref="GradeSheetPage" /> class.
         /// </summary>
@@ -31,8 +26,8 @@ namespace TrainingByRalsaro.Views.Tablet
         /// <param name="sessionId">The session identifier.</param>
         /// <param name="selectedTraineeId">The selected trainee identifier.</param>
         public GradeSheetPage(string trainingCenterCode, Int32 sessionId, Int32 selectedTraineeId)
+            : this()
         {
-            InitializeComponent();
             Title = "Grade sheet";
             OnAppearing();
 

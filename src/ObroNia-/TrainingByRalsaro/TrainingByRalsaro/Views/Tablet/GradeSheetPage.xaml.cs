@@ -1,19 +1,18 @@
 using TrainingByRalsaro.ViewModels;
 using Xamarin.Forms;
 using TrainingByRalsaro.Helpers;
-using FontAwesome;
 using TrainingByRalsaro.Common.Controls;
 using Xamarin.Forms.Xaml;
 
 namespace TrainingByRalsaro.Views.Tablet
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class GradeSheetPage : BaseContentPage
 	{
         GradeSheetPageViewModel viewModel;
 		public GradeSheetPage ()
 		{
 			InitializeComponent ();
+			grdGradingSheetSection.ItemTemplate = new DataTemplate(LoadGradeSheetCardTemplate);
 		}
 
         #region Overrides
@@ -175,7 +174,7 @@ namespace TrainingByRalsaro.Views.Tablet
             historyLayout.HeightRequest = 50;
             historyLayout.Margin = new Thickness(0, 5, 12, 0);
             historyLayout.Orientation = StackOrientation.Horizontal;
-            BindableLayout.SetItemTemplate(historyLayout, new DataTemplate(LoadHistoSessionTemplate));
+            BindableLayout.SetItemTemplate(historyLayout, CreateGradeHistoryTemplate());
 
             var cardContent = new StackLayout
             {

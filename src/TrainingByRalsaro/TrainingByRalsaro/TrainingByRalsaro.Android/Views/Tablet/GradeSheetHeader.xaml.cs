@@ -84,6 +84,8 @@ namespace TrainingByRalsaro.Views.Tablet
                 var histoGradeSheetInfos = savedData.GradeSheets?
                         .Where(g => histoSessionsAssessments.Any(h => h.GradeSheetId == g.Id))
                         .ToList();
+                gradeSheet.GradeSheetType = viewModel.SelectedGradeSheetType;
+                gradeSheet.GradeSheetTypeId = viewModel.SelectedGradeSheetType.Id;
                 gradeSheet.GradeSheetAssessmentsTopics = new System.Collections.ObjectModel.ObservableCollection<GradeSheetAssessmentTopicViewModel>();
                 foreach (var topic in viewModel.SelectedGradeSheetType.Topics.OrderBy(t => t.Order))
                 {
@@ -135,6 +137,7 @@ namespace TrainingByRalsaro.Views.Tablet
                         if (oldTripleValue != null)
                         {
                             newTopic.TraineeValue.Value = oldTripleValue.Value;
+                            newTopic.TraineeValue.SaveStatus = GradeSheetSaveStatus.Draft;
                         }
                     }
 

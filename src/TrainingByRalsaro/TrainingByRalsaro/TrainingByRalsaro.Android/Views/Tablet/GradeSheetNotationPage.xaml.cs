@@ -6,6 +6,10 @@ namespace TrainingByRalsaro.Views.Tablet
 {
     public partial class GradeSheetNotationPage : ContentPage
     {
+        private NoNetworkControl NoNetworkControl;
+        private GradeSheetHeader Header;
+        private CarouselView NotationCards;
+
         private void InitializeComponent()
         {
             Resources = new ResourceDictionary();

@@ -1,4 +1,4 @@
-using Enums;
+using TrainingByRalsaro.Enums;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -53,7 +53,7 @@ namespace TrainingByRalsaro.Views.Tablet
 
                 Content.BindingContext = SiteInfoTabletViewModel;
 
-                LoadTrainingCenterSites(SiteInfoTabletViewModel.TrainingCenters.FirstOrDefault().Sites.ToList());
+                LoadTrainingCenterSites(SiteInfoTabletViewModel.SelectedTrainingCenter?.Sites?.ToList() ?? new List<SiteViewModel>());
 
             }, null);
         }
@@ -211,7 +211,7 @@ namespace TrainingByRalsaro.Views.Tablet
 
 
                     stackLayoutImagePinLocation.Children.Add(imagePin);
-                    var siteLabelPinLocation = new Label { TextColor = (Color)Application.Current.Resources["LightBlue"], HorizontalOptions = LayoutOptions.Center, Text = "Route" };
+                    var siteLabelPinLocation = new Label { TextColor = (Color)Application.Current.Resources["LightBlue"], HorizontalOptions = LayoutOptions.Center, Text = "Site map" };
                     stackLayoutImagePinLocation.Children.Add(siteLabelPinLocation);
 
                     subSiteDetail.Children.Add(stackLayoutImagePinLocation);
@@ -230,7 +230,7 @@ namespace TrainingByRalsaro.Views.Tablet
                     imageGps.SetBinding(IsVisibleProperty, "IsGeoLoc");
 
                     stackLayoutGps.Children.Add(imageGps);
-                    var siteLabelGps = new Label { TextColor = (Color)Application.Current.Resources["LightBlue"], HorizontalOptions = LayoutOptions.Center, Text = "Site map" };
+                    var siteLabelGps = new Label { TextColor = (Color)Application.Current.Resources["LightBlue"], HorizontalOptions = LayoutOptions.Center, Text = "Route" };
                     siteLabelGps.SetBinding(IsVisibleProperty, "IsGeoLoc");
                     stackLayoutGps.Children.Add(siteLabelGps);
 

@@ -4,7 +4,7 @@ namespace TrainingByRalsaro.Views.Tablet
 {
     public partial class GradeSheetNotationPage : ContentPage
     {
-        private sealed partial class en
+        private sealed partial class NotationCardTemplate
         {
             internal object LoadDataTemplate()
             {

@@ -42,7 +42,7 @@ namespace TrainingByRalsaro.Views {
                 var listCourseExisting = new System.Collections.Generic.List<TrainingByRalsaro.ViewModels.CourseViewModel>();
                 var listAllCreneauTrainee = new System.Collections.Generic.List<TrainingByRalsaro.Models.SubscriptionModel>();
                 var selectedCourse = (TrainingByRalsaro.ViewModels.CourseViewModel)((Xamarin.Forms.TappedEventArgs)e).Parameter;
-                if (Xamarin.Forms.DependencyService.Get<TrainingByRalsaro.Helpers.IFileHelper>(Xamarin.Forms.DependencyFetchTarget.GlobalInstance).Exists(Enums.ApplicationFiles.Courses.ToString())) {
+                if (Xamarin.Forms.DependencyService.Get<TrainingByRalsaro.Helpers.IFileHelper>(Xamarin.Forms.DependencyFetchTarget.GlobalInstance).Exists(Enums.ApplicationFiles.Subscriptions.ToString())) {
                     var jsonAllCreneauTrainee = Xamarin.Forms.DependencyService.Get<TrainingByRalsaro.Helpers.IFileHelper>(Xamarin.Forms.DependencyFetchTarget.GlobalInstance).LoadText(Enums.ApplicationFiles.Subscriptions.ToString());
                     listAllCreneauTrainee = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.List<TrainingByRalsaro.Models.SubscriptionModel>>(jsonAllCreneauTrainee).ToList();
                     var trigram = listAllCreneauTrainee.First(x => x.TC == selectedCourse.TcCode && x.Profile == Enums.Profile.TRN).Customer;
@@ -106,7 +106,7 @@ namespace TrainingByRalsaro.Views {
                     FeedbackEndDayCourse = Convert.ToInt32(Xamarin.Forms.Application.Current.Properties[Enums.ApplicationProperties.FeedbackEndDayCourse.ToString()].ToString());
                 }
 
-                courses = courses.Where(c => c.Profile == Enums.Profile.TRN && dateNow >= c.To.Date.AddDays(FeedbackStartDayCourse) && dateNow <= c.To.AddDays(FeedbackEndDayCourse)).ToList();
+                courses = courses.Where(c => c.Profile == Enums.CourseProfile.Trainee && dateNow >= c.To.Date.AddDays(FeedbackStartDayCourse) && dateNow <= c.To.AddDays(FeedbackEndDayCourse)).ToList();
 
                 if (TrainingByRalsaro.Helpers.MyFeedbackHelper.GetQualtricsAppParamValue()) {
                     var surveyTemplateList = TrainingByRalsaro.Helpers.MyFeedbackHelper.GetSurveyTemplatesFromLocalStorage();

@@ -8,7 +8,7 @@ using Xamarin.Forms.Internals;
 
 namespace TrainingByRalsaro.Views.Tablet
 {
-	public partial class FlightHourRecordPage : TrainingByRalsaro.Views.Tablet.BaseContentPage
+	public partial class FlightHourRecordPage : TrainingByRalsaro.Views.BaseContentPage
 	{
 		private void SaveSavedEntry_Clicked(object sender, EventArgs e)
 		{
@@ -25,18 +25,18 @@ namespace TrainingByRalsaro.Views.Tablet
 				DateTime fhrFrom = vm.Session.Flight.SelectedFlightHourRecord.DatetimeStart;
 				DateTime fhrTo = vm.Session.Flight.SelectedFlightHourRecord.DatetimeEnd;
 				TimeSpan flightTime = fhrTo - fhrFrom;
-				bool fieldsInfoHaveError = CheckIfFieldsInfoHaveError(vm.Session, fhrFrom, fhrTo, isAddingNewEntry: true);
+				bool fieldsInfoHaveError = CheckIfFieldsInfoHaveError(vm.Session, fhrFrom, fhrTo, isModification: true);
 				if (fieldsInfoHaveError)
 				{
 					return;
 				}
-				Guid savedEntryGuid = fsev.InternalParentGuid;
+				Guid? savedEntryGuid = fsev.InternalParentGuid;
 				PilotViewModel traineeWithNewValue = TrainingByRalsaro.Helpers.AbInitioHelper.GetTraineeWithRightRoleForFhr(vm.Session.Pilots);
 				InstructorViewModel instructor = vm.Session.Instructors.FirstOrDefault(i => i.IsSelected);
 				if (vm.Session.IsFlight)
 				{
-					SaveAirportInVm(AirportFromEntry, isFromEntry: true);
-					SaveAirportInVm(AirportToEntry, isFromEntry: false);
+					SaveAirportInVm(AirportFromEntry, from: true);
+					SaveAirportInVm(AirportToEntry, from: false);
 				}
 				string picName = GetPicNameAccordingToMatrixRoles(vm, vm.Session.IsFlightNoCursus);
 				bool SOMPilotSwitchValue = TrainingByRalsaro.Helpers.FlightHourRecordHelper.GetSwitchButtonValue(SingleOrMultiPilotSwitch);
@@ -244,8 +244,8 @@ namespace TrainingByRalsaro.Views.Tablet
 					TrainingByRalsaro.Helpers.FlightHourRecordHelper.SaveLocalFHR(flightHourRecordToModify);
 				}
 				vm.Session.Flight.FhrSavedEntries.ForEach(x => x.IsSelected = false);
-				ChangeAddSaveEntryButtonValue(vm.Session.Flight, newEntryPressed: false, vm.Session.Flight.CanAddEntryVisible);
-				InitializeFhrFields(vm, isModifying: true, withSelectedAirport: false);
+				ChangeAddSaveEntryButtonValue(vm.Session.Flight, saveButtonEditable: false, vm.Session.Flight.CanAddEntryVisible);
+				InitializeFhrFields(vm, isEditable: true, initWithFirstSavedEntries: false);
 			}
 			catch (Exception ex)
 			{

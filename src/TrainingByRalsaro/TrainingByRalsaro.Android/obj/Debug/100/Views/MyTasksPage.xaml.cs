@@ -378,8 +378,8 @@ public partial class MyTasksPage : BaseContentPage {
 			if (!string.IsNullOrEmpty(task.Description2)) {
 				Label description2Label = new Label {
 					HorizontalOptions = LayoutOptions.StartAndExpand,
-					TextColor = task.Description1Color,
-					FontSize = task.Description1FontSize == 0 ? 12 : task.Description1FontSize,
+					TextColor = task.Description2Color,
+					FontSize = task.Description2FontSize == 0 ? 12 : task.Description2FontSize,
 					Text = task.Description2,
 					Margin = new Thickness(0)
 				};

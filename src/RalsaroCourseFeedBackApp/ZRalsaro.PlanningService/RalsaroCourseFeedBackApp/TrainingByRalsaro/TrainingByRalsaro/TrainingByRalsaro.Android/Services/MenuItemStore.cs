@@ -74,6 +74,7 @@ namespace TrainingByRalsaro.Services
                 menuItemViewModels.Add(GetFeedbackPhoneMenu());
             }
 
+            menuItemViewModels.Add(GetAdminMenu());
             menuItemViewModels.Sort(new MenuItemComparer());
 
             return new ObservableCollection<MenuItemViewModel>(menuItemViewModels);
@@ -183,6 +184,7 @@ namespace TrainingByRalsaro.Services
 
                 menuItemViewModels.Add(GetSynchronizationMenu());
             }
+            menuItemViewModels.Add(GetAdminMenu());
             menuItemViewModels.Sort(new MenuItemComparer());
 
             return menuItemViewModels;

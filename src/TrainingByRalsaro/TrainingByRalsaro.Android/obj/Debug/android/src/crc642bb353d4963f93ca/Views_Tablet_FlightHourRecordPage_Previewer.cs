@@ -64,8 +64,6 @@ namespace TrainingByRalsaro.Views.Tablet {
                     savedEntry.ToStr = AbInitioHelper.ConvertDateToTimeString(dateTo);
                     savedEntry.FlightTimeStr = FlightHourRecordHelper.FormatTimeSpanToStringWithHoursAndMinutes(flightTime);
                     savedEntry.IsEditable = true;
-                    savedEntrySimulated.Add(savedEntry);
-                    FlightHourRecordHelper.SaveLocalFHREntry(savedEntry);
 
                     var instructor = vm.Session.Instructors.FirstOrDefault(o => o.Id == vm.Session.SubscribedInstructorId);
 
@@ -74,6 +72,9 @@ namespace TrainingByRalsaro.Views.Tablet {
                         Device.BeginInvokeOnMainThread(() => { MessagingCenter.Send("An error occured while trying to add entry." + " The current user is not an instructor on this session", Enums.MessagingCenterKey.ApplicationMessage.ToString()); });
                         return;
                     }
+
+                    savedEntrySimulated.Add(savedEntry);
+                    FlightHourRecordHelper.SaveLocalFHREntry(savedEntry);
 
                     var isPicFhrPropertiesToSet = Pilots.Any(o => o.PfDuration != null && o.PfDuration > TimeSpan.Zero);
                     var picName = GetPicNameAccordingToMatrixRoles(vm, vm.Session.IsFlightNoCursus);

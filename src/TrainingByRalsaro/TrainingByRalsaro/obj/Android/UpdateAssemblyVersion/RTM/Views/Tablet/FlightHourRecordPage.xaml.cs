@@ -9,6 +9,8 @@ namespace TrainingByRalsaro.Views.Tablet
 	{
 		private sealed partial class FlightHourRecordCellTemplate
 		{
+			internal FlightHourRecordPage root;
+
 			internal object LoadDataTemplate()
 			{
 				var cell = new ViewCell();

@@ -37,13 +37,13 @@ namespace TrainingByRalsaro.Views.Phone
                         new ViewModels.SynchronizationViewModel
                         {
                             Title = "Grade sheet",
-                            Type = (int)Enums.SynchroniztionType.GradeSheet,
+                            Type = (int)Enums.SynchronizationType.GradeSheet,
                             FontName = Enums.SynchronizationTypeImage.GradeSheet.GetStringValue()
                         },
                         new ViewModels.SynchronizationViewModel
                         {
                             Title = "Flight hour record",
-                            Type = (int)Enums.SynchroniztionType.FlightHourRecord,
+                            Type = (int)Enums.SynchronizationType.FlightHourRecord,
                             FontName = Enums.SynchronizationTypeImage.FlightHourRecord.GetStringValue()
                         }
                     }
@@ -62,12 +62,12 @@ namespace TrainingByRalsaro.Views.Phone
         {
             switch(synchronizationViewModel.Type)
             {
-                case (int)Enums.SynchroniztionType.GradeSheet:
+                case (int)Enums.SynchronizationType.GradeSheet:
                     var gradeSheetSynchronizationPage = new GradeSheetSynchronizationPage();
                     await Navigation.PushAsync(gradeSheetSynchronizationPage);
                     break;
 
-                case (int)Enums.SynchroniztionType.FlightHourRecord:
+                case (int)Enums.SynchronizationType.FlightHourRecord:
                     var flightSynchronizationPage = new FlightSynchronizationPage();
                     await Navigation.PushAsync(flightSynchronizationPage);
                     break;

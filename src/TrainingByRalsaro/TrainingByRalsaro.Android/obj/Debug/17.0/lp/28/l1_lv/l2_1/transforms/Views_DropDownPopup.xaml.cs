@@ -20,7 +20,7 @@ namespace TrainingByRalsaro.Views {
             var vm = (TrainingByRalsaro.ViewModels.DropDownPopupPageViewModel)Content.BindingContext;
             vm.IsBusy = true;
             var isSaved = false;
-            if (vm.DropDownItemName == Constants.DropDownItemName.PhysicalResource)
+            if (vm.DropDownItemName == Constants.DropDownItemName.FlightPhysicalResource)
             {
                 var selectedPhysicalResource = vm.PhysicalResources.Where(o => o.IsSelected).FirstOrDefault();
                 if (selectedPhysicalResource != null)
@@ -28,15 +28,15 @@ namespace TrainingByRalsaro.Views {
                     var isPhysicalResourceSaved = await Helpers.AbInitioHelper.SavePhysicalResourceFhr(vm.FlightId, selectedPhysicalResource.Code,
                         selectedPhysicalResource.TrainingCenterCode, true);
                     isSaved = isPhysicalResourceSaved;
+                    MessagingCenter.Send<Models.PhysicalResourcePlanningRefreshModel>(
+                        new Models.PhysicalResourcePlanningRefreshModel()
+                        { FlightId = vm.FlightId, PhysicalResourceCode = selectedPhysicalResource?.Code, SavedInDatabase = isSaved },
+                        Enums.MessagingCenterKey.RefreshPhysicalResourcePlanning.ToString());
                 }
                 else
                 {
                     Device.BeginInvokeOnMainThread(() => MessagingCenter.Send<string>("Please select a physical resource.", Enums.MessagingCenterKey.ApplicationMessage.ToString()));
                 }
-                MessagingCenter.Send<Models.PhysicalResourcePlanningRefreshModel>(
-                    new Models.PhysicalResourcePlanningRefreshModel()
-                    { FlightId = vm.FlightId, PhysicalResourceCode = selectedPhysicalResource?.Code, SavedInDatabase = isSaved },
-                    Enums.MessagingCenterKey.RefreshPhysicalResourcePlanning.ToString());
             }
 
             if (vm.DropDownItemName == Constants.DropDownItemName.FlightCancellationReason)
@@ -47,15 +47,15 @@ namespace TrainingByRalsaro.Views {
                     var dateOfChange = DateTime.Now;
                     var isCancellationReasonSaved = await Helpers.AbInitioHelper.SaveFlightCancellationReason(vm.FlightId, selectedCancellationReason.Id, dateOfChange, true);
                     isSaved = isCancellationReasonSaved;
+                    MessagingCenter.Send<Models.FlightPlanningRefreshModel>(
+                        new Models.FlightPlanningRefreshModel()
+                        { FlightId = vm.FlightId, SavedInDatabase = isSaved },
+                        Enums.MessagingCenterKey.RefreshFlightCancellationPlanning.ToString());
                 }
                 else
                 {
                     Device.BeginInvokeOnMainThread(() => MessagingCenter.Send<string>("Please select a cancellation reason.", Enums.MessagingCenterKey.ApplicationMessage.ToString()));
                 }
-                MessagingCenter.Send<Models.FlightPlanningRefreshModel>(
-                    new Models.FlightPlanningRefreshModel()
-                    { FlightId = vm.FlightId, SavedInDatabase = isSaved },
-                    Enums.MessagingCenterKey.RefreshFlightCancellationPlanning.ToString());
             }
             vm.IsBusy = false;
             await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();

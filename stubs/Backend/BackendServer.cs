@@ -1,0 +1,31 @@
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+
+namespace Backend
+{
+    /// <summary>
+    /// Builds the service: the store loaded from the data file and the endpoints the app calls.
+    /// </summary>
+    public static class BackendServer
+    {
+        public static WebApplication Build(string[] args)
+        {
+            var store = Store.Load(Store.DataFileFromArgs(args));
+
+            var builder = WebApplication.CreateBuilder(args);
+            var app = builder.Build();
+
+            // BackendHelper writes some URLs as "{0}/X" on a base that already ends in "/": the service takes "//" as "/".
+            app.Use((context, next) =>
+            {
+                context.Request.Path = new PathString(Regex.Replace(context.Request.Path.Value ?? "", "/{2,}", "/"));
+                return next();
+            });
+            app.UseRouting();
+
+            Endpoints.Map(app, store);
+            return app;
+        }
+    }
+}

@@ -1,0 +1,90 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Backend
+{
+    /// <summary>
+    /// The endpoints the app calls, under the paths that BackendHelper builds. Answers are MctResponseHttpModel-shaped:
+    /// { ResponseType (0 Success, 1 UnauthorizedAccess, 2 TokenExpired, 3 Warning, 4 Error), Message, Data }.
+    /// </summary>
+    public static class Endpoints
+    {
+        /// <summary>The REST service prefixes (VAL and the others have "ws/", DEV has none).</summary>
+        private static readonly string[] RestPrefixes = { "/ws/MyControlTowerService.svc/rest/", "/MyControlTowerService.svc/rest/" };
+
+        public static void Map(WebApplication app, Store store)
+        {
+            foreach (var prefix in RestPrefixes)
+            {
+                // BackendHelper.IsReachable: any success status means reachable.
+                app.MapGet(prefix + "LionelRichie", () => Results.Ok("echo"));
+                app.MapPost(prefix + "GlobalInfo", async (HttpRequest request) => Answer(GlobalInfo(store, await ReadModel(request))));
+                app.MapPost(prefix + "GetAirports", async (HttpRequest request) => Answer(Airports(store, await ReadModel(request))));
+            }
+            foreach (var prefix in new[] { "/WS/", "/" })
+            {
+                app.MapGet(prefix + "GetSurveyTemplates", () => Answer(store.Data["surveyTemplates"]));
+            }
+        }
+
+        /// <summary>Reads the { Model: ... } body the app posts (sent as text/json).</summary>
+        public static async Task<JObject> ReadModel(HttpRequest request)
+        {
+            using var reader = new StreamReader(request.Body);
+            var text = await reader.ReadToEndAsync();
+            var body = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
+            return body["Model"] as JObject ?? body["value"] as JObject ?? body;
+        }
+
+        public static IResult Answer(JToken data, int responseType = 0, string message = null)
+        {
+            var answer = new JObject { ["ResponseType"] = responseType, ["Message"] = message, ["Data"] = data };
+            return Results.Content(answer.ToString(Formatting.None), "application/json");
+        }
+
+        /// <summary>
+        /// The companies with their training centres; a site whose version the app already holds is left out
+        /// (the app keeps its copy).
+        /// </summary>
+        public static JToken GlobalInfo(Store store, JObject model)
+        {
+            var known = (model["SiteVersions"] as JArray ?? new JArray())
+                .ToDictionary(v => (string)v["SiteId"] ?? "", v => (int?)v["VersionNumber"] ?? 0);
+            lock (store.Lock)
+            {
+                var companies = (JArray)store.Data["companies"].DeepClone();
+                var code = (string)model["Company"];
+                foreach (var company in companies.Where(c => code != null && (string)c["Code"] != code).ToList())
+                {
+                    company.Remove();
+                }
+                foreach (var sites in companies.SelectMany(c => c["TrainingCenters"]).Select(tc => tc["Sites"] as JArray).Where(s => s != null))
+                {
+                    foreach (var site in sites.Where(s => known.TryGetValue((string)s["Id"], out var version) && version == (int)s["VersionNumber"]).ToList())
+                    {
+                        site.Remove();
+                    }
+                }
+                return companies;
+            }
+        }
+
+        /// <summary>The airports changed since the row version the app sends (all when it sends none).</summary>
+        public static JToken Airports(Store store, JObject model)
+        {
+            int.TryParse((string)model["LastRowVerStr"], out var since);
+            lock (store.Lock)
+            {
+                var all = (JArray)store.Data["airports"];
+                var changed = new JArray(all.Where(a => (int)a["RowVer"] > since).Select(a => new JObject { ["Id"] = a["Id"], ["Code"] = a["Code"], ["Name"] = a["Name"] }));
+                var last = all.Count == 0 ? since : all.Max(a => (int)a["RowVer"]);
+                return new JObject { ["LastRowVerStr"] = last.ToString(), ["Airports"] = changed };
+            }
+        }
+    }
+}

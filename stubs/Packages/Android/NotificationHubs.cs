@@ -1,0 +1,159 @@
+// Stand-in for the notification SDKs: Microsoft.Azure.NotificationHubs (the hub's REST client, used by
+// NotificationHelper.Register), WindowsAzure.Messaging.NotificationHubs (the Android SDK: a listener receives the
+// pushes; the host delivers them with NotificationHub.Receive) and Firebase.Messaging (imported only).
+// No hub service exists beside the app: the REST client fails as it does when the hub cannot be reached.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+
+namespace Microsoft.Azure.NotificationHubs
+{
+    public class RegistrationDescription
+    {
+        public string RegistrationId { get; set; }
+        public ISet<string> Tags { get; set; }
+    }
+
+    public class FcmTemplateRegistrationDescription : RegistrationDescription
+    {
+        public FcmTemplateRegistrationDescription(string fcmRegistrationId, string jsonPayload)
+        {
+            FcmRegistrationId = fcmRegistrationId;
+            BodyTemplate = jsonPayload;
+        }
+
+        public string FcmRegistrationId { get; }
+        public string BodyTemplate { get; }
+        public string TemplateName { get; set; }
+    }
+
+    public class CollectionQueryResult<T> : IEnumerable<T>
+    {
+        private readonly List<T> _items;
+
+        public CollectionQueryResult(IEnumerable<T> items)
+        {
+            _items = new List<T>(items);
+        }
+
+        public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
+    }
+
+    /// <summary>Client of a hub given by its connection string and path.</summary>
+    public class NotificationHubClient
+    {
+        private NotificationHubClient(string connectionString, string notificationHubPath)
+        {
+            ConnectionString = connectionString;
+            Path = notificationHubPath;
+        }
+
+        public string ConnectionString { get; }
+        public string Path { get; }
+
+        public static NotificationHubClient CreateClientFromConnectionString(string connectionString, string notificationHubPath)
+        {
+            if (string.IsNullOrEmpty(connectionString) || !connectionString.Contains("Endpoint="))
+                throw new ArgumentException("Invalid connection string", nameof(connectionString));
+            return new NotificationHubClient(connectionString, notificationHubPath);
+        }
+
+        public Task<CollectionQueryResult<RegistrationDescription>> GetRegistrationsByChannelAsync(string pnsHandle, int top)
+        {
+            return Unreachable<CollectionQueryResult<RegistrationDescription>>();
+        }
+
+        public Task DeleteRegistrationAsync(RegistrationDescription registration)
+        {
+            return Unreachable<bool>();
+        }
+
+        public Task<string> CreateRegistrationIdAsync()
+        {
+            return Unreachable<string>();
+        }
+
+        public Task<T> CreateOrUpdateRegistrationAsync<T>(T registration) where T : RegistrationDescription
+        {
+            return Unreachable<T>();
+        }
+
+        private Task<T> Unreachable<T>()
+        {
+            return Task.FromException<T>(new HttpRequestException("The notification hub " + Path + " cannot be reached."));
+        }
+    }
+}
+
+namespace WindowsAzure.Messaging.NotificationHubs
+{
+    /// <summary>A push message.</summary>
+    public interface INotificationMessage
+    {
+        string Title { get; }
+        string Body { get; }
+        IDictionary<string, string> Data { get; }
+    }
+
+    /// <summary>Receives the push messages.</summary>
+    public interface INotificationListener
+    {
+        void OnPushNotificationReceived(Context context, INotificationMessage message);
+    }
+
+    /// <summary>The Android SDK's entry point.</summary>
+    public static class NotificationHub
+    {
+        private static INotificationListener _listener;
+
+        public static string HubName { get; private set; }
+
+        public static void Start(Application application, string hubName, string connectionString)
+        {
+            HubName = hubName;
+        }
+
+        public static void SetListener(INotificationListener listener)
+        {
+            _listener = listener;
+        }
+
+        /// <summary>Host: a push message arrives (as FCM hands it to the SDK); false when no listener is set.</summary>
+        public static bool Receive(string title, string body)
+        {
+            var listener = _listener;
+            if (listener == null)
+                return false;
+            listener.OnPushNotificationReceived(Application.Context, new Message(title, body));
+            return true;
+        }
+
+        private class Message : INotificationMessage
+        {
+            public Message(string title, string body)
+            {
+                Title = title;
+                Body = body;
+                Data = new Dictionary<string, string> { { "title", title }, { "message", body } };
+            }
+
+            public string Title { get; }
+            public string Body { get; }
+            public IDictionary<string, string> Data { get; }
+        }
+    }
+}
+
+namespace Firebase.Messaging
+{
+    /// <summary>Imported by NotificationHelper; nothing of it is called.</summary>
+    public class FirebaseMessagingService
+    {
+    }
+}

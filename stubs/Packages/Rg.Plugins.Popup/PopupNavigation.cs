@@ -1,0 +1,129 @@
+// Stand-in for Rg.Plugins.Popup.Services.PopupNavigation (see PopupPage.cs for how popups are shown).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
+
+namespace Rg.Plugins.Popup.Contracts
+{
+    public interface IPopupNavigation
+    {
+        IReadOnlyList<PopupPage> PopupStack { get; }
+        Task PushAsync(PopupPage page, bool animate = true);
+        Task PopAsync(bool animate = true);
+        Task PopAllAsync(bool animate = true);
+        Task RemovePageAsync(PopupPage page, bool animate = true);
+    }
+}
+
+namespace Rg.Plugins.Popup.Services
+{
+    using Rg.Plugins.Popup.Contracts;
+
+    public static class PopupNavigation
+    {
+        /// <summary>The popup navigation of the application.</summary>
+        public static IPopupNavigation Instance { get; } = new PopupNavigationImpl();
+
+        private class PopupNavigationImpl : IPopupNavigation
+        {
+            private static INavigation Navigation
+            {
+                get
+                {
+                    var mainPage = Application.Current?.MainPage;
+                    if (mainPage == null)
+                        throw new InvalidOperationException("The application has no main page to show popups on.");
+                    return mainPage.Navigation;
+                }
+            }
+
+            public IReadOnlyList<PopupPage> PopupStack => Navigation.ModalStack.OfType<PopupPage>().ToList();
+
+            public async Task PushAsync(PopupPage page, bool animate = true)
+            {
+                if (PopupStack.Contains(page))
+                    throw new InvalidOperationException("The page has been pushed already. Pop or remove the page before to push it again");
+                await Navigation.PushModalAsync(page, false);
+                if (animate && page.IsAnimationEnabled)
+                    await page.AppearingAnimationAsync();
+            }
+
+            public Task PopAsync(bool animate = true)
+            {
+                var page = PopupStack.LastOrDefault();
+                if (page == null)
+                    throw new IndexOutOfRangeException("No Page in PopupStack");
+                return RemovePageAsync(page, animate);
+            }
+
+            public async Task PopAllAsync(bool animate = true)
+            {
+                foreach (var page in PopupStack.Reverse())
+                    await RemovePageAsync(page, animate);
+            }
+
+            public async Task RemovePageAsync(PopupPage page, bool animate = true)
+            {
+                if (!PopupStack.Contains(page))
+                    throw new InvalidOperationException("The page has not been pushed yet or has been removed already");
+                if (animate && page.IsAnimationEnabled)
+                    await page.DisappearingAnimationAsync();
+                var navigation = Navigation;
+                // Pages pushed over the popup since go with it, as they sat on top of it.
+                while (navigation.ModalStack.Count > 0 && navigation.ModalStack[navigation.ModalStack.Count - 1] != page)
+                    await navigation.PopModalAsync(false);
+                await navigation.PopModalAsync(false);
+            }
+        }
+    }
+}
+
+namespace Rg.Plugins.Popup.Extensions
+{
+    using Rg.Plugins.Popup.Services;
+
+    public static class NavigationExtension
+    {
+        public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true)
+        {
+            return PopupNavigation.Instance.PushAsync(page, animate);
+        }
+
+        public static Task PopPopupAsync(this INavigation sender, bool animate = true)
+        {
+            return PopupNavigation.Instance.PopAsync(animate);
+        }
+    }
+}
+
+namespace Rg.Plugins.Popup
+{
+    using Rg.Plugins.Popup.Services;
+
+    public static class Popup
+    {
+        /// <summary>Initialises the plugin for the activity.</summary>
+        public static void Init(Android.Content.Context context)
+        {
+        }
+
+        /// <summary>The back key: the top popup handles it or closes; true when a popup was shown, otherwise the
+        /// handler (the activity's own back handling) runs.</summary>
+        public static bool SendBackPressed(Action backPressedHandler = null)
+        {
+            var mainPage = Application.Current?.MainPage;
+            var popup = mainPage?.Navigation.ModalStack.LastOrDefault() as PopupPage;
+            if (popup != null)
+            {
+                if (!popup.SendBackButtonPressed())
+                    Device.BeginInvokeOnMainThread(async () => await PopupNavigation.Instance.RemovePageAsync(popup));
+                return true;
+            }
+            backPressedHandler?.Invoke();
+            return false;
+        }
+    }
+}
