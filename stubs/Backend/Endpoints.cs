@@ -23,13 +23,17 @@ namespace Backend
             {
                 // BackendHelper.IsReachable: any success status means reachable.
                 app.MapGet(prefix + "LionelRichie", () => Results.Ok("echo"));
-                app.MapPost(prefix + "GlobalInfo", async (HttpRequest request) => Answer(GlobalInfo(store, await ReadModel(request))));
+                app.MapPost(prefix + "GlobalInfo", async (HttpRequest request) => Answer(GlobalInfo(store, request, await ReadModel(request))));
                 app.MapPost(prefix + "GetAirports", async (HttpRequest request) => Answer(Airports(store, await ReadModel(request))));
             }
             foreach (var prefix in new[] { "/WS/", "/" })
             {
-                app.MapGet(prefix + "GetSurveyTemplates", () => Answer(store.Data["surveyTemplates"]));
+                app.MapGet(prefix + "GetSurveyTemplates", (HttpRequest request) => Answer(Absolute(request, store.Data["surveyTemplates"].DeepClone(), "URL")));
             }
+
+            // The RSS-to-JSON service the news page probes, and the news feed that the global info names.
+            app.MapGet("/v1/api.json", () => Results.Ok(new { status = "ok" }));
+            app.MapGet("/rss/news.xml", (HttpRequest request) => Results.Content(News.Feed(store, request), "application/rss+xml"));
         }
 
         /// <summary>Reads the { Model: ... } body the app posts (sent as text/json).</summary>
@@ -51,7 +55,7 @@ namespace Backend
         /// The companies with their training centres; a site whose version the app already holds is left out
         /// (the app keeps its copy).
         /// </summary>
-        public static JToken GlobalInfo(Store store, JObject model)
+        public static JToken GlobalInfo(Store store, HttpRequest request, JObject model)
         {
             var known = (model["SiteVersions"] as JArray ?? new JArray())
                 .ToDictionary(v => (string)v["SiteId"] ?? "", v => (int?)v["VersionNumber"] ?? 0);
@@ -70,8 +74,26 @@ namespace Backend
                         site.Remove();
                     }
                 }
+                foreach (var company in companies)
+                {
+                    Absolute(request, company, "NewsUrl", "FeedbackUrl");
+                }
                 return companies;
             }
+        }
+
+        /// <summary>Makes the data's service-relative URLs ("/rss/news.xml") point at this service.</summary>
+        public static JToken Absolute(HttpRequest request, JToken item, params string[] names)
+        {
+            foreach (var name in names)
+            {
+                var url = (string)item[name];
+                if (url != null && url.StartsWith("/"))
+                {
+                    item[name] = $"{request.Scheme}://{request.Host}{url}";
+                }
+            }
+            return item;
         }
 
         /// <summary>The airports changed since the row version the app sends (all when it sends none).</summary>

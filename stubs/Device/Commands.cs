@@ -5,9 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
-using System.Windows.Input;
 using WindowsAzure.Messaging.NotificationHubs;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -50,6 +48,12 @@ namespace DeviceHost
                 case "answer":
                     return Answer(Unquote(rest));
                 case "back":
+                    var dialog = Screen.PickerDialog();
+                    if (dialog != null)
+                    {
+                        dialog.Unfocus();
+                        return null;
+                    }
                     if (Program.Activity == null)
                     {
                         return "NOT FOUND: no activity runs";
@@ -213,41 +217,31 @@ namespace DeviceHost
         }
 
         /// <summary>
-        /// Pulls a list (or refresh view) down to refresh it; without a name, the first one shown.
+        /// Pulls a list down to refresh it; without a name, the first list shown that can be pulled.
         /// </summary>
         private static string Refresh(string name)
         {
-            Func<Element, bool> refreshable = v => v is ListView || v.GetType().GetProperty("IsRefreshing") != null;
             Control control;
             string problem = null;
             if (name.Length == 0)
             {
-                control = Screen.Capture().Controls.FirstOrDefault(c => refreshable(c.View));
+                var lists = Screen.Capture().Controls.Where(c => c.View is ListView).ToList();
+                control = lists.FirstOrDefault(c => ((ListView)c.View).RefreshAllowed) ?? lists.FirstOrDefault();
             }
             else
             {
-                control = FindControl<Element>(name, out problem, refreshable);
+                control = FindControl<ListView>(name, out problem);
             }
             if (control == null)
             {
                 return problem ?? "NOT FOUND: refresh " + name;
             }
-            if (control.View is ListView list)
+            var list = (ListView)control.View;
+            if (!list.RefreshAllowed)
             {
-                if (!list.RefreshAllowed)
-                {
-                    return "DISABLED: pull to refresh on " + (list.StyleId ?? "the list");
-                }
-                list.BeginRefresh();
-                return null;
+                return "DISABLED: pull to refresh on " + (list.StyleId ?? "the list");
             }
-            var type = control.View.GetType();
-            type.GetProperty("IsRefreshing").SetValue(control.View, true);
-            var command = type.GetProperty("Command")?.GetValue(control.View) as ICommand;
-            if (command != null && command.CanExecute(null))
-            {
-                command.Execute(null);
-            }
+            list.BeginRefresh();
             return null;
         }
 
@@ -335,12 +329,12 @@ namespace DeviceHost
 
         private static bool Same(string value, string text)
         {
-            return value != null && string.Equals(value.Trim(), text, StringComparison.OrdinalIgnoreCase);
+            return value != null && (string.Equals(value.Trim(), text, StringComparison.OrdinalIgnoreCase) || string.Equals(Screen.Glyphs(value).Trim(), text, StringComparison.OrdinalIgnoreCase));
         }
 
         private static bool Has(string value, string text)
         {
-            return value != null && text.Length > 0 && value.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
+            return value != null && text.Length > 0 && Screen.Glyphs(value).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         /// <summary>

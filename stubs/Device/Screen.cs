@@ -97,8 +97,20 @@ namespace DeviceHost
         /// </summary>
         public static string OneLine(string text, int max)
         {
-            text = (text ?? "").Replace("\r\n", "\\n").Replace("\n", "\\n").Replace("\r", "\\n").Replace("\t", " ");
+            text = Glyphs(text ?? "").Replace("\r\n", "\\n").Replace("\n", "\\n").Replace("\r", "\\n").Replace("\t", " ");
             return text.Length > max ? text.Substring(0, max) + "..." : text;
+        }
+
+        /// <summary>
+        /// Writes the icon-font glyphs (private use characters) as \uXXXX, the way the XAML names them.
+        /// </summary>
+        public static string Glyphs(string text)
+        {
+            if (text == null || !text.Any(c => c >= '\uE000' && c <= '\uF8FF'))
+            {
+                return text;
+            }
+            return string.Concat(text.Select(c => c >= '\uE000' && c <= '\uF8FF' ? "\\u" + ((int)c).ToString("x4") : c.ToString()));
         }
 
         private void Read()
@@ -183,6 +195,38 @@ namespace DeviceHost
             {
                 Walk(child, 0, true, null);
             }
+
+            // A focused picker shows its dialog, even when the picker itself is hidden (pages focus hidden date pickers).
+            var picker = PickerDialog();
+            if (picker != null)
+            {
+                lines.Add("DIALOG " + Describe(picker, false));
+                if (!Controls.Any(c => c.View == picker))
+                {
+                    Note(picker, true, null);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The picker, date picker or time picker of the page on top whose dialog is open (it has the focus), or null.
+        /// </summary>
+        public static View PickerDialog()
+        {
+            var focused = VisualElement.FocusedElement as View;
+            if (!(focused is Picker || focused is DatePicker || focused is TimePicker))
+            {
+                return null;
+            }
+            var top = Application.Current?.TopPage;
+            for (Element e = focused; e != null; e = e.Parent)
+            {
+                if (e == top)
+                {
+                    return focused;
+                }
+            }
+            return null;
         }
 
         private void Walk(Element element, int depth, bool enabled, List<string> beside)
@@ -199,6 +243,7 @@ namespace DeviceHost
             {
                 tapped = new Target { What = KindOf(element.GetType()) + " " + (element.StyleId ?? ""), Enabled = enabled };
                 AddNames(tapped.Own, element);
+                tapped.Own.Add(element is Image image ? ImageName(image.Source) : (element as Label)?.DisplayText);
                 var view = (View)element;
                 tapped.Touch = () => taps.ForEach(t => t.SendTapped(view));
                 open.Add(tapped);
@@ -359,6 +404,10 @@ namespace DeviceHost
                     break;
                 case Image image:
                     value = ImageName(image.Source);
+                    if (value == null && !named && !tappable && !custom)
+                    {
+                        return null;
+                    }
                     break;
                 case ActivityIndicator spinner:
                     if (!spinner.IsRunning)
@@ -427,6 +476,9 @@ namespace DeviceHost
                 case Label label:
                     Seen(label.DisplayText);
                     break;
+                case Image image:
+                    Seen(ImageName(image.Source));
+                    break;
                 case Button button:
                     var click = new Target { What = "button " + (button.Text ?? button.StyleId), Enabled = enabled && button.IsClickable, Touch = button.SendClicked };
                     click.Own.Add(button.Text);
@@ -440,8 +492,7 @@ namespace DeviceHost
                     Targets.Add(press);
                     break;
             }
-            if (element is InputView || element is Picker || element is DatePicker || element is TimePicker || element is Switch || element is CheckBox || element is ListView
-                || element.GetType().GetProperty("IsRefreshing") != null)
+            if (element is InputView || element is Picker || element is DatePicker || element is TimePicker || element is Switch || element is CheckBox || element is ListView)
             {
                 var control = new Control { View = element, Enabled = enabled };
                 AddNames(control.Own, element);

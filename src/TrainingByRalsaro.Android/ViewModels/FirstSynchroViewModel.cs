@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Input;
 using TrainingByRalsaro.Enums;
 using Xamarin.Forms;
@@ -29,7 +30,7 @@ namespace TrainingByRalsaro.ViewModels
 
                 await _navigation.PopModalAsync();
 
-                if (!Xamarin.Forms.Application.Current.Properties.ContainsKey(ApplicationProperties.DisclaimerOk.ToString()))
+                if (!Xamarin.Forms.Application.Current.Properties.ContainsKey(ApplicationProperties.DisclaimerOk.ToString()) && !_navigation.ModalStack.Any(o => o is Views.DisclaimerPage))
                 {
                     await _navigation.PushModalAsync(new Views.DisclaimerPage());
                 }

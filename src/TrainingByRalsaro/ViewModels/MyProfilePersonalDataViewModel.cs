@@ -73,7 +73,7 @@ namespace TrainingByRalsaro.ViewModels
         public bool IsPhoto { get; set; }
 
         /// <summary>
-        /// Gets the URL of the photo: the instructor's by code, the trainee's by training centre and id.
+        /// Gets the URL of the photo: the instructor's by code, the trainee's by id and training centre (as TraineeViewModel).
         /// </summary>
         public string UrlPhoto
         {
@@ -81,7 +81,7 @@ namespace TrainingByRalsaro.ViewModels
             {
                 return Profile == Enums.Profile.INS
                     ? BackendHelper.UrlMCTWSBase + "Instructor/" + Code + "/Photo"
-                    : BackendHelper.UrlMCTWSBase + TrainingCenterCode + "/Trainee/" + Id + "/Photo";
+                    : BackendHelper.UrlMCTWSBase + "Trainee/" + Id + "/Photo?tc=" + TrainingCenterCode;
             }
         }
 

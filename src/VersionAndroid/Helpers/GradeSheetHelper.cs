@@ -166,7 +166,7 @@ namespace TrainingByRalsaro.Helpers
                     // if there is no grade sheet, we create a new one
                     if (gradeSheetInfo == null)
                     {
-                        var defaultGradeSheetType = result.GradeSheetTypes.FirstOrDefault(gst => gst.IsGradeSheetCheck) ?? result.GradeSheetTypes.FirstOrDefault();
+                        var defaultGradeSheetType = result.GradeSheetTypes.FirstOrDefault(gst => sessionInfos.IsGradeSheetCheck ? gst.IsGradeSheetCheck : gst.IsGradeSheetTraining) ?? result.GradeSheetTypes.FirstOrDefault();
                         currentGradeSheet = new GradeSheetViewModel
                         {
                             GradeSheetType = defaultGradeSheetType,

@@ -28,7 +28,7 @@ namespace TrainingByRalsaro.Helpers
                     var listSubscriptions = GetAllSubscriptions();
                     LoginResult result = await Login(listSubscriptions, subscription);
                     //Implemented in case authentication is refused
-                    if (result.ListSubscriptions.Count == 0)
+                    if (result.IsOk && result.ListSubscriptions.Count == 0)
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {

@@ -69,6 +69,10 @@ namespace TrainingByRalsaro.ViewModels
             set
             {
                 _subscriptions = value;
+                if (_subscriptions != null)
+                {
+                    _subscriptions.CollectionChanged += (sender, e) => { OnPropertyChanged("HasSubscriptions"); OnPropertyChanged("NoSubscription"); };
+                }
                 OnPropertyChanged("Subscriptions");
                 OnPropertyChanged("HasSubscriptions");
                 OnPropertyChanged("NoSubscription");
