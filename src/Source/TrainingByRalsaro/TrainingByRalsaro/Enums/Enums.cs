@@ -117,8 +117,8 @@ namespace TrainingByRalsaro
         public static class GradeSheetTrainingTopicValue
         {
             public const int None = -1;
-            public const int NotAcceptable = 1;
-            public const int AcceptableWithRemark = 2;
+            public const int AcceptableWithRemark = 1;
+            public const int NotAcceptable = 2;
         }
         public enum MenuTagId
         {

@@ -92,6 +92,10 @@ namespace TrainingByRalsaro.Views.Tablet
                             }
                         }
 
+                        selectedTrainee.IsPfPmSwitchVisible = selectedRole == "CAPTAIN" || selectedRole == "FIRSTOFF";
+                        if (selectedTrainee.IsPfPmSwitchVisible && selectedTrainee.PfPmSwitchToggle == null)
+                            selectedTrainee.PfPmSwitchToggle = trainees.Any(o => o.Id != selectedTrainee.Id && o.IsPfPmSwitchVisible && o.PfPmSwitchToggle == false);
+
                         Device.BeginInvokeOnMainThread(async () =>
                         {
                             

@@ -55,9 +55,16 @@ namespace TrainingByRalsaro.Views.Tablet
         {
             base.OnDisappearing();
 
-            // Unsubscribe from messagingcenter
-            MessagingCenter.Unsubscribe<GradeSheetPageViewModel>(this, Enums.MessagingCenterKey.RefreshGradeSheet.ToString());
-            MessagingCenter.Unsubscribe<GradeSheetPageViewModel>(this, Enums.MessagingCenterKey.RefreshGradeSheetHeader.ToString());
+            // Unsubscribe from messagingcenter once the page is closed (not while the notation page covers it)
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (Application.Current.MainPage.Navigation.ModalStack.Contains(this))
+                {
+                    return;
+                }
+                MessagingCenter.Unsubscribe<GradeSheetPageViewModel>(this, Enums.MessagingCenterKey.RefreshGradeSheet.ToString());
+                MessagingCenter.Unsubscribe<GradeSheetPageViewModel>(this, Enums.MessagingCenterKey.RefreshGradeSheetHeader.ToString());
+            });
         }
 
         /// <summary>
