@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using WindowsAzure.Messaging.NotificationHubs;
 using Xamarin.Forms;
@@ -17,7 +18,7 @@ namespace DeviceHost
     /// </summary>
     internal static class Commands
     {
-        private const string Help = "show, tap TEXT, type NAME TEXT, pick NAME ITEM, toggle NAME, date NAME yyyy-MM-dd, time NAME HH:mm, refresh [NAME], answer TEXT, back, push TITLE | BODY, wait SECONDS, quit";
+        private const string Help = "show, tap TEXT [#N], type NAME TEXT, pick NAME ITEM, toggle NAME, date NAME yyyy-MM-dd, time NAME HH:mm, refresh [NAME], answer TEXT, back, push TITLE | BODY, wait SECONDS, quit";
 
         /// <summary>
         /// Runs a command; returns a one-line problem (unknown command, target not found...) or null when it was done.
@@ -83,7 +84,12 @@ namespace DeviceHost
             {
                 return "USAGE: tap TEXT";
             }
-            var target = Find(Screen.Capture().Targets, text, t => t.Own, t => t.Inner);
+            var targets = Screen.Capture().Targets;
+            var nth = Regex.Match(text, @"^(.+) #(\d+)$");
+            var target = nth.Success
+                ? Nth(targets.Where(t => t.Own.Any(s => Same(s, nth.Groups[1].Value))).ToList(), int.Parse(nth.Groups[2].Value))
+                    ?? Nth(targets.Where(t => t.Inner.Any(s => Same(s, nth.Groups[1].Value))).ToList(), int.Parse(nth.Groups[2].Value))
+                : Find(targets, text, t => t.Own, t => t.Inner);
             if (target == null)
             {
                 return "NOT FOUND: tap " + text;
@@ -94,6 +100,12 @@ namespace DeviceHost
             }
             target.Touch();
             return null;
+        }
+
+        /// <summary>The N-th (from 1) of the candidates, if there are so many.</summary>
+        private static T Nth<T>(List<T> candidates, int number) where T : class
+        {
+            return number >= 1 && number <= candidates.Count ? candidates[number - 1] : null;
         }
 
         /// <summary>

@@ -370,6 +370,11 @@ namespace DeviceHost
                     {
                         flags.Add("disabled");
                     }
+                    // A toggle button (a control of the app) shows when it is on.
+                    if (button.GetType().GetProperty("IsToggled")?.GetValue(button) is true)
+                    {
+                        flags.Add("on");
+                    }
                     break;
                 case ImageButton button:
                     value = ImageName(button.Source);

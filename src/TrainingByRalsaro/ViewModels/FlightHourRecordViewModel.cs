@@ -167,6 +167,5 @@ namespace TrainingByRalsaro.ViewModels
         public List<FlightMissionViewModel> Missions { get; set; }
 
         public int SessionIdEntry { get; set; }
-        public DateTime? UpdatedOn { get; set; }
     }
 }

@@ -27,7 +27,7 @@ namespace TrainingByRalsaro.Views.Tablet
                 fhrVm.Session.Flight.FhrSavedEntries.ToList().ForEach(savedEntine => savedEntine.IsSelected = false);
                 selectedFhrSavedEntry.IsSelected = true;  
 
-                if (fhrVm.Session.Flight.FlightHourRecords.Any(o => o.UpdatedOn == null && o.SessionIdEntry == 0))
+                if (!fhrVm.Session.Flight.FlightHourRecords.Any(o => o.InternalParentGuid == internalParentId && o.MeDuration > TimeSpan.Zero))
                 {
                     SingleMultiEngineSwitch.IsToggled = false;
                 }
@@ -35,7 +35,7 @@ namespace TrainingByRalsaro.Views.Tablet
                 {
                     SingleMultiEngineSwitch.IsToggled = true;
                 }
-                if (fhrVm.Session.Flight.FlightHourRecords.Any(o => o.UpdatedOn == null && o.SessionIdEntry != 0))
+                if (fhrVm.Session.Flight.FlightHourRecords.Any(o => o.InternalParentGuid == internalParentId && (o.PfDuration != null || o.PmDuration != null)))
                 {
                     fhrVm.Session.Flight.SingleOrMultiPilotSwitchToggle = true;
                 }

@@ -403,7 +403,7 @@ namespace TrainingByRalsaro.Helpers
                         await System.Threading.Tasks.Task.Delay(30000);
 
                         //Call la methode pour verifier le reseau
-                        IsReachable(null, true, true).ContinueWith((data) =>
+                        await IsReachable(null, true, true).ContinueWith((data) =>
                         {
                             HasNetwork = data.Result;
                             Device.BeginInvokeOnMainThread(() =>
