@@ -1,6 +1,7 @@
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
 
 namespace Backend
 {
@@ -14,6 +15,8 @@ namespace Backend
             var store = Store.Load(Store.DataFileFromArgs(args));
 
             var builder = WebApplication.CreateBuilder(args);
+            // Requests are not logged one by one: the console keeps the start-up lines and what the service "mails".
+            builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             var app = builder.Build();
 
             // BackendHelper writes some URLs as "{0}/X" on a base that already ends in "/": the service takes "//" as "/".

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -25,10 +26,32 @@ namespace Backend
                 app.MapGet(prefix + "LionelRichie", () => Results.Ok("echo"));
                 app.MapPost(prefix + "GlobalInfo", async (HttpRequest request) => Answer(GlobalInfo(store, request, await ReadModel(request))));
                 app.MapPost(prefix + "GetAirports", async (HttpRequest request) => Answer(Airports(store, await ReadModel(request))));
+                app.MapPost(prefix + "Login", async (HttpRequest request) => Auth.Login(store, await ReadModel(request)));
+                MapGet(app, store, prefix + "ResetPIN", Auth.ResetPin);
+                MapGet(app, store, prefix + "Planning", Planning.Get);
+                MapGet(app, store, prefix + "GetSessionConflicts", Planning.Conflicts);
+                MapGet(app, store, prefix + "GetGradeSheetGlobalInfos", GradeSheets.GlobalInfos);
+                MapPost(app, store, prefix + "GradeSheet", GradeSheets.Get);
+                MapPost(app, store, prefix + "SaveGradeSheet", GradeSheets.Save);
+                MapGet(app, store, prefix + "GetToDoList", Tasks.ToDoList);
+                MapGet(app, store, prefix + "GetTraineeTasksHistory", Tasks.History);
+                MapPost(app, store, prefix + "UpdateToDoList", Tasks.Update);
+                MapPost(app, store, prefix + "SaveRegistration", Profile.SaveRegistration);
             }
             foreach (var prefix in new[] { "/WS/", "/" })
             {
                 app.MapGet(prefix + "GetSurveyTemplates", (HttpRequest request) => Answer(Absolute(request, store.Data["surveyTemplates"].DeepClone(), "URL")));
+                MapPost(app, store, prefix + "GetPersonalData", Profile.PersonalData);
+                app.MapGet(prefix + "Trainee/{id:int}/Photo", (HttpRequest request, int id) => Auth.Guarded(store, request, grant => Profile.TraineePhoto(store, grant, id, request.Query["tc"])));
+                app.MapGet(prefix + "Instructor/{code}/Photo", (HttpRequest request, string code) => Auth.Guarded(store, request, grant => Profile.InstructorPhoto(store, grant, code)));
+                MapPost(app, store, prefix + "Abinitio/GetFlightGlobalInfos", Flights.GlobalInfos);
+                MapPost(app, store, prefix + "Abinitio/GetFlights", Flights.Get);
+                MapPost(app, store, prefix + "Abinitio/SaveFlightHourRecords", Flights.SaveRecords);
+                MapPost(app, store, prefix + "Abinitio/CreateFlightObjectForSimu", Flights.CreateForSimulator);
+                MapPost(app, store, prefix + "Abinitio/SaveFlightBlockOnOff", Flights.SaveBlock);
+                MapPost(app, store, prefix + "Abinitio/SavePhysicalResourceFhr", Flights.SaveResource);
+                MapPost(app, store, prefix + "Abinitio/SaveFlightCancellation", Flights.SaveCancellation);
+                MapPost(app, store, prefix + "Abinitio/SaveMyExportFhr", Profile.SaveExportRequest);
             }
 
             // The RSS-to-JSON service the news page probes, and the news feed that the global info names.
@@ -36,12 +59,28 @@ namespace Backend
             app.MapGet("/rss/news.xml", (HttpRequest request) => Results.Content(News.Feed(store, request), "application/rss+xml"));
         }
 
+        /// <summary>Maps a GET that needs a token: the endpoint gets the request (its query) and the grant.</summary>
+        private static void MapGet(WebApplication app, Store store, string path, Func<Store, HttpRequest, Grant, IResult> endpoint)
+        {
+            app.MapGet(path, (HttpRequest request) => Auth.Guarded(store, request, grant => endpoint(store, request, grant)));
+        }
+
+        /// <summary>Maps a POST that needs a token: the endpoint gets the grant and the posted model.</summary>
+        private static void MapPost(WebApplication app, Store store, string path, Func<Store, Grant, JObject, IResult> endpoint)
+        {
+            app.MapPost(path, async (HttpRequest request) =>
+            {
+                var model = await ReadModel(request);
+                return Auth.Guarded(store, request, grant => endpoint(store, grant, model));
+            });
+        }
+
         /// <summary>Reads the { Model: ... } body the app posts (sent as text/json).</summary>
         public static async Task<JObject> ReadModel(HttpRequest request)
         {
             using var reader = new StreamReader(request.Body);
             var text = await reader.ReadToEndAsync();
-            var body = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
+            var body = string.IsNullOrWhiteSpace(text) ? new JObject() : (JObject)Store.Parse(text);
             return body["Model"] as JObject ?? body["value"] as JObject ?? body;
         }
 
