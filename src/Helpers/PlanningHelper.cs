@@ -166,7 +166,7 @@ namespace TrainingByRalsaro.Helpers
 
                             if (SubscriptionHelper.HasTraineeSubscription())
                             {
-                                if (courses.Any(o => o.IsDigitalized))
+                                if (courses.Any(o => o.IsDigitalized && o.Profile == Enums.CourseProfile.Trainee))
                                 {
                                     Application.Current.Properties[Enums.ApplicationProperties.IsDigital.ToString()] = true;
                                     MessagingCenter.Send<string>("", Enums.MessagingCenterKey.RefreshMenuMyTasks.ToString());
@@ -963,6 +963,7 @@ namespace TrainingByRalsaro.Helpers
                                     GradeSheetStatus = trainee.GradeSheetStatus,
                                     SessionId = $"{sessionVM.TcCode}_{session.Id}",
                                     SessionTcCode = sessionVM.TcCode,
+                                    IsSeatActive = trainee.IsSeatActive,
                                 };
 
                                 sessionVM.Trainees.Add(traineeVm);

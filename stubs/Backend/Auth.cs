@@ -43,7 +43,7 @@ namespace Backend
             lock (store.Lock)
             {
                 var token = request.Headers["tokenAuthent"].ToString();
-                if (!store.Tokens.TryGetValue(token, out var grant))
+                if (!store.Tokens.TryGetValue(token, out var grant) && (grant = Verify(store, token)) == null)
                 {
                     return Endpoints.Answer(null, UnauthorizedAccess, "Unknown token.");
                 }
@@ -71,7 +71,7 @@ namespace Backend
                         answers.Add(answer);
                     }
                 }
-                var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+                var token = Sign(grant);
                 store.Tokens[token] = grant;
                 return Endpoints.Answer(new JObject { ["TokenAuthent"] = token, ["ExpirationDate"] = Store.Iso(grant.Expires), ["Subscriptions"] = answers });
             }
@@ -87,10 +87,12 @@ namespace Backend
             {
                 return new[] { Result(Unavailable) };
             }
-            var subscribers = SubscribersOf(store, tc, login).Where(s => (string)s["PIN"] == pin).ToList();
+            var known = SubscribersOf(store, tc, login).ToList();
+            var subscribers = known.Where(s => (string)s["PIN"] == pin).ToList();
             if (subscribers.Count == 0)
             {
-                return new[] { Result(Refused) };
+                // A known e-mail is refused once per profile it holds (as the app keeps a refused subscription it had).
+                return known.Count == 0 ? new[] { Result(Refused) } : known.Select(s => { var r = Result(Refused); r["Profile"] = s["Profile"]; return r; }).ToArray();
             }
             return subscribers.Select(s =>
             {
@@ -137,6 +139,37 @@ namespace Backend
             }
             return Endpoints.Answer(new JObject { ["Success"] = success });
         }
+
+        /// <summary>
+        /// A token names its expiry and granted subscribers, signed, so that the service still knows it after a restart
+        /// (as a real service keeps its sessions).
+        /// </summary>
+        private static string Sign(Grant grant)
+        {
+            var payload = Convert.ToHexString(Encoding.UTF8.GetBytes(grant.Expires.Ticks + "|" + string.Join(",", grant.Subscribers.Select(s => $"{s["TC"]}:{s["Profile"]}:{s["PersonId"]}"))
+                + "|" + Convert.ToHexString(RandomNumberGenerator.GetBytes(8))));
+            return payload + "." + Convert.ToHexString(HMACSHA256.HashData(TokenKey, Encoding.UTF8.GetBytes(payload)));
+        }
+
+        /// <summary>The grant of a token this service signed (null when it did not).</summary>
+        private static Grant Verify(Store store, string token)
+        {
+            var parts = token.Split('.');
+            if (parts.Length != 2 || parts[1] != Convert.ToHexString(HMACSHA256.HashData(TokenKey, Encoding.UTF8.GetBytes(parts[0]))))
+            {
+                return null;
+            }
+            var fields = Encoding.UTF8.GetString(Convert.FromHexString(parts[0])).Split('|');
+            var grant = new Grant { Expires = new DateTime(long.Parse(fields[0])) };
+            foreach (var granted in fields[1].Split(',', StringSplitOptions.RemoveEmptyEntries))
+            {
+                grant.Subscribers.AddRange(store.List("subscribers").OfType<JObject>().Where(s => $"{s["TC"]}:{s["Profile"]}:{s["PersonId"]}" == granted));
+            }
+            store.Tokens[token] = grant;
+            return grant;
+        }
+
+        private static readonly byte[] TokenKey = Encoding.UTF8.GetBytes("MyControlTower stand-in token key");
 
         private static JToken Centre(Store store, string tc)
         {

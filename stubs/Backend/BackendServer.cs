@@ -1,7 +1,9 @@
+using System;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
+using Newtonsoft.Json.Linq;
 
 namespace Backend
 {
@@ -13,6 +15,12 @@ namespace Backend
         public static WebApplication Build(string[] args)
         {
             var store = Store.Load(Store.DataFileFromArgs(args));
+            // RALSARO_BACKEND_DATA_PATCH: JSON merged over the data file (arrays item by item; e.g. {"tokenHours":0.001}), for runs that need other data.
+            var patch = Environment.GetEnvironmentVariable("RALSARO_BACKEND_DATA_PATCH");
+            if (!string.IsNullOrWhiteSpace(patch))
+            {
+                store.Data.Merge(Store.Parse(patch), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Merge, MergeNullValueHandling = MergeNullValueHandling.Merge });
+            }
 
             var builder = WebApplication.CreateBuilder(args);
             // Requests are not logged one by one: the console keeps the start-up lines and what the service "mails".

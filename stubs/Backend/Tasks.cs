@@ -101,7 +101,8 @@ namespace Backend
         private static JObject Result(Store store, List<JObject> seats, bool signed, bool ptr, bool attendance, bool assessment)
         {
             var centres = seats.Select(s => (string)s["TC"]).Distinct().ToList();
-            JArray PerCentre(bool asked, Func<string, JObject> build) => asked ? new JArray(centres.Select(build)) : new JArray();
+            // A centre with no course to show is left out (the app then says there is no task).
+            JArray PerCentre(bool asked, Func<string, JObject> build) => asked ? new JArray(centres.Select(build).Where(c => c["Courses"].Any())) : new JArray();
             return new JObject
             {
                 ["Ptr"] = PerCentre(ptr, tc => new JObject { ["TC"] = tc, ["Courses"] = Courses(store, seats, tc, s => Phases(s["Ptr"], s, signed, Kind.Ptr)) }),

@@ -432,6 +432,11 @@ namespace DeviceHost
                     break;
                 case ListView list:
                     value = "(" + list.Cells.Count + " items)" + (list.IsRefreshing ? " refreshing" : "");
+                    var scrolledTo = list.ScrolledToItem == null ? -1 : list.ItemsSource?.Cast<object>().ToList().IndexOf(list.ScrolledToItem) ?? -1;
+                    if (scrolledTo >= 0)
+                    {
+                        value += " at item " + (scrolledTo + 1);
+                    }
                     break;
                 case ItemsView items:
                     value = "(" + items.RealizedItems.Count + " items)";

@@ -238,8 +238,11 @@ namespace Xamarin.Forms
                 get => _values[key];
                 set
                 {
-                    _values[key] = value;
-                    Save();
+                    lock (_lock)
+                    {
+                        _values[key] = value;
+                        Save();
+                    }
                 }
             }
 
@@ -250,16 +253,22 @@ namespace Xamarin.Forms
 
             public void Add(string key, object value)
             {
-                _values.Add(key, value);
-                Save();
+                lock (_lock)
+                {
+                    _values.Add(key, value);
+                    Save();
+                }
             }
 
             public void Add(KeyValuePair<string, object> item) => Add(item.Key, item.Value);
 
             public void Clear()
             {
-                _values.Clear();
-                Save();
+                lock (_lock)
+                {
+                    _values.Clear();
+                    Save();
+                }
             }
 
             public bool Contains(KeyValuePair<string, object> item) => ((ICollection<KeyValuePair<string, object>>)_values).Contains(item);
@@ -270,10 +279,13 @@ namespace Xamarin.Forms
 
             public bool Remove(string key)
             {
-                var removed = _values.Remove(key);
-                if (removed)
-                    Save();
-                return removed;
+                lock (_lock)
+                {
+                    var removed = _values.Remove(key);
+                    if (removed)
+                        Save();
+                    return removed;
+                }
             }
 
             public bool Remove(KeyValuePair<string, object> item) => Contains(item) && Remove(item.Key);

@@ -8,6 +8,7 @@ namespace TrainingByRalsaro.Models
         public PlanningResult()
         {
             Sessions = new List<SessionViewModel>();
+            TraineeRegistrations = new List<TraineeRegistrationViewModel>();
             HasPtrTasks = true;
             HasAttendance = true;
             HasAssessment = true;

@@ -25,6 +25,7 @@ namespace TrainingByRalsaro.ViewModels
         private bool _isEditable;
         private bool _isSelected;
         private bool _displaySelectedIcon;
+        private bool _hasGradeSheet;
 
         public PilotViewModel()
         {
@@ -238,7 +239,15 @@ namespace TrainingByRalsaro.ViewModels
         public Color BorderColor => IsSelected ? (Color)Application.Current.Resources["LightBlue"] : (Color)Application.Current.Resources["LightGray"];
 
         public bool IsFlight { get; set; }
-        public bool HasGradeSheet { get; set; }
+        public bool HasGradeSheet
+        {
+            get { return _hasGradeSheet; }
+            set
+            {
+                _hasGradeSheet = value;
+                OnPropertyChanged("HasGradeSheet");
+            }
+        }
         #endregion
     }
 }

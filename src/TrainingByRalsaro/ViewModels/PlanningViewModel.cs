@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Input;
 using TrainingByRalsaro.Helpers;
 using TrainingByRalsaro.Services;
-using TrainingByRalsaro.Views;
 using Xamarin.Forms;
 
 namespace TrainingByRalsaro.ViewModels
@@ -20,7 +19,7 @@ namespace TrainingByRalsaro.ViewModels
         private bool _isNetworkPartner;
         private string _networkPartner;
         private CourseViewModel _selectedCourse;
-        private DateTime _lastDateUpdate;
+        private DateTime? _lastDateUpdate;
         private DateTime _currentSelectedDate;
         private bool _isSessionSelected;
 
@@ -75,7 +74,10 @@ namespace TrainingByRalsaro.ViewModels
         /// </summary>
         public bool IsScroll { get; set; }
 
-        public DateTime LastDateUpdate
+        /// <summary>
+        /// Date of the last planning load (none before the first one)
+        /// </summary>
+        public DateTime? LastDateUpdate
         {
             get { return _lastDateUpdate; }
             set
@@ -182,27 +184,12 @@ namespace TrainingByRalsaro.ViewModels
         }
 
         /// <summary>
-        /// Opens the subscriptions screen: the Subscriptions entry of the menu (phone) or its tab (tablet)
+        /// Opens the subscriptions screen of the menu (its page holds the training centres sent at start-up)
         /// </summary>
         private void OnAddSubscription()
         {
-            if (Application.Current.MainPage is MasterDetailPage masterDetailPage)
-            {
-                masterDetailPage.Detail = new NavigationPage(new SubscriptionsPage() { Title = "Subscriptions" });
-                masterDetailPage.IsPresented = false;
-            }
-            else if (Application.Current.MainPage is TabbedPage tabbedPage)
-            {
-                Page subscriptionsTab = tabbedPage.Children.FirstOrDefault(o => o.GetIdFromAutomationId() == MenuIdSubscriptions);
-                if (subscriptionsTab != null)
-                    tabbedPage.CurrentPage = subscriptionsTab;
-            }
+            MessagingCenter.Send("", Enums.MessagingCenterKey.RedirectSubscriptionPage.ToString());
         }
-
-        /// <summary>
-        /// Id of the Subscriptions entry in MenuItemStore
-        /// </summary>
-        private const int MenuIdSubscriptions = 3;
         #endregion
 
         #region Filters (tablet)

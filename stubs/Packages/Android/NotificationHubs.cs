@@ -1,10 +1,12 @@
 // Stand-in for the notification SDKs: Microsoft.Azure.NotificationHubs (the hub's REST client, used by
 // NotificationHelper.Register), WindowsAzure.Messaging.NotificationHubs (the Android SDK: a listener receives the
-// pushes; the host delivers them with NotificationHub.Receive) and Firebase.Messaging (imported only).
+// pushes; the host delivers them with NotificationHub.Receive) and Firebase.Messaging (the registration token handed to
+// the app's messaging service at start).
 // No hub service exists beside the app: the REST client fails as it does when the hub cannot be reached.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Android.App;
@@ -117,6 +119,7 @@ namespace WindowsAzure.Messaging.NotificationHubs
         public static void Start(Application application, string hubName, string connectionString)
         {
             HubName = hubName;
+            Firebase.Messaging.FirebaseMessagingService.DeliverToken();
         }
 
         public static void SetListener(INotificationListener listener)
@@ -152,8 +155,53 @@ namespace WindowsAzure.Messaging.NotificationHubs
 
 namespace Firebase.Messaging
 {
-    /// <summary>Imported by NotificationHelper; nothing of it is called.</summary>
+    /// <summary>The base of the app's messaging service (a [Service] class): Firebase hands it each new registration token.</summary>
     public class FirebaseMessagingService
     {
+        public virtual void OnNewToken(string token)
+        {
+        }
+
+        /// <summary>
+        /// Firebase on the device: the installation's registration token (made once, kept under $HOME like Firebase's
+        /// own data) is handed on a background thread to every [Service] of the app deriving from this class, as the
+        /// manifest's messaging services get it. Started by the notification hub SDK's Start.
+        /// </summary>
+        internal static void DeliverToken()
+        {
+            Task.Run(() =>
+            {
+                var folder = System.IO.Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "Firebase");
+                var file = System.IO.Path.Combine(folder, "token");
+                if (!System.IO.File.Exists(file))
+                {
+                    System.IO.Directory.CreateDirectory(folder);
+                    System.IO.File.WriteAllText(file, Convert.ToHexString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(32)));
+                }
+                var token = System.IO.File.ReadAllText(file);
+                // The token comes back from Firebase's servers after the app has loaded.
+                for (int i = 0; i < 100 && Xamarin.Forms.Application.Current == null; i++)
+                {
+                    Task.Delay(100).Wait();
+                }
+                foreach (var type in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(Types)
+                    .Where(t => typeof(FirebaseMessagingService).IsAssignableFrom(t) && !t.IsAbstract && t.IsDefined(typeof(Android.App.ServiceAttribute), false)))
+                {
+                    ((FirebaseMessagingService)Activator.CreateInstance(type)).OnNewToken(token);
+                }
+            });
+        }
+
+        private static IEnumerable<Type> Types(System.Reflection.Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetExportedTypes();
+            }
+            catch (Exception)
+            {
+                return Type.EmptyTypes;
+            }
+        }
     }
 }

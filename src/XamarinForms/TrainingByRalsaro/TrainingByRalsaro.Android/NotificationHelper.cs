@@ -15,7 +15,7 @@ using Application = Xamarin.Forms.Application;
 namespace TrainingByRalsaro.Helpers
 {
     [Service]
-    public class NotificationHelper : INotificationHelper
+    public class NotificationHelper : FirebaseMessagingService, INotificationHelper
     {
         private string FcmToken
         {
@@ -130,7 +130,7 @@ namespace TrainingByRalsaro.Helpers
         }
 
 
-        public void OnNewToken(string token)
+        public override void OnNewToken(string token)
         {
             FcmToken = token;
         }

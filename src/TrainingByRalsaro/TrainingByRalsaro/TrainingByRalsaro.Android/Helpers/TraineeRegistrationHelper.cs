@@ -45,9 +45,7 @@ namespace TrainingByRalsaro.Helpers
                     var response = await client.PostAsync(TrainingByRalsaro.Helpers.BackendHelper.UrlWebServiceSetRegistration,
                                           new StringContent(json, System.Text.Encoding.UTF8, "text/json"));
 
-                    result.IsOk = response.IsSuccessStatusCode;
-
-                    if (result.IsOk)
+                    if (response.IsSuccessStatusCode)
                     {
                         //We read the information returned by the API
                         var mctResponseStringContent = await response.Content.ReadAsStringAsync();
