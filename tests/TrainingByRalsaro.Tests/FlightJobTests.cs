@@ -149,8 +149,8 @@ namespace TrainingByRalsaro.Tests
     }
 
     /// <summary>
-    /// Grade sheets from a flight hour record, block off / on, equipment and cancellation, synchronisation (F5–F8), on the
-    /// tablet; a class of their own so that they run beside <see cref="FlightJobTests"/>.
+    /// Grade sheets from a flight hour record, block off / on, equipment and cancellation, synchronisation (F5–F8), run on
+    /// the tablet as an instructor does.
     /// </summary>
     public class FlightPlanningJobTests
     {

@@ -118,15 +118,17 @@ namespace TrainingByRalsaro.Tests
         }
 
         [Fact]
-        public async Task Push_token_reaches_the_app_and_a_notification_is_shown()
+        public async Task Push_token_registers_with_the_hub_and_a_notification_is_shown()
         {
             var home = DeviceRun.NewHome();
             await using var backend = new BackendFixture();
-            var run = await DeviceRun.Start(backend, "Phone", home, "tap I agree", "push Course update | Your session moved to 10:00");
+            var run = await DeviceRun.Start(backend, "Phone", home, "tap I agree", "wait 2", "push Course update | Your session moved to 10:00");
 
             Assert.Contains("NOTIFICATION Course update: Your session moved to 10:00", run.After("push"));
             var token = File.ReadAllText(Path.Combine(home, ".local", "share", "Firebase", "token"));
-            Assert.Contains(token, File.ReadAllText(Path.Combine(home, ".local", "share", "TrainingByRalsaro", "properties.json")));
+            var properties = File.ReadAllText(Path.Combine(home, ".local", "share", "TrainingByRalsaro", "properties.json"));
+            Assert.Contains(token, properties);
+            Assert.Contains("\"DeviceId\"", properties);
         }
 
         /// <summary>A backend whose data file is patched (RALSARO_BACKEND_DATA_PATCH) for one test.</summary>

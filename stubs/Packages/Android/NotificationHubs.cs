@@ -2,7 +2,8 @@
 // NotificationHelper.Register), WindowsAzure.Messaging.NotificationHubs (the Android SDK: a listener receives the
 // pushes; the host delivers them with NotificationHub.Receive) and Firebase.Messaging (the registration token handed to
 // the app's messaging service at start).
-// No hub service exists beside the app: the REST client fails as it does when the hub cannot be reached.
+// No hub service exists beside the app: the REST client keeps the hub's registrations itself (per hub path, for the
+// life of the process), so the app's registration runs; nothing is pushed from it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -68,28 +69,49 @@ namespace Microsoft.Azure.NotificationHubs
 
         public Task<CollectionQueryResult<RegistrationDescription>> GetRegistrationsByChannelAsync(string pnsHandle, int top)
         {
-            return Unreachable<CollectionQueryResult<RegistrationDescription>>();
+            lock (Hubs)
+            {
+                var found = Registrations.Where(r => r is FcmTemplateRegistrationDescription fcm && string.Equals(fcm.FcmRegistrationId, pnsHandle, StringComparison.OrdinalIgnoreCase)).Take(top);
+                return Task.FromResult(new CollectionQueryResult<RegistrationDescription>(found));
+            }
         }
 
         public Task DeleteRegistrationAsync(RegistrationDescription registration)
         {
-            return Unreachable<bool>();
+            lock (Hubs)
+            {
+                Registrations.RemoveAll(r => r.RegistrationId == registration.RegistrationId);
+            }
+            return Task.CompletedTask;
         }
 
         public Task<string> CreateRegistrationIdAsync()
         {
-            return Unreachable<string>();
+            return Task.FromResult(Guid.NewGuid().ToString("N"));
         }
 
         public Task<T> CreateOrUpdateRegistrationAsync<T>(T registration) where T : RegistrationDescription
         {
-            return Unreachable<T>();
+            lock (Hubs)
+            {
+                Registrations.RemoveAll(r => r.RegistrationId == registration.RegistrationId);
+                Registrations.Add(registration);
+            }
+            return Task.FromResult(registration);
         }
 
-        private Task<T> Unreachable<T>()
+        /// <summary>The registrations of this client's hub.</summary>
+        private List<RegistrationDescription> Registrations
         {
-            return Task.FromException<T>(new HttpRequestException("The notification hub " + Path + " cannot be reached."));
+            get
+            {
+                if (!Hubs.TryGetValue(Path ?? "", out var list))
+                    Hubs[Path ?? ""] = list = new List<RegistrationDescription>();
+                return list;
+            }
         }
+
+        private static readonly Dictionary<string, List<RegistrationDescription>> Hubs = new Dictionary<string, List<RegistrationDescription>>();
     }
 }
 
