@@ -111,7 +111,7 @@ namespace TrainingByRalsaro.Tests
             var run = await DeviceRun.Start(backend, "Tablet", home,
                 "tap Admin", "tap Error log", "refresh ListTraceError", "tap Clear file", "answer No", "tap Clear file", "answer Yes");
 
-            Assert.Contains("Connection refused", run.After("tap Error log"));
+            Assert.Contains("Connection refused", run.After("refresh ListTraceError"));
             Assert.DoesNotContain("ListView #ListTraceError (0 items)", run.After("refresh ListTraceError"));
             Assert.DoesNotContain("ListView #ListTraceError (0 items)", run.After("answer No"));
             Assert.Contains("ListView #ListTraceError (0 items)", run.After("answer Yes"));
