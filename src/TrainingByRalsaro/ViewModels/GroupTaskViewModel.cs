@@ -9,10 +9,9 @@ namespace TrainingByRalsaro.ViewModels
     /// <summary>
     /// A group of tasks (an ATA, or the attendance days of a course).
     /// </summary>
-    public class GroupTaskViewModel : PageBaseViewModel
+    public class GroupTaskViewModel : OpenCloseViewModel
     {
         private bool _isChecked;
-        private bool _isVisible = true;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="GroupTaskViewModel"/> class.
@@ -21,7 +20,6 @@ namespace TrainingByRalsaro.ViewModels
         {
             ListTasks = new List<TaskViewModel>();
             CheckCommand = new Command(Check);
-            OpenCloseCommand = new Command(() => IsVisible = !IsVisible);
         }
 
         /// <summary>
@@ -68,39 +66,10 @@ namespace TrainingByRalsaro.ViewModels
         }
 
         /// <summary>
-        /// Gets or sets a value indicating whether the tasks are shown.
-        /// </summary>
-        public bool IsVisible
-        {
-            get { return _isVisible; }
-            set
-            {
-                _isVisible = value;
-                OnPropertyChanged(nameof(IsVisible));
-                OnPropertyChanged(nameof(IsNotVisible));
-            }
-        }
-
-        /// <summary>
-        /// Gets a value indicating whether the tasks are hidden.
-        /// </summary>
-        [JsonIgnore]
-        public bool IsNotVisible
-        {
-            get { return !IsVisible; }
-        }
-
-        /// <summary>
         /// Gets the command ticking or unticking the group and all its tasks.
         /// </summary>
         [JsonIgnore]
         public ICommand CheckCommand { get; }
-
-        /// <summary>
-        /// Gets the command showing or hiding the tasks.
-        /// </summary>
-        [JsonIgnore]
-        public ICommand OpenCloseCommand { get; }
 
         private void Check()
         {
