@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using Android.App;
 using WindowsAzure.Messaging.NotificationHubs;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -92,7 +93,7 @@ namespace DeviceHost
                 : Find(targets, text, t => t.Own, t => t.Inner);
             if (target == null)
             {
-                return "NOT FOUND: tap " + text;
+                return TapNotification(text) ? null : "NOT FOUND: tap " + text;
             }
             if (!target.Enabled)
             {
@@ -100,6 +101,25 @@ namespace DeviceHost
             }
             target.Touch();
             return null;
+        }
+
+        /// <summary>
+        /// Touches a notification of the shade by its title: Android starts the activity its content intent names.
+        /// </summary>
+        private static bool TapNotification(string title)
+        {
+            var notification = NotificationManager.Shown.LastOrDefault(n => Same(n.Title ?? "", title));
+            if (notification == null)
+            {
+                return false;
+            }
+            NotificationManager.Tapped(notification);
+            var intent = notification.ContentIntent?.Intent;
+            if (intent?.Component != null)
+            {
+                Program.Start(intent.Component, intent.Flags);
+            }
+            return true;
         }
 
         /// <summary>The N-th (from 1) of the candidates, if there are so many.</summary>

@@ -167,14 +167,32 @@ namespace DeviceHost
                     Print("ERROR no activity with MainLauncher = true in " + app.GetName().Name);
                     return;
                 }
-                Activity = (Activity)Activator.CreateInstance(launcher);
-                Activity.PerformCreate(null);
-                Activity.PerformResume();
+                Start(launcher, 0);
             }
             catch (Exception e)
             {
                 Print(Error("ERROR", e));
             }
+        }
+
+        /// <summary>
+        /// Starts an activity as Android does for an intent that names its class: the running one pauses (and, with
+        /// ClearTop on the same class, is finished); the new one is created and resumed.
+        /// </summary>
+        public static void Start(Type type, Android.Content.ActivityFlags flags)
+        {
+            if (Activity != null)
+            {
+                Activity.PerformPause();
+                if (flags.HasFlag(Android.Content.ActivityFlags.ClearTop) && Activity.GetType() == type)
+                {
+                    Activity.Finish();
+                }
+            }
+            Activity = (Activity)Activator.CreateInstance(type);
+            OnHostEvent("activity", "start " + type.Name);
+            Activity.PerformCreate(null);
+            Activity.PerformResume();
         }
 
         /// <summary>

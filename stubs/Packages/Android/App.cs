@@ -204,6 +204,34 @@ namespace Android.App
     public class NotificationManager
     {
         private static readonly Dictionary<string, NotificationChannel> _channels = new Dictionary<string, NotificationChannel>();
+        private static readonly Dictionary<int, Notification> _shown = new Dictionary<int, Notification>();
+
+        /// <summary>Host: the notifications in the shade (one an id: a new one replaces the one of its id).</summary>
+        public static IReadOnlyList<Notification> Shown
+        {
+            get
+            {
+                lock (_shown)
+                {
+                    return new List<Notification>(_shown.Values);
+                }
+            }
+        }
+
+        /// <summary>Host: the user taps a notification; it leaves the shade when it cancels itself (AutoCancel).</summary>
+        public static void Tapped(Notification notification)
+        {
+            lock (_shown)
+            {
+                foreach (var pair in new List<KeyValuePair<int, Notification>>(_shown))
+                {
+                    if (pair.Value == notification && notification.AutoCancel)
+                    {
+                        _shown.Remove(pair.Key);
+                    }
+                }
+            }
+        }
 
         public static NotificationManager FromContext(Context context)
         {
@@ -229,6 +257,10 @@ namespace Android.App
             {
                 HostEvents.Raise("log", "No Channel found for notification " + notification.ChannelId);
                 return;
+            }
+            lock (_shown)
+            {
+                _shown[id] = notification;
             }
             HostEvents.Raise("notification", string.Format("{0}: {1}", notification.Title, notification.Text));
         }
