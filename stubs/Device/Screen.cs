@@ -10,6 +10,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -113,10 +114,18 @@ namespace DeviceHost
             return string.Concat(text.Select(c => c >= '\uE000' && c <= '\uF8FF' ? "\\u" + ((int)c).ToString("x4") : c.ToString()));
         }
 
+        /// <summary>
+        /// The page on top of the window: the last popup, else the last modal page, else the main page.
+        /// </summary>
+        public static Page TopPage()
+        {
+            return (Page)PopupNavigation.Instance.PopupStack.LastOrDefault() ?? Application.Current?.TopPage;
+        }
+
         private void Read()
         {
             var app = Application.Current;
-            var page = app?.TopPage;
+            var page = TopPage();
             if (page == null)
             {
                 lines.Add("== (no page) ==");
@@ -218,7 +227,7 @@ namespace DeviceHost
             {
                 return null;
             }
-            var top = Application.Current?.TopPage;
+            var top = TopPage();
             for (Element e = focused; e != null; e = e.Parent)
             {
                 if (e == top)

@@ -164,8 +164,9 @@ namespace Xamarin.Forms
                 throw new InvalidOperationException("PopModalAsync failed because modal stack is currently empty.");
             page = page ?? _modalStack[_modalStack.Count - 1];
             bool wasTop = page == TopPage;
-            page.SendDisappearing();
+            // As Xamarin.Forms: out of the modal stack first, then Disappearing.
             _modalStack.Remove(page);
+            page.SendDisappearing();
             RemoveChild(page);
             if (wasTop)
                 TopPage?.SendAppearing();

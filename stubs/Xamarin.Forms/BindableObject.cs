@@ -269,7 +269,7 @@ namespace Xamarin.Forms
             slot.IsSet = true;
             if (same)
                 return;
-            property.PropertyChanged?.Invoke(this, original, value);
+            // As Xamarin.Forms: the binding writes back to its source first, then PropertyChanged, then the property's callback.
             if (slot.Binding != null && mode == SetMode.Manual && !slot.Setting)
             {
                 slot.Setting = true;
@@ -283,6 +283,7 @@ namespace Xamarin.Forms
                 }
             }
             OnPropertyChanged(property.PropertyName);
+            property.PropertyChanged?.Invoke(this, original, value);
         }
 
         internal void ClearValueCore(BindableProperty property)
@@ -305,8 +306,8 @@ namespace Xamarin.Forms
                 return;
             property.PropertyChanging?.Invoke(this, original, value);
             OnPropertyChanging(property.PropertyName);
-            property.PropertyChanged?.Invoke(this, original, value);
             OnPropertyChanged(property.PropertyName);
+            property.PropertyChanged?.Invoke(this, original, value);
         }
 
         /// <summary>Clears a value only if a style set it.</summary>

@@ -64,6 +64,7 @@ namespace Xamarin.Forms
         readonly List<(INotifyPropertyChanged Source, PropertyChangedEventHandler Handler)> _listeners = new List<(INotifyPropertyChanged, PropertyChangedEventHandler)>();
         bool _sourceSet;
         object _source;
+        object _appliedSource;
 
         public Binding()
         {
@@ -112,6 +113,7 @@ namespace Xamarin.Forms
         internal override void Unapply()
         {
             Unsubscribe();
+            _appliedSource = null;
             base.Unapply();
         }
 
@@ -125,12 +127,15 @@ namespace Xamarin.Forms
             }
         }
 
-        internal override void Reapply()
+        internal override void Reapply() => ApplyFrom(CurrentSource);
+
+        /// <summary>Applies the binding to a source: evaluates the path on it and listens to its changes.</summary>
+        void ApplyFrom(object source)
         {
             if (Target == null)
                 return;
             var mode = GetRealizedMode(TargetProperty);
-            var source = CurrentSource;
+            _appliedSource = source;
             Unsubscribe();
             if (mode == BindingMode.OneWayToSource)
             {
@@ -182,7 +187,8 @@ namespace Xamarin.Forms
             var steps = PathStep.Parse(Path);
             if (steps.Count == 0)
                 return;
-            object owner = CurrentSource;
+            // As Xamarin.Forms: to the source the binding was applied to, not a binding context it has not been applied to yet.
+            object owner = _appliedSource;
             for (int i = 0; i < steps.Count - 1 && owner != null; i++)
                 if (!steps[i].TryGet(owner, out owner))
                     return;
@@ -241,8 +247,9 @@ namespace Xamarin.Forms
                 return;
             PropertyChangedEventHandler handler = (s, e) =>
             {
+                // As Xamarin.Forms: evaluated again on the source it was applied to
                 if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == name || (name == "Item" && e.PropertyName.StartsWith("Item[")))
-                    Reapply();
+                    ApplyFrom(_appliedSource);
             };
             npc.PropertyChanged += handler;
             _listeners.Add((npc, handler));

@@ -29,31 +29,29 @@ namespace Rg.Plugins.Popup.Services
 
         private class PopupNavigationImpl : IPopupNavigation
         {
-            private static INavigation Navigation
-            {
-                get
-                {
-                    var mainPage = Application.Current?.MainPage;
-                    if (mainPage == null)
-                        throw new InvalidOperationException("The application has no main page to show popups on.");
-                    return mainPage.Navigation;
-                }
-            }
+            private readonly List<PopupPage> stack = new List<PopupPage>();
 
-            public IReadOnlyList<PopupPage> PopupStack => Navigation.ModalStack.OfType<PopupPage>().ToList();
+            public IReadOnlyList<PopupPage> PopupStack => stack.ToList();
 
             public async Task PushAsync(PopupPage page, bool animate = true)
             {
-                if (PopupStack.Contains(page))
+                if (stack.Contains(page))
                     throw new InvalidOperationException("The page has been pushed already. Pop or remove the page before to push it again");
-                await Navigation.PushModalAsync(page, false);
+                var mainPage = Application.Current?.MainPage;
+                if (mainPage == null)
+                    throw new InvalidOperationException("The application has no main page to show popups on.");
+                // As Rg.Plugins.Popup: the popup lies over the whole window, parented to the main page; the pages
+                // beneath neither disappear nor appear again.
+                page.Parent = mainPage;
+                stack.Add(page);
+                page.SendAppearing();
                 if (animate && page.IsAnimationEnabled)
                     await page.AppearingAnimationAsync();
             }
 
             public Task PopAsync(bool animate = true)
             {
-                var page = PopupStack.LastOrDefault();
+                var page = stack.LastOrDefault();
                 if (page == null)
                     throw new IndexOutOfRangeException("No Page in PopupStack");
                 return RemovePageAsync(page, animate);
@@ -67,15 +65,13 @@ namespace Rg.Plugins.Popup.Services
 
             public async Task RemovePageAsync(PopupPage page, bool animate = true)
             {
-                if (!PopupStack.Contains(page))
+                if (!stack.Contains(page))
                     throw new InvalidOperationException("The page has not been pushed yet or has been removed already");
                 if (animate && page.IsAnimationEnabled)
                     await page.DisappearingAnimationAsync();
-                var navigation = Navigation;
-                // Pages pushed over the popup since go with it, as they sat on top of it.
-                while (navigation.ModalStack.Count > 0 && navigation.ModalStack[navigation.ModalStack.Count - 1] != page)
-                    await navigation.PopModalAsync(false);
-                await navigation.PopModalAsync(false);
+                stack.Remove(page);
+                page.SendDisappearing();
+                page.Parent = null;
             }
         }
     }
@@ -114,8 +110,7 @@ namespace Rg.Plugins.Popup
         /// handler (the activity's own back handling) runs.</summary>
         public static bool SendBackPressed(Action backPressedHandler = null)
         {
-            var mainPage = Application.Current?.MainPage;
-            var popup = mainPage?.Navigation.ModalStack.LastOrDefault() as PopupPage;
+            var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
             if (popup != null)
             {
                 if (!popup.SendBackButtonPressed())

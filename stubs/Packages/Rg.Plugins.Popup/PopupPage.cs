@@ -1,6 +1,6 @@
 // Stand-in for Rg.Plugins.Popup: PopupPage, PopupNavigation, Popup.Init / SendBackPressed and the navigation extensions.
-// A popup is shown by pushing it as a modal page onto Application.Current.MainPage.Navigation, so it is the top of the
-// modal stack that the Device prints; PopupStack is the popups found in that modal stack.
+// As the real plugin, a popup lies over the whole window (above the modal pages), parented to the main page, in a stack
+// of its own (PopupStack, the top of which the Device prints); the pages beneath get no Appearing/Disappearing.
 using System.Threading.Tasks;
 using Xamarin.Forms;
 

@@ -47,17 +47,17 @@ namespace TrainingByRalsaro.Views.Tablet
 
         private void FilterShowSessionsWithValidatedGradeSheet_Toggled(object sender, EventArgs e)
         {
-            Device.BeginInvokeOnMainThread(ReloadSessions);
+            ReloadSessions();
         }
 
         private void FilterShowSessionsWithValidatedFHR_Toggled(object sender, EventArgs e)
         {
-            Device.BeginInvokeOnMainThread(ReloadSessions);
+            ReloadSessions();
         }
 
         private void FilterShowCancelledFlight_Toggled(object sender, EventArgs e)
         {
-            Device.BeginInvokeOnMainThread(ReloadSessions);
+            ReloadSessions();
         }
 
         private void ReloadSessions()

@@ -55,16 +55,15 @@ namespace TrainingByRalsaro.Views.Tablet
         {
             base.OnDisappearing();
 
-            // Unsubscribe from messagingcenter once the page is closed (not while the notation page covers it)
-            Device.BeginInvokeOnMainThread(() =>
+            // Not while the notation page covers it (a refresh would never end): only once the page is closed
+            if (Application.Current.MainPage.Navigation.ModalStack.Contains(this))
             {
-                if (Application.Current.MainPage.Navigation.ModalStack.Contains(this))
-                {
-                    return;
-                }
-                MessagingCenter.Unsubscribe<GradeSheetPageViewModel>(this, Enums.MessagingCenterKey.RefreshGradeSheet.ToString());
-                MessagingCenter.Unsubscribe<GradeSheetPageViewModel>(this, Enums.MessagingCenterKey.RefreshGradeSheetHeader.ToString());
-            });
+                return;
+            }
+
+            // Unsubscribe from messagingcenter
+            MessagingCenter.Unsubscribe<GradeSheetPageViewModel>(this, Enums.MessagingCenterKey.RefreshGradeSheet.ToString());
+            MessagingCenter.Unsubscribe<GradeSheetPageViewModel>(this, Enums.MessagingCenterKey.RefreshGradeSheetHeader.ToString());
         }
 
         /// <summary>
