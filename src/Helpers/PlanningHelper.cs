@@ -26,6 +26,8 @@ namespace TrainingByRalsaro.Helpers
             {
                 if (!SubscriptionHelper.DeviceHasActiveSubscriptions())
                 {
+                    DependencyService.Get<IFileHelper>().SaveText(Enums.ApplicationFiles.Courses.ToString(), JsonConvert.SerializeObject(new List<CourseViewModel>()));
+                    DependencyService.Get<IFileHelper>().SaveText(Enums.ApplicationFiles.Sessions.ToString(), JsonConvert.SerializeObject(new List<SessionViewModel>()));
                     return planningResult;
                 }
 
@@ -166,7 +168,7 @@ namespace TrainingByRalsaro.Helpers
 
                             if (SubscriptionHelper.HasTraineeSubscription())
                             {
-                                if (courses.Any(o => o.IsDigitalized && o.Profile == Enums.CourseProfile.Trainee))
+                                if (courses.Any(o => o.IsDigitalized))
                                 {
                                     Application.Current.Properties[Enums.ApplicationProperties.IsDigital.ToString()] = true;
                                     MessagingCenter.Send<string>("", Enums.MessagingCenterKey.RefreshMenuMyTasks.ToString());

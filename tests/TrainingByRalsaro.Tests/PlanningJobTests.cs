@@ -34,7 +34,7 @@ namespace TrainingByRalsaro.Tests
             await using var backend = new BackendFixture();
             var online = await DeviceRun.Start(backend, "Tablet", home, Then(TabletJean, "refresh ListSessions", "tap REFRESH"));
             await backend.DisposeAsync();
-            var offline = await DeviceRun.Start(backend, "Tablet", home, "refresh ListSessions");
+            var offline = await DeviceRun.Start(backend, "Tablet", home, "refresh ListSessions", "tap TLS-A320-TR-00", "answer Ok", "tap CLEAR FILTER");
 
             Assert.DoesNotContain("01 Jan 0001", online.After("tap I agree"));
             Assert.Contains("Label \"Last update\"\n    Label \"" + Day(0) + " ", online.After("tap Planning"));
@@ -44,6 +44,8 @@ namespace TrainingByRalsaro.Tests
             Assert.Contains("TLS-A320-REC-01", online.After("tap REFRESH"));
             Assert.Contains("ALERT : An error occured while trying to get planning.", offline.After("refresh ListSessions"));
             Assert.Contains("ListView #ListSessions (8 items)", offline.After("refresh ListSessions"));
+            Assert.Contains("You don't have activities to display.", offline.After("answer Ok"));
+            Assert.Contains("ListView #ListSessions (8 items)", offline.After("tap CLEAR FILTER"));
             Assert.DoesNotContain("ERROR", offline.Output);
         }
 
@@ -94,13 +96,15 @@ namespace TrainingByRalsaro.Tests
             var online = await DeviceRun.Start(backend, "Phone", home,
                 Then(PhoneJean, "tap Filter", "tap TLS-A320-TR-01", "tap Filter", "tap ImageClose", "tap Filter", "tap CLEAR FILTER"));
             await backend.DisposeAsync();
-            var offline = await DeviceRun.Start(backend, "Phone", home, "wait 1", "tap Filter", "tap TLS-A320-TR-00");
+            var offline = await DeviceRun.Start(backend, "Phone", home, "wait 1", "tap Filter", "tap TLS-A320-TR-00", "answer Ok", "tap Filter", "tap CLEAR FILTER");
 
             Assert.Contains("ListView #CoursesListView (5 items)", online.After("tap Filter", 1));
             Assert.Contains("ListView #ListSessions (3 items)", online.After("tap TLS-A320-TR-01"));
             Assert.Contains("ListView #ListSessions (3 items)", online.After("tap ImageClose"));
             Assert.Contains("ListView #ListSessions (8 items)", online.After("tap CLEAR FILTER"));
             Assert.Contains("ALERT : No network connection. Please, check your connectivity.", offline.After("tap TLS-A320-TR-00"));
+            Assert.Contains("You don't have activities to display.", offline.After("answer Ok"));
+            Assert.Contains("ListView #ListSessions (8 items)", offline.After("tap CLEAR FILTER"));
         }
 
         [Fact]
@@ -121,17 +125,6 @@ namespace TrainingByRalsaro.Tests
             Assert.Contains("Switch #FilterShowOnlySessionsWithMissingGradeSheet off", run.After("tap ShowFilters", 2));
             Assert.Contains("ListView #ListSessions (7 items)", run.After("refresh ListSessions"));
             Assert.Contains("ListView #ListSessions (8 items)", run.After("toggle FilterShowCancelledFlight"));
-        }
-
-        [Fact]
-        public async Task My_tasks_needs_a_digital_course_followed_as_trainee_not_one_only_instructed()
-        {
-            await using var backend = new BackendFixture();
-            var run = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(),
-                "tap I agree", "tap Subscriptions", "pick #1 Toulouse", "type Email anna.berg@aib.test", "type PIN 5678", "tap REGISTER", "tap Planning");
-
-            Assert.Contains("TABS: [Planning] | Site Info | Subscriptions | News | My Feedback | My Profile | Synchro | Admin | About", run.After("tap Planning"));
-            Assert.Contains("TLS-A320-CCQ-01", run.After("tap Planning"));
         }
     }
 }

@@ -61,16 +61,17 @@ namespace TrainingByRalsaro.Tests
             var run = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(),
                 "tap I agree", "tap Subscriptions", "pick #1 Toulouse", "type Email anna.berg@aib.test", "type PIN 5678", "tap REGISTER",
                 "pick #1 Miami", "type Email rosa.gomez@aib.test", "type PIN 2222", "tap REGISTER",
-                "tap delete.png", "answer No", "tap delete.png", "answer Yes");
+                "tap delete.png", "answer No", "tap delete.png", "answer Yes", "tap delete.png", "answer Yes", "tap Planning");
 
             Assert.Contains("ListView (3 items)", run.After("tap REGISTER"));
             Assert.Contains("linked to other subscriptions on the same training center", run.After("tap delete.png", 1));
             Assert.Contains("ListView (3 items)", run.After("answer No"));
-            var after = run.After("answer Yes");
+            var after = run.After("answer Yes", 1);
             Assert.Contains("ListView (1 items)", after);
             Assert.Contains("rosa.gomez@aib.test", after);
             Assert.DoesNotContain("anna.berg@aib.test", after);
             Assert.DoesNotContain("My Tasks", after);
+            Assert.Contains("ListView #CoursesListView (0 items)", run.After("tap Planning"));
         }
 
         [Fact]

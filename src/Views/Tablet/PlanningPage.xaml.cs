@@ -204,7 +204,7 @@ namespace TrainingByRalsaro.Views.Tablet
         /// </summary>
         private void LoadSessions(bool isDisplayScreen, CourseViewModel selectedCourse, List<SessionViewModel> listSessions = null, PlanningViewModel currentPlanningViewModel = null)
         {
-            if (listSessions == null || listSessions.Count == 0)
+            if (listSessions == null || (listSessions.Count == 0 && selectedCourse == null))
             {
                 listSessions = PlanningHelper.GetAllSessions();
             }

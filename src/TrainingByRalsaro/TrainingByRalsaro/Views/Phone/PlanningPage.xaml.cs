@@ -110,7 +110,7 @@ namespace TrainingByRalsaro.Views.Phone
 
         private void LoadSessions(bool isDisplayScreen, CourseViewModel selectedCourse, System.Collections.Generic.List<SessionViewModel> listSessions = null)
         {
-            if (listSessions == null || listSessions.Count == 0)
+            if (listSessions == null || (listSessions.Count == 0 && selectedCourse == null))
                 listSessions = PlanningHelper.GetAllSessions();
 
             if (listSessions != null)
