@@ -1,3 +1,5 @@
+// Stand-in for MyControlTower's subscriptions and tokens: rest/Login, rest/ResetPIN and the tokenAuthent check of
+// every other call.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,21 +85,19 @@ namespace Backend
             JObject Result(int status) => new JObject { ["TC"] = tc, ["Login"] = login, ["PIN"] = pin, ["Status"] = status };
 
             var centre = Centre(store, tc);
-            if (centre == null || !((bool?)centre["IsActive"] ?? false))
-            {
-                return new[] { Result(Unavailable) };
-            }
+            var available = centre != null && ((bool?)centre["IsActive"] ?? false);
             var known = SubscribersOf(store, tc, login).ToList();
             var subscribers = known.Where(s => (string)s["PIN"] == pin).ToList();
             if (subscribers.Count == 0)
             {
-                // A known e-mail is refused once per profile it holds (as the app keeps a refused subscription it had).
-                return known.Count == 0 ? new[] { Result(Refused) } : known.Select(s => { var r = Result(Refused); r["Profile"] = s["Profile"]; return r; }).ToArray();
+                // A known e-mail is refused (or unavailable) once per profile it holds (as the app keeps a subscription it had).
+                var status = available ? Refused : Unavailable;
+                return known.Count == 0 ? new[] { Result(status) } : known.Select(s => { var r = Result(status); r["Profile"] = s["Profile"]; return r; }).ToArray();
             }
             return subscribers.Select(s =>
             {
                 var expiration = DateTime.Today.AddDays((int)s["ExpiresInDays"]);
-                var result = Result(expiration < DateTime.Today ? Expired : Granted);
+                var result = Result(!available ? Unavailable : expiration < DateTime.Today ? Expired : Granted);
                 result["Profile"] = s["Profile"];
                 result["ExpirationDate"] = Store.Iso(expiration);
                 result["SubscriberId"] = s["PersonId"];

@@ -1,3 +1,5 @@
+// Stand-in for the MyControlTower web service's host: loads the data file (with RALSARO_BACKEND_DATA_PATCH merged
+// over it) and maps the endpoints.
 using System;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;

@@ -1,3 +1,5 @@
+// Stand-in for MyControlTower's routes (the paths BackendHelper builds) and its answers that need no token: echo,
+// GlobalInfo, GetAirports, GetSurveyTemplates; and for the RSS-to-JSON service's probe.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,3 +1,5 @@
+// Stand-in for MyControlTower's Abinitio service (WS/Abinitio/...): flights, flight hour records, block off/on,
+// equipment and cancellation of a flight.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,8 +15,6 @@ namespace Backend
     /// </summary>
     public static class Flights
     {
-        private static readonly string[] SeatRoles = { "SPICA", "CAPTAIN", "FIRSTOFF", "DC", "PIC", "OBS", "INST" };
-
         /// <summary>The flight hour records kept on a flight or a simulator session.</summary>
         public static IEnumerable<JObject> Records(JObject holder)
         {
@@ -170,7 +170,7 @@ namespace Backend
                     {
                         ["TraineeId"] = t["Id"], ["FirstName"] = t["FN"], ["LastName"] = t["LN"], ["IsPhoto"] = t["Photo"] != null,
                     })),
-                ["SeatRoles"] = new JArray(SeatRoles.Select(code => new JObject { ["Code"] = code })),
+                ["SeatRoles"] = store.List("seatRoles").DeepClone(),
             };
         }
 
@@ -184,13 +184,14 @@ namespace Backend
             var records = Records(holder).ToList();
             var cancelled = flight?["CancellationReasonId"] != null;
             int Saved(bool done) => done ? 3 : 0;
-            var seats = (flight == null ? new[] { session } : Missions(store, session, flight)).SelectMany(s => s["Trns"]).Select(t => (int)t["Id"]).Distinct();
+            var seats = (flight == null ? new[] { session } : Missions(store, session, flight))
+                .SelectMany(s => s["Trns"].Select(t => (Trainee: (int)t["Id"], Instructor: MainInstructorId(store, tc, s)))).GroupBy(seat => seat.Trainee).Select(g => g.First());
             return new JObject
             {
                 ["SessionId"] = session["Id"], ["SubscribedInstructorId"] = subscriberId, ["FlightId"] = FlightIdOf(store, session),
                 ["DatetimeStart"] = Store.Iso(start), ["DatetimeEnd"] = Store.Iso(end),
                 ["LocationStart"] = flight?["AirportFrom"] ?? session["LocationStart"], ["LocationEnd"] = flight?["AirportTo"] ?? session["LocationEnd"],
-                ["CourseId"] = store.CourseOf(session)["Id"], ["PromotionId"] = 0,
+                ["CourseId"] = store.CourseOf(session)["Id"], ["PromotionId"] = PromotionIdOf(store, tc, flight),
                 ["PhysicalResourceId"] = store.Centre(tc)["PhysicalResources"]?.FirstOrDefault(r => (string)r["Code"] == resource)?["Id"] ?? 0,
                 ["PhysicalResourceCode"] = resource,
                 ["FlightCancellationReasonLabelId"] = flight?["CancellationReasonId"], ["FlightCancellationDate"] = flight?["CancellationDate"],
@@ -201,9 +202,9 @@ namespace Backend
                 ["IsFlightPlanned"] = flight != null && !cancelled && flight["BlockOff"] == null && flight["BlockOn"] == null,
                 ["IsFlightStarted"] = flight?["BlockOff"] != null && flight["BlockOn"] == null, ["IsFlightLanded"] = flight?["BlockOn"] != null,
                 ["FlightHourRecord"] = new JArray(records.Select(r => r.DeepClone())),
-                ["FlightListOfSeat"] = new JArray(seats.Select((id, i) => new JObject
+                ["FlightListOfSeat"] = new JArray(seats.Select((seat, i) => new JObject
                 {
-                    ["Id"] = i + 1, ["FligthId"] = FlightIdOf(store, session), ["SeatNumber"] = i + 1, ["TraineeId"] = id, ["InstructorId"] = 0,
+                    ["Id"] = i + 1, ["FligthId"] = FlightIdOf(store, session), ["SeatNumber"] = i + 1, ["TraineeId"] = seat.Trainee, ["InstructorId"] = seat.Instructor,
                 })),
                 ["FlightListOfVia"] = new JArray(((string)flight?["Vias"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select((via, i) => new JObject
                 {
@@ -229,6 +230,21 @@ namespace Backend
         private static IEnumerable<JObject> Missions(Store store, JObject session, JObject flight)
         {
             return store.CourseOf(session)["Sessions"].OfType<JObject>().Where(s => (int?)s["FlightId"] == (int)flight["FlightId"]);
+        }
+
+        /// <summary>A flight's promotion id: the rank of its "Promo" among the promotions of the centre's flights (0 without one).</summary>
+        private static int PromotionIdOf(Store store, string tc, JObject flight)
+        {
+            var promotions = store.Courses(tc).SelectMany(c => c["Flights"]?.OfType<JObject>() ?? Enumerable.Empty<JObject>())
+                .Select(f => (string)f["Promo"]).Where(p => p != null).Distinct().ToList();
+            return promotions.IndexOf((string)flight?["Promo"]) + 1;
+        }
+
+        /// <summary>The id of a session's main instructor (0 when it has none).</summary>
+        private static int MainInstructorId(Store store, string tc, JObject session)
+        {
+            var main = session["Insts"]?.FirstOrDefault(i => (string)i["Role"] == "Main") ?? session["Insts"]?.FirstOrDefault();
+            return (int?)store.Instructor(tc, (string)main?["Code"])?["InstructorId"] ?? 0;
         }
 
         private static int FlightIdOf(Store store, JObject session)

@@ -1,3 +1,4 @@
+// Stand-in for MyControlTower's grade sheets: rest/GetGradeSheetGlobalInfos, rest/GradeSheet and rest/SaveGradeSheet.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,7 +43,8 @@ namespace Backend
 
         /// <summary>
         /// POST rest/SaveGradeSheet: upserts each trainee's sheet of the session (a type change drops its grades), upserts
-        /// or deletes the grades sent, and answers the session's grade sheets as GradeSheet does.
+        /// or deletes the grades sent, and answers the session's grade sheets as GradeSheet does; a grade of a topic it
+        /// does not know is not kept and comes back with the Result "ERROR" (the app's per-topic error).
         /// </summary>
         public static IResult Save(Store store, Grant grant, JObject model)
         {
@@ -57,16 +59,23 @@ namespace Backend
             {
                 return Endpoints.Answer(null, Auth.Error, "Unknown session.");
             }
+            var errors = new List<JObject>();
             foreach (var trainee in model["ListOfTraineesToBeValidated"] ?? new JArray())
             {
                 var sheet = SaveSheet(store, tc, (int)session["Id"], trainee, model);
                 var values = (model["ListOfGradeSheetAssessmentTopicValues"] ?? new JArray()).Where(v => (int)v["TraineeId"] == (int)trainee["TraineeId"]);
                 foreach (var value in values)
                 {
-                    SaveGrade(store, tc, sheet, value);
+                    var error = SaveGrade(store, tc, sheet, value);
+                    if (error != null)
+                    {
+                        errors.Add(error);
+                    }
                 }
             }
-            return Endpoints.Answer(Data(store, tc, sessionIds));
+            var answer = Data(store, tc, sessionIds);
+            ((JArray)answer["Assessments"]).Add(errors);
+            return Endpoints.Answer(answer);
         }
 
         private static JObject SaveSheet(Store store, string tc, int sessionId, JToken trainee, JObject model)
@@ -105,15 +114,24 @@ namespace Backend
             return sheet;
         }
 
-        private static void SaveGrade(Store store, string tc, JObject sheet, JToken value)
+        /// <summary>Upserts or deletes a grade; a grade of an unknown topic is answered as an error row (null otherwise).</summary>
+        private static JObject SaveGrade(Store store, string tc, JObject sheet, JToken value)
         {
             var topicId = (int)value["GradeSheetAssessmentTopicId"];
             var topic = store.List("gradeSheetTopics").FirstOrDefault(t => (int)t["Id"] == topicId);
             var grade = Grades(store, tc).FirstOrDefault(a => (int)a["GradeSheetId"] == (int)sheet["Id"] && (int)a["TopicId"] == topicId);
-            if ((bool?)value["ToBeDeleted"] == true || topic == null)
+            if (topic == null)
+            {
+                return new JObject
+                {
+                    ["SessionId"] = sheet["SessionId"], ["TraineeId"] = sheet["TraineeId"], ["TopicId"] = topicId, ["AssessmentType"] = 0, ["GradeSheetId"] = sheet["Id"],
+                    ["Value"] = value["Value"], ["Obs"] = value["Observables"], ["Result"] = "ERROR", ["RowVerStr"] = value["RowVerStr"], ["SaveStatus"] = null,
+                };
+            }
+            if ((bool?)value["ToBeDeleted"] == true)
             {
                 grade?.Remove();
-                return;
+                return null;
             }
             if (grade == null)
             {
@@ -128,6 +146,7 @@ namespace Backend
             grade["Result"] = "success";
             grade["SaveStatus"] = null;
             grade["RowVerStr"] = store.NextRowVersion();
+            return null;
         }
 
         /// <summary>The GradeSheetHttpModel of the asked sessions and of the earlier graded sessions of their courses.</summary>

@@ -1,3 +1,4 @@
+// Stand-in for the company's news feed (the RSS that GlobalInfo's NewsUrl names).
 using System;
 using System.Globalization;
 using System.Linq;

@@ -1,3 +1,4 @@
+// Stand-in for MyControlTower's planning: rest/Planning and rest/GetSessionConflicts.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,3 +1,5 @@
+// Stand-in for MyControlTower's subscriber data: rest/SaveRegistration, GetPersonalData, the trainee and instructor
+// photos and Abinitio/SaveMyExportFhr.
 using System;
 using System.Linq;
 using Microsoft.AspNetCore.Http;

@@ -1,3 +1,5 @@
+// Stand-in for MyControlTower's database: the data file's content held in memory and changed by the app's saves, and
+// the tokens handed out.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -15,7 +17,7 @@ namespace Backend
     /// Sections: companies, airports, surveyTemplates, news (start-up data); subscribers (TC, Email, PIN, Profile 0 TRN
     /// or 1 INS, PersonId, ExpiresInDays); timeframe (day offsets); centres.{TC} (Instructors, Trainees,
     /// PhysicalResources, Courses with Sessions, Flights and pending Registrations); reference lists (genders, countries,
-    /// prefixRanks, missionStatus, flightCancellationReasons, assessmentStates, gradeSheetTypes, gradeSheetTopics);
+    /// prefixRanks, missionStatus, seatRoles, flightCancellationReasons, assessmentStates, gradeSheetTypes, gradeSheetTopics);
     /// gradeSheets, assessments, traineeTasks and exportRequests, which the app's saves change.
     /// </summary>
     public class Store

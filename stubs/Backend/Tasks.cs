@@ -1,3 +1,4 @@
+// Stand-in for MyControlTower's trainee tasks: rest/GetToDoList, rest/GetTraineeTasksHistory and rest/UpdateToDoList.
 using System;
 using System.Collections.Generic;
 using System.Linq;

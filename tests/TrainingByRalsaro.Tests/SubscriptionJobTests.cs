@@ -129,7 +129,9 @@ namespace TrainingByRalsaro.Tests
 
                 var zurich = OnMainThread(() => SubscriptionHelper.AddSubscription(new SubscriptionModel { TC = "ZRH", Login = "hans.meier@aib.test", PIN = "3333" }));
                 Assert.False(zurich.IsOk);
-                Assert.Equal(SubscriptionStatus.Unavailable, Assert.Single(SubscriptionHelper.GetAllSubscriptions()).Status);
+                var unavailable = Assert.Single(SubscriptionHelper.GetAllSubscriptions());
+                Assert.Equal(SubscriptionStatus.Unavailable, unavailable.Status);
+                Assert.Equal(Profile.INS, unavailable.Profile);
                 SubscriptionHelper.SaveSubscriptions(new List<SubscriptionModel>());
 
                 var rosa = new SubscriptionModel { TC = "MIA", Login = "rosa.gomez@aib.test", PIN = "2222" };
