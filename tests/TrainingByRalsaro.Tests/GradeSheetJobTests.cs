@@ -65,14 +65,17 @@ namespace TrainingByRalsaro.Tests
         {
             await using var backend = new BackendFixture();
             var run = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(), AsInstructor(
-                "tap FFS2", "tap OpenGradeSheet #2", "answer OK", "tap Notation2 #1",
-                "tap OB #1", "tap OB 1.1", "tap Close", "tap OB #1", "tap OB 1.2", "tap Ok",
+                "tap FFS2", "tap OpenGradeSheet #2", "answer OK",
+                "tap OB #1", "tap OB 1.1", "tap Close", "tap OB #1", "tap OB 1.2", "tap Ok", "tap Save", "answer Ok", "tap Notation2 #1",
                 "tap Application of procedures (PRO)", "tap \\uf1da", "back", "tap Back to competencies grid", "tap Assessment guidance"));
 
-            Assert.Contains("ToggleButton #Notation2 \"2\" (on)", run.After("tap Notation2"));
             Assert.Contains("ListView #observableList (2 items)", run.After("tap OB #1", 1));
             Assert.DoesNotContain("Label \"1\"", run.After("tap Close"));
             Assert.Contains("Label \"1\"", run.After("tap Ok"));
+            var save = run.After("tap Save");
+            Assert.Contains("selected observable behaviors but without notation", save);
+            Assert.DoesNotContain("GradeSheetPopupPage", save);
+            Assert.Contains("ToggleButton #Notation2 \"2\" (on)", run.After("tap Notation2"));
             var notation = run.After("tap Application of procedures (PRO)");
             Assert.Contains("CarouselView (3 items)", notation);
             Assert.Contains("Applies the procedures.", notation);
@@ -136,9 +139,13 @@ namespace TrainingByRalsaro.Tests
         public async Task Save_without_validating_refuses_an_empty_sheet_and_reset_clears_the_device_copy()
         {
             await using var backend = new BackendFixture();
-            var run = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(), AsInstructor(
+            var offline = new BackendFixture();
+            await offline.DisposeAsync();
+            var home = DeviceRun.NewHome();
+            var run = await DeviceRun.Start(backend, "Tablet", home, AsInstructor(
                 "tap CHK", "tap OpenGradeSheet #2", "answer OK", "tap Save", "answer Ok",
                 "tap Notation4 #1", "tap Save", "type GradeSheetComment Half done", "tap Save", "tap Reset"));
+            var reopened = await DeviceRun.Start(offline, "Tablet", home, "tap CHK", "tap OpenGradeSheet #2", "tap Close", "tap Synchro", "tap Grade sheet");
 
             Assert.Contains("There is no competency value to save.", run.After("tap Save", 1));
             Assert.Contains("Save the grade sheet without validating it", run.After("tap Save", 2));
@@ -147,6 +154,8 @@ namespace TrainingByRalsaro.Tests
             Assert.Contains("Label \"\\uf0c2\"", saved);
             Assert.DoesNotContain("Label \"Validated\"", saved);
             Assert.DoesNotContain("(on)", run.After("tap Reset").Replace("#NotationEmpty \"-\" (on)", ""));
+            Assert.DoesNotContain("(on)", reopened.After("tap OpenGradeSheet #2").Replace("#NotationEmpty \"-\" (on)", ""));
+            Assert.Contains("No grade sheet to synchronize.", reopened.After("tap Grade sheet"));
         }
 
         [Fact]
@@ -160,9 +169,10 @@ namespace TrainingByRalsaro.Tests
             var kept = await DeviceRun.Start(offline, "Tablet", home,
                 "tap FFS2", "tap OpenGradeSheet #2", "tap Notation3 #1", "tap Notation4 #2", "tap Validate",
                 "toggle ConfirmRequireManoeuvreCheckbox", "toggle ConfirmReportingCheckbox", "type GradeSheetComment Offline", "tap Validate",
+                "pick pickerTrainee Paul Martin", "tap Notation5 #1", "tap Save", "type GradeSheetComment Half", "tap Save",
                 "tap Close", "tap Synchro", "tap Grade sheet");
             var synced = await DeviceRun.Start(backend, "Tablet", home,
-                "tap Synchro", "tap Grade sheet", "tap \\uf021", "tap Planning", "tap FFS2", "tap OpenGradeSheet #2");
+                "tap Synchro", "tap Grade sheet", "tap \\uf021 #1", "tap \\uf021", "tap Planning", "tap FFS2", "tap OpenGradeSheet #2", "tap Close", "tap OpenGradeSheet #1");
 
             Assert.Contains("Label \"No network\"", kept.After("tap OpenGradeSheet #2"));
             Assert.Contains("Your grading is stored locally", kept.After("tap Validate", 2));
@@ -172,8 +182,13 @@ namespace TrainingByRalsaro.Tests
             Assert.Contains("Label \"Lea Moreau\"", pending);
             Assert.Contains("Label \"Grade sheet\"", synced.After("tap Synchro"));
             Assert.Contains("Label \"Flight hour record\"", synced.After("tap Synchro"));
+            var oneRow = synced.After("tap \\uf021 #1");
+            Assert.Contains("Label \"Paul Martin\"", oneRow);
+            Assert.DoesNotContain("Label \"Lea Moreau\"", oneRow);
             Assert.Contains("No grade sheet to synchronize.", synced.After("tap \\uf021"));
             Assert.Contains("Label \"Validated\"", synced.After("tap OpenGradeSheet #2"));
+            Assert.Contains("ToggleButton #Notation4 \"4\" (on, disabled)", synced.After("tap OpenGradeSheet #2"));
+            Assert.Contains("ToggleButton #Notation5 \"5\" (on)", synced.After("tap OpenGradeSheet #1"));
         }
 
         private static GradeSheetViewModel Sheet(params int[] grades)

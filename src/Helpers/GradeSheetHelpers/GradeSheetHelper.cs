@@ -148,6 +148,7 @@ namespace TrainingByRalsaro.Helpers
             if (sessionId.HasValue && traineeId.HasValue)
             {
                 currentGradeSheetAssessmentTopics = currentGradeSheetAssessmentTopics.Where(o => o.SessionId == sessionId && o.TraineeId == traineeId);
+                listOfLocalGradeSheet.GradeSheets = listOfLocalGradeSheet.GradeSheets.Where(o => o.SessionId == sessionId && o.TraineeId == traineeId).ToList();
             }
 
             var currentAssessments = currentGradeSheetAssessmentTopics.ToList();

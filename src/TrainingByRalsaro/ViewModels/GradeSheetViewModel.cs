@@ -144,10 +144,9 @@ namespace TrainingByRalsaro.ViewModels
         public GradeSheetSaveStatus SaveStatus { get; set; }
 
         /// <summary>
-        /// Gets a value indicating whether the sheet or one of its topics waits to be sent to MyTeam.
+        /// Gets a value indicating whether one of the topics of the sheet waits to be sent to MyTeam.
         /// </summary>
-        public bool HasPendingChanges => SaveStatus == GradeSheetSaveStatus.SavedLocally
-            || (GradeSheetAssessmentsTopics != null && GradeSheetAssessmentsTopics.Any(o => o.SaveStatus == GradeSheetSaveStatus.Draft || o.SaveStatus == GradeSheetSaveStatus.SavedLocally));
+        public bool HasPendingChanges => GradeSheetAssessmentsTopics != null && GradeSheetAssessmentsTopics.Any(o => o.SaveStatus == GradeSheetSaveStatus.Draft || o.SaveStatus == GradeSheetSaveStatus.SavedLocally);
 
         /// <summary>
         /// Gets or sets a value indicating whether the last synchronization of the sheet failed.

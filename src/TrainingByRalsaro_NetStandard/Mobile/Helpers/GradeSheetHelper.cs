@@ -188,7 +188,7 @@ namespace TrainingByRalsaro.Helpers
             }
 
             // update observables topics and topic value
-            foreach (GradeSheetAssessmentTopicViewModel topic in data.GradeSheetAssessmentsTopics.Where(o => o.SaveStatus == GradeSheetSaveStatus.SavedLocally || o.SaveStatus == GradeSheetSaveStatus.SavedInDatabase))
+            foreach (GradeSheetAssessmentTopicViewModel topic in data.GradeSheetAssessmentsTopics)
             {
                 AssessmentValue existingTopicValue = gradeSheets.Assessments.FirstOrDefault(a => a.SessionId == data.Session.SessionId && a.TraineeId == data.Trainee.Id && a.TopicId == topic.Id);
 

@@ -357,10 +357,9 @@ namespace TrainingByRalsaro.Views.Tablet
                             Enums.MessagingCenterKey.ApplicationMessage.ToString());
                     });
                 }
-
-                validationError = GradeSheetHelper.CheckIfTopicWithBadValueAndNoObs(pageVM.CurrentGradeSheet);
-                if (validationError)
+                else if (GradeSheetHelper.CheckIfTopicWithBadValueAndNoObs(pageVM.CurrentGradeSheet))
                 {
+                    validationError = true;
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         MessagingCenter.Send("There is at least one competency with a notation value of 1 or 2 but without selected observable behaviors. Please check the data.",
