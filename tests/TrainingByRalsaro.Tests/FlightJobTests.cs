@@ -58,17 +58,19 @@ namespace TrainingByRalsaro.Tests
     public class FlightJobTests
     {
         [Fact]
-        public async Task F1_Opens_the_record_of_a_flight_and_of_a_simulator_session()
+        public async Task F1_Opens_the_record_of_flights_with_and_without_a_course_and_of_a_simulator_session()
         {
-            await using var backend = new BackendFixture();
+            await using var backend = ShellJobTests.Patched("{\"centres\":{\"TLS\":{\"Courses\":[{},{\"Flights\":[{},{\"IsNoCursus\":true,\"IsNoCursusWithTraineeMission\":true}]}]}}}");
             var run = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(), FlightRun.Script(
-                "tap Flight LFBF > LFBO", "tap FLIGHT HOUR RECORD", "tap Close", "tap FFS1", "tap FLIGHT HOUR RECORD"));
+                "tap Flight LFBF > LFBO", "tap FLIGHT HOUR RECORD", "tap Close", "tap FFS1", "tap FLIGHT HOUR RECORD", "tap Close",
+                "tap Flight LFBO > LFBO", "tap FLIGHT HOUR RECORD"));
 
             var flight = run.After("tap FLIGHT HOUR RECORD", 1);
             Assert.Contains("== Flight Hour Record (FlightHourRecordPage) [modal] ==", flight);
             Assert.Contains("Entry #AirportFromEntry \"LFBF\"", flight);
             Assert.Contains("Entry #AirportToEntry \"LFBO\"", flight);
             Assert.Contains("PickerPlaceholder #TraineeRolePicker \"-\" {- | SPICA | DC | PIC | OBS}", flight);
+            Assert.Contains("ListView #pilotList (1 items)", flight);
             Assert.Contains("== Planning (PlanningPage) ==", run.After("tap Close"));
 
             var simulator = run.After("tap FLIGHT HOUR RECORD", 2);
@@ -77,6 +79,8 @@ namespace TrainingByRalsaro.Tests
             Assert.Contains("Label \"Paul Martin\"", simulator);
             Assert.Contains("{- | CAPTAIN | FIRSTOFF | OBS | INST}", simulator);
             Assert.DoesNotContain("AirportFromEntry", simulator);
+            Assert.Contains("ListView #pilotList (2 items)", simulator);
+            Assert.Contains("{- | SPICA | DC | PIC | OBS | INST}", run.After("tap FLIGHT HOUR RECORD", 3));
         }
 
         [Fact]
@@ -84,7 +88,7 @@ namespace TrainingByRalsaro.Tests
         {
             await using var backend = new BackendFixture();
             var run = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(), FlightRun.Script(
-                "tap Flight LFBF > LFBO", "tap FLIGHT HOUR RECORD", "pick #2 PIC", "pick #3 OBS",
+                "tap Flight LFBF > LFBO", "tap FLIGHT HOUR RECORD", "pick #2 PIC",
                 FlightRun.Time("EndTimeFlightPhase", "15", "30"),
                 FlightRun.Time("StartTimeFlightPhase", "15", "00"), "tap UpdateNightDuration", "tap IncreaseNumberOfLandingDay",
                 "type AirportToEntry XXXX", "tap Add entry", "answer Ok",
@@ -105,20 +109,25 @@ namespace TrainingByRalsaro.Tests
         {
             await using var backend = new BackendFixture();
             var run = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(), FlightRun.Script(
-                "tap Flight LFBF > LFBO", "tap FLIGHT HOUR RECORD", "tap Add entry", "answer Ok", "pick #2 PIC", "pick #3 OBS",
+                "tap Flight LFBF > LFBO", "tap FLIGHT HOUR RECORD", "tap Add entry", "answer Ok", "pick #2 PIC",
                 "tap UpdateStartAndEndFlightTime", FlightRun.Time("EndTimeFlightPhase", "15", "30"), "pick MissionStatusPicker Completed",
-                "tap UpdateMissionDuration", "tap Add entry",
-                "pick #2 DC", "pick #3 OBS", "tap UpdateStartAndEndFlightTime", "pick MissionStatusPicker Partially", "tap UpdateMissionDuration", "tap Add entry",
-                "tap 15:00", "tap IncreaseNumberOfTakeOffDay", "tap Save entry", "tap RemoveSavedEntry #2", "answer Yes", "tap Cancel entry"));
+                "tap UpdateMissionDuration", "type EntryNumberOfLandingDay 3", "tap Add entry",
+                "pick #2 DC", "tap UpdateStartAndEndFlightTime", "pick MissionStatusPicker Partially", "tap UpdateMissionDuration",
+                "tap IncreaseNumberOfTakeOffDay", "tap IncreaseNumberOfTakeOffDay", "tap Add entry",
+                "tap 15:00", "tap IncreaseNumberOfTakeOffDay", "tap Save entry", "tap Close", "tap FLIGHT HOUR RECORD", "tap 15:00", "tap RemoveSavedEntry #2", "answer Yes", "tap Cancel entry"));
 
             Assert.Contains("ALERT : Please check start time and end time flight phase. They are not included to flight time.", run.After("tap Add entry", 1));
             Assert.Contains("ListView #SavedEntrySimuGrid (1 items)", run.After("tap Add entry", 2));
             var added = run.After("tap Add entry", 3);
             Assert.Contains("ListView #SavedEntrySimuGrid (2 items)", added);
             Assert.Matches("Label \"DC\"\\s+Label \"15:30\"\\s+Label \"16:00\"", added);
-            var selected = run.After("tap 15:00");
+            var selected = run.After("tap 15:00", 1);
             Assert.Contains("PickerPlaceholder #TraineeRolePicker \"PIC\"", selected);
             Assert.Contains("Button \"Save entry\"\n", selected);
+            Assert.Contains("Entry #EntryNumberOfTakeOffDay \"0\"", selected);
+            Assert.Contains("Entry #EntryNumberOfLandingDay \"3\"", selected);
+            Assert.Contains("Entry #EntryNumberOfTakeOffDay \"1\"", run.After("tap 15:00", 2));
+            Assert.Contains("Entry #EntryNumberOfLandingDay \"3\"", run.After("tap 15:00", 2));
             Assert.Contains("ALERT : The selected entry will be deleted. Are you sure to continue?", run.After("tap RemoveSavedEntry"));
             var removed = run.After("answer Yes");
             Assert.Contains("ListView #SavedEntrySimuGrid (1 items)", removed);
@@ -131,11 +140,11 @@ namespace TrainingByRalsaro.Tests
         {
             await using var backend = new BackendFixture();
             var run = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(), FlightRun.Script(
-                "tap Flight LFBO > LFBF", "tap FLIGHT HOUR RECORD", "pick #2 PIC", "pick #3 OBS",
-                "tap UpdateStartAndEndFlightTime", "pick #4 Completed", "tap UpdateMissionDuration #1", "tap Add entry", "tap Validate",
+                "tap Flight LFBO > LFBF", "tap FLIGHT HOUR RECORD", "pick #2 PIC",
+                "tap UpdateStartAndEndFlightTime", "pick #3 Completed", "tap UpdateMissionDuration #1", "tap Add entry", "tap Validate",
                 "tap ValidateButton", "answer Yes", "answer Ok", "tap Close",
-                "tap FFS1", "tap FLIGHT HOUR RECORD", "pick #2 CAPTAIN", "pick #3 FIRSTOFF", "pick #4 INST", "tap UpdateStartAndEndFlightTime",
-                "tap Add entry", "tap Validate", "answer Yes", "answer Ok"));
+                "tap FFS1", "tap FLIGHT HOUR RECORD", "pick #3 CAPTAIN", "pick #2 FIRSTOFF", "tap UpdateStartAndEndFlightTime",
+                "tap IncreaseNumberOfLandingDay", "tap Add entry", "tap Validate", "answer Yes", "answer Ok", "tap 08:00"));
 
             var comment = run.After("tap Validate", 1);
             Assert.Contains("== FlightHourRecordCommentPage (FlightHourRecordCommentPage) [popup] ==", comment);
@@ -145,6 +154,10 @@ namespace TrainingByRalsaro.Tests
             Assert.Contains("Label \"CAPTAIN\"", run.After("tap Add entry", 2));
             Assert.Contains("ALERT : The current flight hour record / debriefing is validated successfully.", run.After("answer Yes", 2));
             Assert.Contains("Label \"Validated\"", run.After("answer Ok", 2));
+            var selected = run.After("tap 08:00");
+            Assert.Contains("Switch #SingleOrMultiPilotSwitch on", selected);
+            Assert.Contains("PickerPlaceholder #TraineeRolePicker \"CAPTAIN\"", selected);
+            Assert.Contains("Entry #EntryNumberOfLandingDay \"1\"", selected);
         }
     }
 
@@ -160,8 +173,8 @@ namespace TrainingByRalsaro.Tests
             await using var backend = new BackendFixture();
             var run = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(), FlightRun.Script(
                 "tap FFS1", "tap FLIGHT HOUR RECORD", "pick #2 CAPTAIN", "tap OpenGradeSheet", "tap Close", "tap Close",
-                "tap Flight LFBO > LFBF", "tap FLIGHT HOUR RECORD", "pick #2 PIC", "pick #3 OBS", "tap OpenGradeSheetFromMission", "answer Ok",
-                "tap UpdateStartAndEndFlightTime", "pick #4 Completed", "pick #5 Not started", "tap Add entry", "tap Validate", "answer Yes", "answer Ok",
+                "tap Flight LFBO > LFBF", "tap FLIGHT HOUR RECORD", "pick #2 PIC", "tap OpenGradeSheetFromMission", "answer Ok",
+                "tap UpdateStartAndEndFlightTime", "pick #3 Completed", "pick #4 Not started", "tap Add entry", "tap Validate", "answer Yes", "answer Ok",
                 "tap 10:00", "tap OpenGradeSheetFromMission"));
 
             var simulator = run.After("tap OpenGradeSheet", 1);
@@ -203,6 +216,8 @@ namespace TrainingByRalsaro.Tests
             var equipments = run.After("tap EQUIPMENT");
             Assert.Contains("== DropDownPopup (DropDownPopup) [popup] ==", equipments);
             Assert.Contains("Label \"DA42 F-HABD\"", equipments);
+            Assert.Contains("Label \"F-HABC\"", FlightRun.Detail(run.After("tap ValidateButton", 1)));
+            Assert.DoesNotContain("Label \"F-HABD\"", run.After("tap ValidateButton", 1));
             Assert.Contains("ALERT : Please select a cancellation reason.", run.After("tap ValidateButton", 2));
             Assert.Contains("Label \"Weather\"", run.After("tap CANCEL FLIGHT", 2));
             Assert.Contains("Button \"CANCEL FLIGHT\" (disabled)", FlightRun.Detail(run.After("tap ValidateButton", 3)));

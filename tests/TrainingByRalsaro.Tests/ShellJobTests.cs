@@ -132,7 +132,7 @@ namespace TrainingByRalsaro.Tests
         }
 
         /// <summary>A backend whose data file is patched (RALSARO_BACKEND_DATA_PATCH) for one test.</summary>
-        private static BackendFixture Patched(string patch)
+        internal static BackendFixture Patched(string patch)
         {
             Environment.SetEnvironmentVariable("RALSARO_BACKEND_DATA_PATCH", patch);
             try

@@ -180,10 +180,10 @@ namespace TrainingByRalsaro.ViewModels
         public List<TraineeViewModel> Trainees { get; set; }
 
         /// <summary>
-        /// Everybody on board: the trainees, then the instructors
+        /// The pilots: the trainees, then on a flight without a course the instructors
         /// </summary>
         [JsonIgnore]
-        public List<PilotViewModel> Pilots => Trainees.Cast<PilotViewModel>().Concat(Instructors).ToList();
+        public List<PilotViewModel> Pilots => Trainees.Cast<PilotViewModel>().Concat(Instructors.Where(o => IsFlightNoCursus)).ToList();
 
         [JsonIgnore]
         public bool HasTrainees => Trainees != null && Trainees.Count > 0;

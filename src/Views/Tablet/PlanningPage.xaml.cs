@@ -109,6 +109,7 @@ namespace TrainingByRalsaro.Views.Tablet
                     if (session != null)
                     {
                         session.Flight.PhysicalResourceCode = physicalResourcePlanningRefreshModel.PhysicalResourceCode;
+                        session.OnPropertyChanged("EquipmentsStr");
 
                         if (physicalResourcePlanningRefreshModel.SavedInDatabase)
                         {

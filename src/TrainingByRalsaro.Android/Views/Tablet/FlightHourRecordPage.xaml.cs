@@ -132,7 +132,7 @@ namespace TrainingByRalsaro.Views.Tablet
                     #endregion
                 }
 
-                var selectedFlightRecord = fhrVm.Session.Flight.FlightHourRecords?.FirstOrDefault(fhr => fhr.SessionIdEntry == 0 && fhr.InternalParentGuid == internalParentId);
+                var selectedFlightRecord = fhrVm.Session.Flight.FlightHourRecords?.FirstOrDefault(fhr => fhr.SessionIdEntry == 0 && fhr.InternalParentGuid == internalParentId && fhr.TraineeId == traineeFhrId);
 
                 //load airports
                 if (fhrVm.Session.IsFlight)
