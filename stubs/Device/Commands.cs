@@ -19,7 +19,7 @@ namespace DeviceHost
     /// </summary>
     internal static class Commands
     {
-        private const string Help = "show, tap TEXT [#N], type NAME TEXT, pick NAME ITEM, toggle NAME, date NAME yyyy-MM-dd, time NAME HH:mm, refresh [NAME], answer TEXT, back, push TITLE | BODY, wait SECONDS, quit";
+        private const string Help = "show, tap TEXT [#N], type NAME TEXT, pick NAME ITEM, toggle NAME, date NAME yyyy-MM-dd, time NAME HH:mm, refresh [NAME], answer TEXT, back, push TITLE | BODY, wait SECONDS [TEXT], quit";
 
         /// <summary>
         /// Runs a command; returns a one-line problem (unknown command, target not found...) or null when it was done.
@@ -65,12 +65,7 @@ namespace DeviceHost
                 case "push":
                     return Push(rest);
                 case "wait":
-                    if (!double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds) || seconds < 0)
-                    {
-                        return "USAGE: wait SECONDS";
-                    }
-                    MainThread.RunFor(TimeSpan.FromSeconds(seconds));
-                    return null;
+                    return Wait(rest);
                 default:
                     return "UNKNOWN COMMAND: " + verb + " (" + Help + ")";
             }
@@ -100,6 +95,33 @@ namespace DeviceHost
                 return "DISABLED: " + target.What.Trim();
             }
             target.Touch();
+            return null;
+        }
+
+        /// <summary>
+        /// Lets background work run for SECONDS, or until the screen shows TEXT (SECONDS at most).
+        /// </summary>
+        private static string Wait(string rest)
+        {
+            var parts = rest.Split(new[] { ' ' }, 2);
+            if (!double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds) || seconds < 0)
+            {
+                return "USAGE: wait SECONDS [TEXT]";
+            }
+            if (parts.Length == 1)
+            {
+                MainThread.RunFor(TimeSpan.FromSeconds(seconds));
+                return null;
+            }
+            var limit = DateTime.Now.AddSeconds(seconds);
+            while (!Screen.Capture().Render(new string[0]).Contains(parts[1].Trim()))
+            {
+                if (DateTime.Now >= limit)
+                {
+                    return "NOT SHOWN after " + parts[0] + " s: " + parts[1].Trim();
+                }
+                MainThread.RunFor(TimeSpan.FromMilliseconds(100));
+            }
             return null;
         }
 

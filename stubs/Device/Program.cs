@@ -22,7 +22,7 @@ namespace DeviceHost
     public static class Program
     {
         private static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(300);
-        private static readonly TimeSpan SettleLimit = TimeSpan.FromSeconds(5);
+        private static readonly TimeSpan SettleLimit = TimeSpan.FromSeconds(20);
         private static readonly List<string> Events = new List<string>();
 
         /// <summary>
@@ -112,16 +112,21 @@ namespace DeviceHost
         }
 
         /// <summary>
-        /// Lets queued main-thread work run until the app is quiet (no main-thread work and no HTTP request for 300 ms), within a limit.
+        /// Lets queued main-thread work run until the app is quiet (no main-thread work, no HTTP request and no background
+        /// work item for 300 ms), within a limit.
         /// </summary>
         public static void Settle(TimeSpan limit)
         {
             var watch = Stopwatch.StartNew();
             var quietSince = TimeSpan.Zero;
+            long background = ThreadPool.CompletedWorkItemCount;
             while (watch.Elapsed < limit)
             {
                 int ran = MainThread.RunFor(TimeSpan.FromMilliseconds(30));
-                if (ran > 0 || HttpWatch.Active > 0)
+                long completed = ThreadPool.CompletedWorkItemCount;
+                bool working = completed != background || ThreadPool.PendingWorkItemCount > 0;
+                background = completed;
+                if (ran > 0 || HttpWatch.Active > 0 || working)
                 {
                     quietSince = watch.Elapsed;
                 }

@@ -17,7 +17,7 @@ namespace TrainingByRalsaro.Tests
 
         public BackendFixture()
         {
-            Home = Path.Combine(Path.GetTempPath(), "ralsaro-tests-" + Guid.NewGuid().ToString("N"));
+            Home = DeviceRun.NewHome();
             Directory.CreateDirectory(Path.Combine(Home, "Documents"));
             Environment.SetEnvironmentVariable("HOME", Home);
 

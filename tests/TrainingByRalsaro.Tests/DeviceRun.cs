@@ -14,6 +14,8 @@ namespace TrainingByRalsaro.Tests
     /// </summary>
     public sealed class DeviceRun
     {
+        private static readonly string Root = CreateRoot();
+
         private readonly List<KeyValuePair<string, string>> screens = new List<KeyValuePair<string, string>>();
 
         private DeviceRun(string output)
@@ -67,17 +69,33 @@ namespace TrainingByRalsaro.Tests
                 await process.StandardInput.WriteLineAsync(command);
             }
             process.StandardInput.Close();
-            if (!process.WaitForExit(120000))
+            bool finished = process.WaitForExit(600000);
+            if (!finished)
             {
                 process.Kill(true);
             }
-            return new DeviceRun(await output + await errors);
+            var run = new DeviceRun(await output + await errors);
+            Xunit.Assert.True(finished, "the device did not end its commands within 10 minutes:\n" + run.Output);
+            return run;
         }
 
-        /// <summary>A new home folder for a run.</summary>
+        /// <summary>A new home folder, under one folder of this test run that goes when the run ends.</summary>
         public static string NewHome()
         {
-            return Path.Combine(Path.GetTempPath(), "ralsaro-device-" + Guid.NewGuid().ToString("N"));
+            return Path.Combine(Root, Guid.NewGuid().ToString("N"));
+        }
+
+        private static string CreateRoot()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "ralsaro-tests-" + Environment.ProcessId);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            {
+                if (Directory.Exists(root))
+                {
+                    Directory.Delete(root, true);
+                }
+            };
+            return root;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace TrainingByRalsaro.Tests
     {
         private static readonly string[] TabletJean = { "tap I agree", "tap Subscriptions", "pick #1 Toulouse", "type Email jean.dupont@aib.test", "type PIN 1234", "tap REGISTER", "tap Planning" };
 
-        private static readonly string[] PhoneJean = { "tap I agree", "wait 2", "tap Menu", "tap Subscriptions", "pick #1 Toulouse", "type Email jean.dupont@aib.test", "type PIN 1234", "tap REGISTER" };
+        private static readonly string[] PhoneJean = { "tap I agree", "tap Menu", "tap Subscriptions", "wait 30 {Toulouse", "pick #1 Toulouse", "type Email jean.dupont@aib.test", "type PIN 1234", "tap REGISTER" };
 
         private static string Day(int offset, string format = "dd MMM yyyy")
         {
@@ -54,7 +54,7 @@ namespace TrainingByRalsaro.Tests
         {
             await using var backend = new BackendFixture();
             var run = await DeviceRun.Start(backend, "Phone", DeviceRun.NewHome(),
-                "tap I agree", "wait 2", "tap ADD SUBSCRIPTION", "pick #1 Toulouse", "type Email jean.dupont@aib.test", "type PIN 1234", "tap REGISTER",
+                "tap I agree", "tap ADD SUBSCRIPTION", "wait 30 {Toulouse", "pick #1 Toulouse", "type Email jean.dupont@aib.test", "type PIN 1234", "tap REGISTER",
                 "tap " + Day(0), "date CurrentDatePicker " + Day(4, "yyyy-MM-dd"), "tap " + Day(4), "date CurrentDatePicker " + Day(400, "yyyy-MM-dd"));
 
             Assert.Contains("(SubscriptionsPage)", run.After("tap ADD SUBSCRIPTION"));
@@ -96,7 +96,7 @@ namespace TrainingByRalsaro.Tests
             var online = await DeviceRun.Start(backend, "Phone", home,
                 Then(PhoneJean, "tap Filter", "tap TLS-A320-TR-01", "tap Filter", "tap ImageClose", "tap Filter", "tap CLEAR FILTER"));
             await backend.DisposeAsync();
-            var offline = await DeviceRun.Start(backend, "Phone", home, "wait 1", "tap Filter", "tap TLS-A320-TR-00", "answer Ok", "tap Filter", "tap CLEAR FILTER");
+            var offline = await DeviceRun.Start(backend, "Phone", home, "wait 30 ListView #ListSessions", "tap Filter", "tap TLS-A320-TR-00", "answer Ok", "tap Filter", "tap CLEAR FILTER");
 
             Assert.Contains("ListView #CoursesListView (5 items)", online.After("tap Filter", 1));
             Assert.Contains("ListView #ListSessions (3 items)", online.After("tap TLS-A320-TR-01"));
@@ -113,7 +113,7 @@ namespace TrainingByRalsaro.Tests
             await using var backend = new BackendFixture();
             var run = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(), Then(TabletJean,
                 "tap TLS-A320-TR-00", "tap TLS-A320-TR-01", "tap CLEAR FILTER", "tap ShowFilters", "toggle FilterShowOnlySessionsWithMissingGradeSheet",
-                "tap CLEAR FILTER", "tap ShowFilters", "tap Flight LFBO > LFBO", "tap CANCEL FLIGHT", "tap Weather", "tap ValidateButton", "wait 1",
+                "tap CLEAR FILTER", "tap ShowFilters", "tap Flight LFBO > LFBO", "tap CANCEL FLIGHT", "tap Weather", "tap ValidateButton",
                 "refresh ListSessions", "toggle FilterShowCancelledFlight"));
 
             Assert.Contains("ListView #CoursesListView (5 items)", run.After("tap Planning"));

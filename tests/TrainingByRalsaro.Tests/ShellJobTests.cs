@@ -122,7 +122,7 @@ namespace TrainingByRalsaro.Tests
         {
             var home = DeviceRun.NewHome();
             await using var backend = new BackendFixture();
-            var run = await DeviceRun.Start(backend, "Phone", home, "tap I agree", "wait 2", "push Course update | Your session moved to 10:00");
+            var run = await DeviceRun.Start(backend, "Phone", home, "tap I agree", "push Course update | Your session moved to 10:00");
 
             Assert.Contains("NOTIFICATION Course update: Your session moved to 10:00", run.After("push"));
             var token = File.ReadAllText(Path.Combine(home, ".local", "share", "Firebase", "token"));

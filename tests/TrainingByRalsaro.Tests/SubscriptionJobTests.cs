@@ -93,7 +93,7 @@ namespace TrainingByRalsaro.Tests
         [Fact]
         public async Task An_expired_token_logs_in_again_before_a_call_and_on_a_token_expired_answer()
         {
-            Environment.SetEnvironmentVariable("RALSARO_BACKEND_DATA_PATCH", "{\"tokenHours\":0.0005}");
+            Environment.SetEnvironmentVariable("RALSARO_BACKEND_DATA_PATCH", "{\"tokenHours\":0.002}");
             BackendFixture created;
             try
             {
@@ -106,7 +106,7 @@ namespace TrainingByRalsaro.Tests
             await using var backend = created;
             var run = await DeviceRun.Start(backend, "Phone", DeviceRun.NewHome(),
                 "tap I agree", "tap Menu", "tap Subscriptions", "pick #1 Miami", "type Email rosa.gomez@aib.test", "type PIN 2222", "tap REGISTER",
-                "wait 2.5", "refresh ListSessions", "wait 2.5", "tap Menu", "tap Subscriptions", "tap Reset My PIN", "answer Yes");
+                "wait 7.5", "refresh ListSessions", "wait 7.5", "tap Menu", "tap Subscriptions", "tap Reset My PIN", "answer Yes");
 
             Assert.Contains("MIA-B737-TR-01", run.After("refresh ListSessions"));
             Assert.DoesNotContain("ALERT", run.After("refresh ListSessions"));
@@ -117,14 +117,14 @@ namespace TrainingByRalsaro.Tests
         public void Login_keeps_unavailable_and_refused_subscriptions_with_their_profile_and_one_trainee_per_centre()
         {
             var backend = new BackendFixture();
+            var activity = new MainActivity();
             try
             {
                 Device.SetIdiom(TargetIdiom.Phone);
                 MainThread.Claim();
-                var activity = new MainActivity();
                 activity.PerformCreate(null);
                 activity.PerformResume();
-                MainThread.RunFor(TimeSpan.FromSeconds(2));
+                StartTests.PumpUntil(() => Application.Current.Properties.ContainsKey(ApplicationProperties.FirstInitDataOK.ToString()));
                 var messages = new List<string>();
                 MessagingCenter.Subscribe<string>(messages, MessagingCenterKey.ApplicationMessage.ToString(), m => messages.Add(m));
 
@@ -149,13 +149,15 @@ namespace TrainingByRalsaro.Tests
                 var second = OnMainThread(() => SubscriptionHelper.AddSubscription(new SubscriptionModel { TC = "TLS", Login = "paul.martin@airtest.test", PIN = "4321" }));
                 Assert.False(second.IsOk);
                 Assert.DoesNotContain(SubscriptionHelper.GetAllSubscriptions(), o => o.Login == "paul.martin@airtest.test");
-                MainThread.RunFor(TimeSpan.FromSeconds(0.5));
+                StartTests.PumpUntil(() => messages.Any(m => m.StartsWith("A trainee subscription already exists")));
                 Assert.Contains("Training center ZRH is not available. Please try to subscribe later.", messages);
                 Assert.Contains("You're not authorized to subscribe to training center MIA. Please check your credentials.", messages);
                 Assert.Contains("A trainee subscription already exists on this training center. Please remove it before registering a new one.", messages);
             }
             finally
             {
+                activity.PerformPause();
+                StartTests.PumpUntilQuiet();
                 Task.Run(() => backend.DisposeAsync().AsTask()).GetAwaiter().GetResult();
             }
         }

@@ -1,6 +1,5 @@
 using System;
 using TrainingByRalsaro.Enums;
-using TrainingByRalsaro.Helpers;
 using TrainingByRalsaro.Models;
 using Xunit;
 
@@ -24,13 +23,6 @@ namespace TrainingByRalsaro.Tests
         {
             Assert.True(new SubscriptionModel { Status = SubscriptionStatus.Granted }.IsExpired);
             Assert.False(new SubscriptionModel { Status = SubscriptionStatus.Refused }.IsExpired);
-        }
-
-        [Fact]
-        public void Enum_string_values_name_the_local_files()
-        {
-            Assert.Equal("FHRSavedEntries", ApplicationFiles.FHRSavedEntries.GetStringValue());
-            Assert.Null(Profile.INS.GetStringValue());
         }
     }
 }

@@ -185,12 +185,12 @@ namespace TrainingByRalsaro.Tests
             await using var backend = new BackendFixture();
             var run = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(),
                 "tap I agree", "tap Subscriptions", "pick #1 Toulouse", "type Email anna.berg@aib.test", "type PIN 5678", "tap REGISTER",
-                "tap My Profile", "wait 1", "tap anna.berg@aib.test #2", "wait 1", "tap EXPORT MY FLIGHT HOUR RECORDS",
+                "tap My Profile", "wait 30 \"ABE\"", "tap anna.berg@aib.test #2", "wait 30 \"TRN\"", "tap EXPORT MY FLIGHT HOUR RECORDS",
                 "tap SEND REQUEST", "tap SEND REQUEST", "tap CLOSE");
 
-            Assert.Contains("ListView (2 items)", run.After("wait 1", 1));
-            Assert.Contains("\"ABE\"", run.After("wait 1", 1));
-            Assert.Contains("\"TRN\"", run.After("wait 1", 2));
+            Assert.Contains("ListView (2 items)", run.After("wait 30 \"ABE\""));
+            Assert.Contains("\"ABE\"", run.After("wait 30 \"ABE\""));
+            Assert.Contains("\"TRN\"", run.After("wait 30 \"TRN\""));
             Assert.Contains("[popup]", run.After("tap EXPORT MY FLIGHT HOUR RECORDS"));
             Assert.Contains("Your export fhr file request has been sent successfully.", run.After("tap SEND REQUEST", 1));
             Assert.Contains("An export fhr file request has already been sent.", run.After("tap SEND REQUEST", 2));
