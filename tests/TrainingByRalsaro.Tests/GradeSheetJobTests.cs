@@ -50,7 +50,9 @@ namespace TrainingByRalsaro.Tests
             await using var backend = new BackendFixture();
             var run = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(), AsInstructor(
                 "tap FFS2", "tap OpenGradeSheet #2", "answer OK", "pick pickerTrainee Paul Martin", "answer OK",
-                "tap Notation3 #1", "pick pickerGradeSheetType Check"));
+                "tap Notation3 #1", "pick pickerGradeSheetType Check", "tap Save", "tap Save"));
+            var elsewhere = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(), AsInstructor(
+                "tap FFS2", "tap OpenGradeSheet #2", "answer OK", "pick pickerTrainee Paul Martin"));
 
             Assert.Contains("ALERT Last Grade Sheet: The last grade sheet has not been validated yet.", run.After("tap OpenGradeSheet #2"));
             Assert.Contains("ALERT Last Grade Sheet: \\nComment:\\n\\nGood progress, watch the checklists.", run.After("pick pickerTrainee"));
@@ -58,6 +60,9 @@ namespace TrainingByRalsaro.Tests
             Assert.Contains("CollectionView #grdGradingSheetSection (2 items)", check);
             Assert.Contains("ToggleButton #Notation3 \"3\" (on)", check);
             Assert.DoesNotContain("Flight path management", check);
+            var saved = elsewhere.After("pick pickerTrainee");
+            Assert.Contains("Picker #pickerGradeSheetType \"Check\"", saved);
+            Assert.Contains("ToggleButton #Notation3 \"3\" (on)", saved);
         }
 
         [Fact]
