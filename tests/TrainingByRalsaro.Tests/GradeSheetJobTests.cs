@@ -27,7 +27,7 @@ namespace TrainingByRalsaro.Tests
         {
             await using var backend = new BackendFixture();
             var run = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(), AsInstructor(
-                "tap FFS2", "tap OpenGradeSheet", "answer OK", "tap Refresh", "tap Close",
+                "tap FFS2", "tap OpenGradeSheet", "answer OK", "pick pickerTrainee Lea Moreau", "answer OK", "tap Refresh", "answer OK", "tap Close",
                 "tap VFR1, VFR2", "tap OpenGradeSheet", "tap Close",
                 "tap FFS2", "tap FLIGHT HOUR RECORD", "pick #2 CAPTAIN", "tap OpenGradeSheet"));
 
@@ -36,6 +36,7 @@ namespace TrainingByRalsaro.Tests
             Assert.Contains("Picker #pickerTrainee \"Paul Martin\" {Paul Martin | Lea Moreau}", session);
             Assert.Contains("Good progress, watch the checklists.", session);
             Assert.Contains("CollectionView #grdGradingSheetSection (3 items)", run.After("tap Refresh"));
+            Assert.Contains("Picker #pickerTrainee \"Paul Martin\"", run.After("tap Refresh"));
             var flight = run.After("tap OpenGradeSheet", 2);
             Assert.Contains("Label \"VFR1\"", flight);
             Assert.Contains("Picker #pickerTrainee \"Tom Weber\"", flight);

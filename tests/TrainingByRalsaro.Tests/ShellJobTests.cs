@@ -118,13 +118,15 @@ namespace TrainingByRalsaro.Tests
         }
 
         [Fact]
-        public async Task Push_token_registers_with_the_hub_and_a_notification_is_shown()
+        public async Task Push_token_registers_with_the_hub_and_a_notification_is_shown_and_opens_the_app()
         {
             var home = DeviceRun.NewHome();
             await using var backend = new BackendFixture();
-            var run = await DeviceRun.Start(backend, "Phone", home, "tap I agree", "push Course update | Your session moved to 10:00");
+            var run = await DeviceRun.Start(backend, "Phone", home, "tap I agree", "push Course update | Your session moved to 10:00", "tap Course update");
 
             Assert.Contains("NOTIFICATION Course update: Your session moved to 10:00", run.After("push"));
+            Assert.Contains("ACTIVITY start MainActivity", run.After("tap Course update"));
+            Assert.Contains("== Planning (PlanningPage) ==", run.After("tap Course update"));
             var token = File.ReadAllText(Path.Combine(home, ".local", "share", "Firebase", "token"));
             var properties = File.ReadAllText(Path.Combine(home, ".local", "share", "TrainingByRalsaro", "properties.json"));
             Assert.Contains(token, properties);
