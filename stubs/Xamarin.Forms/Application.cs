@@ -144,9 +144,6 @@ namespace Xamarin.Forms
         /// <summary>The host brings the app back.</summary>
         public void SendResume() => OnResume();
 
-        /// <summary>The user presses Back: the top page handles it; false when nothing did (the app would close).</summary>
-        public bool SendBackButtonPressed() => TopPage?.SendBackButtonPressed() ?? false;
-
         internal Task PushModalAsync(Page page)
         {
             if (page == null)

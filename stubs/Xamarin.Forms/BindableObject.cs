@@ -155,8 +155,6 @@ namespace Xamarin.Forms
             SetValueCore(property, value, SetMode.Manual);
         }
 
-        public void ClearValue(BindableProperty property) => ClearValueCore(property);
-
         public bool IsSet(BindableProperty property) => GetSlot(property, false)?.IsSet == true;
 
         /// <summary>Binds a property to a path of the binding context.</summary>
@@ -216,12 +214,6 @@ namespace Xamarin.Forms
 
         protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null)
             => PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
-
-        protected void UnapplyBindings()
-        {
-            foreach (var slot in _slots.Values)
-                slot.Binding?.Unapply();
-        }
 
         void BindingContextChangedCore()
         {

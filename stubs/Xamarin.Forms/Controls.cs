@@ -82,10 +82,6 @@ namespace Xamarin.Forms
 
         internal override IEnumerable<Element> ContextChildren => _spans;
 
-        public static implicit operator FormattedString(string text) => new FormattedString { Spans = { new Span { Text = text } } };
-
-        public static explicit operator string(FormattedString formatted) => formatted?.ToString();
-
         public override string ToString() => string.Concat(_spans.Select(s => s.Text));
     }
 
@@ -483,19 +479,14 @@ namespace Xamarin.Forms
     public class Image : View
     {
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(Image), null);
-        public static readonly BindableProperty AspectProperty = BindableProperty.Create(nameof(Aspect), typeof(Aspect), typeof(Image), Aspect.AspectFit);
 
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
-        public Aspect Aspect { get => (Aspect)GetValue(AspectProperty); set => SetValue(AspectProperty, value); }
-        public bool IsLoading => false;
     }
 
     /// <summary>Where an image comes from: a file, a URI or a stream.</summary>
     [TypeConverter(typeof(ImageSourceConverter))]
     public abstract class ImageSource : Element
     {
-        public virtual bool IsEmpty => false;
-
         public static ImageSource FromFile(string file) => new FileImageSource { File = file };
 
         public static ImageSource FromUri(Uri uri)
@@ -509,8 +500,6 @@ namespace Xamarin.Forms
 
         public static implicit operator ImageSource(string source)
             => Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
-
-        public static implicit operator ImageSource(Uri uri) => uri == null ? null : FromUri(uri);
     }
 
     public sealed class ImageSourceConverter : TypeConverter
@@ -524,10 +513,8 @@ namespace Xamarin.Forms
         public static readonly BindableProperty FileProperty = BindableProperty.Create(nameof(File), typeof(string), typeof(FileImageSource), null);
 
         public string File { get => (string)GetValue(FileProperty); set => SetValue(FileProperty, value); }
-        public override bool IsEmpty => string.IsNullOrEmpty(File);
 
         public static implicit operator FileImageSource(string file) => (FileImageSource)FromFile(file);
-        public static implicit operator string(FileImageSource file) => file?.File;
 
         public override string ToString() => File;
     }
@@ -542,7 +529,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty UriProperty = BindableProperty.Create(nameof(Uri), typeof(Uri), typeof(UriImageSource), null);
 
         public Uri Uri { get => (Uri)GetValue(UriProperty); set => SetValue(UriProperty, value); }
-        public override bool IsEmpty => Uri == null;
 
         public override string ToString() => Uri?.ToString();
     }
@@ -550,7 +536,6 @@ namespace Xamarin.Forms
     public sealed class StreamImageSource : ImageSource
     {
         public Func<CancellationToken, Task<Stream>> Stream { get; set; }
-        public override bool IsEmpty => Stream == null;
 
         public override string ToString() => "(stream)";
     }
@@ -586,8 +571,6 @@ namespace Xamarin.Forms
     [TypeConverter(typeof(WebViewSourceTypeConverter))]
     public abstract class WebViewSource : BindableObject
     {
-        public static implicit operator WebViewSource(Uri url) => new UrlWebViewSource { Url = url?.AbsoluteUri };
-        public static implicit operator WebViewSource(string url) => new UrlWebViewSource { Url = url };
     }
 
     public sealed class WebViewSourceTypeConverter : TypeConverter
@@ -605,9 +588,7 @@ namespace Xamarin.Forms
     public class HtmlWebViewSource : WebViewSource
     {
         public static readonly BindableProperty HtmlProperty = BindableProperty.Create(nameof(Html), typeof(string), typeof(HtmlWebViewSource), null);
-        public static readonly BindableProperty BaseUrlProperty = BindableProperty.Create(nameof(BaseUrl), typeof(string), typeof(HtmlWebViewSource), null);
 
         public string Html { get => (string)GetValue(HtmlProperty); set => SetValue(HtmlProperty, value); }
-        public string BaseUrl { get => (string)GetValue(BaseUrlProperty); set => SetValue(BaseUrlProperty, value); }
     }
 }

@@ -134,19 +134,6 @@ namespace Xamarin.Forms
         }
 
         internal virtual ResourceDictionary ResourcesOrNull => null;
-
-        /// <summary>All elements below this one (depth first).</summary>
-        public IEnumerable<Element> Descendants()
-        {
-            foreach (var child in LogicalChildren)
-            {
-                if (child == null)
-                    continue;
-                yield return child;
-                foreach (var d in child.Descendants())
-                    yield return d;
-            }
-        }
     }
 
     public class ElementEventArgs(Element element) : EventArgs

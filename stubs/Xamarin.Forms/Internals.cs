@@ -26,7 +26,6 @@ namespace Xamarin.Forms.Internals
     {
         object FindByName(string name);
         void RegisterName(string name, object scopedElement);
-        void UnregisterName(string name);
     }
 
     /// <summary>The names (x:Name) of a XAML page or template.</summary>
@@ -52,11 +51,6 @@ namespace Xamarin.Forms.Internals
                 throw new ArgumentException($"An element with the name \"{name}\" already exists in this NameScope", nameof(name));
             _names[name] = scopedElement;
         }
-
-        public void UnregisterName(string name) => _names.Remove(name);
-
-        /// <summary>The registered names.</summary>
-        public IEnumerable<string> Names => _names.Keys;
     }
 
     /// <summary>The UI ("main") thread: a queue of actions the host runs. Without a running loop, tests call <see cref="RunPending"/>.</summary>
@@ -71,9 +65,6 @@ namespace Xamarin.Forms.Internals
 
         /// <summary>True on the main thread (or anywhere while no thread has claimed it).</summary>
         public static bool IsMainThread => _threadId == -1 || _threadId == Environment.CurrentManagedThreadId;
-
-        /// <summary>Number of actions waiting.</summary>
-        public static int PendingCount => Queue.Count;
 
         /// <summary>Makes the calling thread the main thread, with a synchronization context that posts to the queue.</summary>
         public static void Claim()
@@ -118,25 +109,6 @@ namespace Xamarin.Forms.Internals
                 count += RunPending();
             }
             return count;
-        }
-
-        /// <summary>Runs the loop on the calling thread until cancelled.</summary>
-        public static void Run(CancellationToken cancellationToken)
-        {
-            Claim();
-            while (!cancellationToken.IsCancellationRequested)
-            {
-                try
-                {
-                    Signal.Wait(cancellationToken);
-                }
-                catch (OperationCanceledException)
-                {
-                    break;
-                }
-                Signal.Release();
-                RunPending();
-            }
         }
 
         static void Execute(Action action)
@@ -186,8 +158,7 @@ namespace Xamarin.Forms.Internals
 
     public enum DialogKind
     {
-        Alert,
-        ActionSheet
+        Alert
     }
 
     /// <summary>An alert, action sheet or prompt waiting for the user's answer.</summary>
@@ -266,19 +237,6 @@ namespace Xamarin.Forms.Internals
                 lock (Opened)
                     return Opened.ToList();
             }
-        }
-
-        /// <summary>Answers the dialog on top with a button's text (matched case-insensitively); false if none matches.</summary>
-        public static bool Answer(string text)
-        {
-            var dialog = Current;
-            if (dialog == null)
-                return false;
-            var choice = dialog.Choices.FirstOrDefault(c => string.Equals(c.Trim(), text?.Trim(), StringComparison.OrdinalIgnoreCase));
-            if (choice == null)
-                return false;
-            dialog.Answer(choice);
-            return true;
         }
 
         internal static Task<string> Show(PendingDialog dialog)

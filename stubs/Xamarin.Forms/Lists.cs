@@ -17,8 +17,6 @@ namespace Xamarin.Forms
         {
         }
 
-        public DataTemplate(Type type) => LoadTemplate = () => Activator.CreateInstance(type);
-
         public DataTemplate(Func<object> loadTemplate) => LoadTemplate = loadTemplate;
 
         /// <summary>The factory the XAML loader (or code) gives.</summary>
@@ -126,14 +124,6 @@ namespace Xamarin.Forms
             if (Command != null && Command.CanExecute(CommandParameter))
                 Command.Execute(CommandParameter);
         }
-    }
-
-    /// <summary>A text cell with an image.</summary>
-    public class ImageCell : TextCell
-    {
-        public static readonly BindableProperty ImageSourceProperty = BindableProperty.Create(nameof(ImageSource), typeof(ImageSource), typeof(ImageCell), null);
-
-        public ImageSource ImageSource { get => (ImageSource)GetValue(ImageSourceProperty); set => SetValue(ImageSourceProperty, value); }
     }
 
     /// <summary>Keeps one element per item of a source: made from the template with the item as BindingContext.</summary>
@@ -263,8 +253,6 @@ namespace Xamarin.Forms
 
         public ListView() => _cells = new ItemRealizer<Cell>(this, CreateCell);
 
-        public ListView(ListViewCachingStrategy cachingStrategy) : this() => CachingStrategy = cachingStrategy;
-
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
         public event EventHandler Refreshing;
@@ -336,11 +324,7 @@ namespace Xamarin.Forms
             RefreshCommand?.Execute(null);
         }
 
-        public void EndRefresh() => SetValueCore(IsRefreshingProperty, false, SetMode.Manual);
-
         public void ScrollTo(object item, ScrollToPosition position, bool animated) => ScrolledToItem = item;
-
-        public void ScrollTo(object item, object group, ScrollToPosition position, bool animated) => ScrolledToItem = item;
 
         internal override void OnItemsSourceChanged(IEnumerable source) => _cells.Source = source;
 
@@ -389,8 +373,6 @@ namespace Xamarin.Forms
 
     public class LinearItemsLayout : BindableObject, IItemsLayout
     {
-        public static readonly BindableProperty ItemSpacingProperty = BindableProperty.Create(nameof(ItemSpacing), typeof(double), typeof(LinearItemsLayout), 0d);
-
         public LinearItemsLayout()
         {
         }
@@ -402,7 +384,6 @@ namespace Xamarin.Forms
         public static readonly IItemsLayout CarouselHorizontal = new LinearItemsLayout(ItemsLayoutOrientation.Horizontal);
 
         public ItemsLayoutOrientation Orientation { get; set; }
-        public double ItemSpacing { get => (double)GetValue(ItemSpacingProperty); set => SetValue(ItemSpacingProperty, value); }
     }
 
     /// <summary>Base of CollectionView and CarouselView: one view per item.</summary>

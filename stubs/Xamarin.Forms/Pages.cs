@@ -14,19 +14,11 @@ namespace Xamarin.Forms
     public interface INavigation
     {
         IReadOnlyList<Page> ModalStack { get; }
-        IReadOnlyList<Page> NavigationStack { get; }
-        void InsertPageBefore(Page page, Page before);
-        Task<Page> PopAsync();
-        Task<Page> PopAsync(bool animated);
         Task<Page> PopModalAsync();
         Task<Page> PopModalAsync(bool animated);
-        Task PopToRootAsync();
-        Task PopToRootAsync(bool animated);
         Task PushAsync(Page page);
-        Task PushAsync(Page page, bool animated);
         Task PushModalAsync(Page page);
         Task PushModalAsync(Page page, bool animated);
-        void RemovePage(Page page);
     }
 
     /// <summary>The navigation of a page: its NavigationPage's stack, and the application's modal stack.</summary>
@@ -52,20 +44,12 @@ namespace Xamarin.Forms
         static Application App => Application.Current ?? throw new InvalidOperationException("No Application");
 
         public IReadOnlyList<Page> ModalStack => Application.Current?.ModalStack ?? new List<Page>();
-        public IReadOnlyList<Page> NavigationStack => Host?.Stack ?? new List<Page>();
-
-        public void InsertPageBefore(Page page, Page before) => RequireHost().InsertPageBefore(page, before);
-        public Task<Page> PopAsync() => PopAsync(true);
-        public Task<Page> PopAsync(bool animated) => RequireHost().PopAsync(animated);
         public Task<Page> PopModalAsync() => PopModalAsync(true);
         public Task<Page> PopModalAsync(bool animated) => App.PopModalAsync();
-        public Task PopToRootAsync() => PopToRootAsync(true);
-        public Task PopToRootAsync(bool animated) => RequireHost().PopToRootAsync(animated);
         public Task PushAsync(Page page) => PushAsync(page, true);
         public Task PushAsync(Page page, bool animated) => RequireHost().PushAsync(page, animated);
         public Task PushModalAsync(Page page) => PushModalAsync(page, true);
         public Task PushModalAsync(Page page, bool animated) => App.PushModalAsync(page);
-        public void RemovePage(Page page) => RequireHost().RemovePage(page);
     }
 
     /// <summary>A screen.</summary>
@@ -90,8 +74,6 @@ namespace Xamarin.Forms
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
-        [Obsolete("Use IconImageSource")]
-        public FileImageSource Icon { get => IconImageSource as FileImageSource; set => IconImageSource = value; }
         public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public IList<ToolbarItem> ToolbarItems => _toolbarItems;
@@ -147,9 +129,6 @@ namespace Xamarin.Forms
         /// <summary>The pages shown inside this one (current page of a container).</summary>
         internal virtual IEnumerable<Page> ShownChildren => Enumerable.Empty<Page>();
 
-        /// <summary>The innermost page shown (the current page of navigation, tabs, detail...).</summary>
-        public virtual Page VisiblePage => this;
-
         public Task DisplayAlert(string title, string message, string cancel)
             => UserDialogs.Show(new PendingDialog(DialogKind.Alert, title, message, null, cancel, null, null));
 
@@ -158,9 +137,6 @@ namespace Xamarin.Forms
             var answer = await UserDialogs.Show(new PendingDialog(DialogKind.Alert, title, message, accept, cancel, null, null));
             return answer != null && answer == accept;
         }
-
-        public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
-            => UserDialogs.Show(new PendingDialog(DialogKind.ActionSheet, title, null, null, cancel, destruction, buttons));
     }
 
     /// <summary>A page showing one view.</summary>
@@ -183,8 +159,6 @@ namespace Xamarin.Forms
     /// <summary>A stack of pages with a navigation bar.</summary>
     public class NavigationPage : Page
     {
-        public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
         public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), Color.Default);
         public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), Color.Default);
         public static readonly BindableProperty CurrentPageProperty = BindableProperty.Create(nameof(CurrentPage), typeof(Page), typeof(NavigationPage), null);
@@ -212,14 +186,6 @@ namespace Xamarin.Forms
         public override IEnumerable<Element> LogicalChildren => _stack.ToList();
 
         internal override IEnumerable<Page> ShownChildren => CurrentPage != null ? new[] { CurrentPage } : Enumerable.Empty<Page>();
-
-        public override Page VisiblePage => CurrentPage?.VisiblePage ?? this;
-
-        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
-        public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
-        public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
-        public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
-        public Task PushAsync(Page page) => PushAsync(page, true);
 
         public Task PushAsync(Page page, bool animated)
         {
@@ -253,47 +219,6 @@ namespace Xamarin.Forms
                 CurrentPage?.SendAppearing();
             Popped?.Invoke(this, new NavigationEventArgs(page));
             return Task.FromResult(page);
-        }
-
-        public Task PopToRootAsync() => PopToRootAsync(true);
-
-        public Task PopToRootAsync(bool animated)
-        {
-            if (_stack.Count <= 1)
-                return Task.CompletedTask;
-            if (HasAppeared)
-                CurrentPage?.SendDisappearing();
-            var removed = _stack.Skip(1).ToList();
-            _stack.RemoveRange(1, _stack.Count - 1);
-            foreach (var page in removed)
-                RemoveChild(page);
-            UpdateCurrent();
-            if (HasAppeared)
-                CurrentPage?.SendAppearing();
-            return Task.CompletedTask;
-        }
-
-        public void InsertPageBefore(Page page, Page before)
-        {
-            int index = _stack.IndexOf(before);
-            if (index < 0)
-                throw new ArgumentException("before must be a child of the NavigationPage", nameof(before));
-            _stack.Insert(index, page);
-            AddChild(page);
-            UpdateCurrent();
-        }
-
-        public void RemovePage(Page page)
-        {
-            if (page == CurrentPage && _stack.Count > 1)
-            {
-                PopAsync(false);
-                return;
-            }
-            if (_stack.Count <= 1 || !_stack.Remove(page))
-                return;
-            RemoveChild(page);
-            UpdateCurrent();
         }
 
         protected override bool OnBackButtonPressed()
@@ -356,8 +281,6 @@ namespace Xamarin.Forms
         public override IEnumerable<Element> LogicalChildren => new Element[] { _master, _detail }.Where(p => p != null);
 
         internal override IEnumerable<Page> ShownChildren => new[] { _master, _detail }.Where(p => p != null);
-
-        public override Page VisiblePage => _detail?.VisiblePage ?? this;
 
         protected override bool OnBackButtonPressed()
         {
@@ -434,8 +357,6 @@ namespace Xamarin.Forms
         public override IEnumerable<Element> LogicalChildren => _children.ToList();
 
         internal override IEnumerable<Page> ShownChildren => _current != null ? new Page[] { _current } : Enumerable.Empty<Page>();
-
-        public override Page VisiblePage => _current?.VisiblePage ?? this;
 
         protected virtual void OnCurrentPageChanged() => CurrentPageChanged?.Invoke(this, EventArgs.Empty);
 

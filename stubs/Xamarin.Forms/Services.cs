@@ -1,11 +1,9 @@
-// Stand-in for Xamarin.Forms' services: MessagingCenter, DependencyService, Device (main thread, timers, platform, idiom,
-// OpenUri, named sizes), OnPlatform/OnIdiom, Command, gesture recognizers, menu and toolbar items.
+// Stand-in for Xamarin.Forms' services: MessagingCenter, DependencyService, Device (main thread, platform, idiom,
+// OpenUri, named sizes), OnPlatform, Command, gesture recognizers, menu and toolbar items.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms.Internals;
 
@@ -22,31 +20,11 @@ namespace Xamarin.Forms
 
         static readonly Dictionary<(string, Type, Type), List<Subscription>> Subscriptions = new Dictionary<(string, Type, Type), List<Subscription>>();
 
-        public static void Send<TSender, TArgs>(TSender sender, string message, TArgs args) where TSender : class
-        {
-            if (sender == null)
-                throw new ArgumentNullException(nameof(sender));
-            InnerSend(message, typeof(TSender), typeof(TArgs), sender, args);
-        }
-
         public static void Send<TSender>(TSender sender, string message) where TSender : class
         {
             if (sender == null)
                 throw new ArgumentNullException(nameof(sender));
             InnerSend(message, typeof(TSender), null, sender, null);
-        }
-
-        public static void Subscribe<TSender, TArgs>(object subscriber, string message, Action<TSender, TArgs> callback, TSender source = null) where TSender : class
-        {
-            if (subscriber == null)
-                throw new ArgumentNullException(nameof(subscriber));
-            if (callback == null)
-                throw new ArgumentNullException(nameof(callback));
-            InnerSubscribe(subscriber, message, typeof(TSender), typeof(TArgs), (sender, args) =>
-            {
-                if (sender is TSender s && (source == null || ReferenceEquals(s, source)))
-                    callback(s, (TArgs)args);
-            });
         }
 
         public static void Subscribe<TSender>(object subscriber, string message, Action<TSender> callback, TSender source = null) where TSender : class
@@ -61,9 +39,6 @@ namespace Xamarin.Forms
                     callback(s);
             });
         }
-
-        public static void Unsubscribe<TSender, TArgs>(object subscriber, string message) where TSender : class
-            => InnerUnsubscribe(message, typeof(TSender), typeof(TArgs), subscriber);
 
         public static void Unsubscribe<TSender>(object subscriber, string message) where TSender : class
             => InnerUnsubscribe(message, typeof(TSender), null, subscriber);
@@ -119,13 +94,6 @@ namespace Xamarin.Forms
                     Subscriptions.Remove(key);
             }
         }
-
-        /// <summary>Drops every subscription (for tests).</summary>
-        public static void ClearSubscribers()
-        {
-            lock (Subscriptions)
-                Subscriptions.Clear();
-        }
     }
 
     /// <summary>Finds platform implementations: registered ones and those named by [assembly: Dependency] in loaded assemblies.</summary>
@@ -157,13 +125,6 @@ namespace Xamarin.Forms
                 Singletons[typeof(T)] = instance;
                 return (T)instance;
             }
-        }
-
-        public static void Register<T>() where T : class
-        {
-            lock (Types)
-                if (!Types.Contains(typeof(T)))
-                    Types.Add(typeof(T));
         }
 
         public static void Register<T, TImpl>() where T : class where TImpl : class, T
@@ -201,10 +162,6 @@ namespace Xamarin.Forms
         public const string iOS = "iOS";
         public const string Android = "Android";
         public const string UWP = "UWP";
-        public const string macOS = "macOS";
-        public const string GTK = "GTK";
-        public const string Tizen = "Tizen";
-        public const string WPF = "WPF";
 
         /// <summary>The platform: Android (the app runs as its Android build) unless the host says otherwise.</summary>
         public static string RuntimePlatform { get; private set; } = Android;
@@ -220,77 +177,10 @@ namespace Xamarin.Forms
         /// <summary>A plausible screen size for the idiom (there is no layout).</summary>
         public static Size ScreenSize => Idiom == TargetIdiom.Tablet ? new Size(1280, 800) : new Size(411, 731);
 
-        public static bool IsInvokeRequired => !MainThread.IsMainThread;
-
         public static void BeginInvokeOnMainThread(Action action) => MainThread.Post(action);
-
-        public static Task InvokeOnMainThreadAsync(Action action)
-            => InvokeOnMainThreadAsync(() =>
-            {
-                action();
-                return true;
-            });
-
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func)
-        {
-            var tcs = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-            MainThread.Post(() =>
-            {
-                try
-                {
-                    tcs.SetResult(func());
-                }
-                catch (Exception e)
-                {
-                    tcs.SetException(e);
-                }
-            });
-            return tcs.Task;
-        }
-
-        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => InvokeOnMainThreadAsync<Task>(funcTask).Unwrap();
-
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask) => InvokeOnMainThreadAsync<Task<T>>(funcTask).Unwrap();
-
-        static readonly HashSet<Timer> Timers = new HashSet<Timer>();
-
-        /// <summary>Runs the callback on the main thread every interval while it returns true.</summary>
-        public static void StartTimer(TimeSpan interval, Func<bool> callback)
-        {
-            Timer timer = null;
-            int busy = 0;
-            timer = new Timer(_ =>
-            {
-                if (Interlocked.Exchange(ref busy, 1) == 1)
-                    return;
-                MainThread.Post(() =>
-                {
-                    bool again = false;
-                    try
-                    {
-                        again = callback();
-                    }
-                    finally
-                    {
-                        Interlocked.Exchange(ref busy, 0);
-                        if (!again)
-                        {
-                            lock (Timers)
-                                Timers.Remove(timer);
-                            timer.Dispose();
-                        }
-                    }
-                });
-            });
-            lock (Timers)
-                Timers.Add(timer);
-            timer.Change(interval, interval);
-        }
 
         /// <summary>Opens a URI: recorded for the host (UserDialogs.OpenedUris).</summary>
         public static void OpenUri(Uri uri) => UserDialogs.OpenUri(uri);
-
-        public static double GetNamedSize(NamedSize size, Element targetElement) => GetNamedSize(size, targetElement?.GetType() ?? typeof(Label));
 
         public static double GetNamedSize(NamedSize size, Type targetElementType) => GetNamedSize(size, targetElementType, false);
 
@@ -363,26 +253,6 @@ namespace Xamarin.Forms
         }
     }
 
-    /// <summary>A value per idiom; converts to the running idiom's value (Default, else default(T), when unset).</summary>
-    public class OnIdiom<T>
-    {
-        bool _phoneSet, _tabletSet, _defaultSet;
-        T _phone, _tablet, _default;
-
-        public T Phone { get => _phone; set { _phoneSet = true; _phone = value; } }
-        public T Tablet { get => _tablet; set { _tabletSet = true; _tablet = value; } }
-        public T Default { get => _default; set { _defaultSet = true; _default = value; } }
-
-        public static implicit operator T(OnIdiom<T> onIdiom)
-        {
-            if (Device.Idiom == TargetIdiom.Phone && onIdiom._phoneSet)
-                return onIdiom._phone;
-            if (Device.Idiom == TargetIdiom.Tablet && onIdiom._tabletSet)
-                return onIdiom._tablet;
-            return onIdiom._defaultSet ? onIdiom._default : default(T);
-        }
-    }
-
     /// <summary>A command running an action, with an optional CanExecute.</summary>
     public class Command : ICommand
     {
@@ -405,37 +275,11 @@ namespace Xamarin.Forms
             _canExecute = canExecute ?? throw new ArgumentNullException(nameof(canExecute));
         }
 
-        public Command(Action execute, Func<bool> canExecute) : this(o => execute(), o => canExecute())
-        {
-            if (execute == null)
-                throw new ArgumentNullException(nameof(execute));
-            if (canExecute == null)
-                throw new ArgumentNullException(nameof(canExecute));
-        }
-
         public event EventHandler CanExecuteChanged;
 
         public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
 
         public void Execute(object parameter) => _execute(parameter);
-
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-    }
-
-    /// <summary>A command with a typed parameter.</summary>
-    public sealed class Command<T> : Command
-    {
-        public Command(Action<T> execute) : base(o => execute(Cast(o)))
-        {
-        }
-
-        public Command(Action<T> execute, Func<T, bool> canExecute) : base(o => execute(Cast(o)), o => IsValid(o) && canExecute(Cast(o)))
-        {
-        }
-
-        static bool IsValid(object o) => o is T || (o == null && (!typeof(T).IsValueType || Nullable.GetUnderlyingType(typeof(T)) != null));
-
-        static T Cast(object o) => o == null ? default(T) : o is T t ? t : (T)ValueConverters.ConvertTo(o, typeof(T));
     }
 
     /// <summary>A gesture recognizer attached to a view.</summary>
@@ -457,19 +301,15 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TapGestureRecognizer), null);
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TapGestureRecognizer), null);
-        public static readonly BindableProperty NumberOfTapsRequiredProperty = BindableProperty.Create(nameof(NumberOfTapsRequired), typeof(int), typeof(TapGestureRecognizer), 1);
 
         public TapGestureRecognizer()
         {
         }
 
-        public TapGestureRecognizer(Action<View> tappedCallback) => Tapped += (s, e) => tappedCallback((View)s);
-
         public event EventHandler Tapped;
 
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public int NumberOfTapsRequired { get => (int)GetValue(NumberOfTapsRequiredProperty); set => SetValue(NumberOfTapsRequiredProperty, value); }
 
         /// <summary>The user taps the view (the sender of Tapped).</summary>
         public void SendTapped(View sender)
@@ -520,10 +360,6 @@ namespace Xamarin.Forms
     /// <summary>An item of a page's toolbar.</summary>
     public class ToolbarItem : MenuItem
     {
-        public ToolbarItem()
-        {
-        }
-
         /// <summary>A toolbar item whose click runs <paramref name="activated"/>.</summary>
         public ToolbarItem(string name, string icon, Action activated, ToolbarItemOrder order = ToolbarItemOrder.Default, int priority = 0)
         {
@@ -553,10 +389,6 @@ namespace Xamarin.Forms.PlatformConfiguration
     }
 
     public sealed class iOS : IConfigPlatform
-    {
-    }
-
-    public sealed class Windows : IConfigPlatform
     {
     }
 }

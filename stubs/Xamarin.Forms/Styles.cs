@@ -119,8 +119,6 @@ namespace Xamarin.Forms
         {
         }
 
-        public Style(Type targetType) => TargetType = targetType;
-
         public Type TargetType { get; set; }
         public Style BasedOn { get; set; }
         public string BaseResourceKey { get; set; }
@@ -305,10 +303,6 @@ namespace Xamarin.Forms
         {
         }
 
-        public Trigger(Type targetType) : base(targetType)
-        {
-        }
-
         public BindableProperty Property { get; set; }
         public object Value { get; set; }
 
@@ -366,10 +360,6 @@ namespace Xamarin.Forms
     /// <summary>Base of behaviors: code attached to a bindable object.</summary>
     public abstract class Behavior : BindableObject, IAttachedObject
     {
-        protected Behavior() : this(typeof(BindableObject))
-        {
-        }
-
         internal Behavior(Type associatedType) => AssociatedType = associatedType;
 
         protected Type AssociatedType { get; }
@@ -430,7 +420,6 @@ namespace Xamarin.Forms
             public const string Normal = "Normal";
             public const string Disabled = "Disabled";
             public const string Focused = "Focused";
-            public const string Selected = "Selected";
         }
 
         public static readonly BindableProperty VisualStateGroupsProperty = BindableProperty.CreateAttached("VisualStateGroups", typeof(IList<VisualStateGroup>),

@@ -21,7 +21,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
         public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement), null,
             propertyChanged: (b, o, n) => ((VisualElement)b).OnStyleChanged((Style)o, (Style)n));
@@ -60,7 +59,6 @@ namespace Xamarin.Forms
         public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty); set => SetValue(MinimumHeightRequestProperty, value); }
         public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
         public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
-        public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
         public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);
@@ -94,10 +92,6 @@ namespace Xamarin.Forms
                 return Parent is VisualElement p ? p.Height : Device.ScreenSize.Height;
             }
         }
-
-        public Rectangle Bounds => new Rectangle(X, Y, Width, Height);
-
-        public IList<string> StyleClass { get; set; }
 
         public IList<Behavior> Behaviors => _behaviors;
 
@@ -328,12 +322,6 @@ namespace Xamarin.Forms
             return Task.FromResult(true);
         }
 
-        public static Task<bool> ScaleTo(this VisualElement view, double scale, uint length = 250, Easing easing = null)
-        {
-            view.Scale = scale;
-            return Task.FromResult(true);
-        }
-
         public static Task<bool> LayoutTo(this VisualElement view, Rectangle bounds, uint length = 250, Easing easing = null)
         {
             view.Layout(bounds);
@@ -351,11 +339,5 @@ namespace Xamarin.Forms
         public double Ease(double v) => _f(v);
 
         public static readonly Easing Linear = new Easing(x => x);
-        public static readonly Easing SinIn = new Easing(x => 1 - Math.Cos(x * Math.PI / 2));
-        public static readonly Easing SinOut = new Easing(x => Math.Sin(x * Math.PI / 2));
-        public static readonly Easing CubicIn = new Easing(x => x * x * x);
-        public static readonly Easing CubicOut = new Easing(x => Math.Pow(x - 1, 3) + 1);
-
-        public static implicit operator Easing(Func<double, double> func) => new Easing(func);
     }
 }

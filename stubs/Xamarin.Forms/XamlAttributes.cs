@@ -6,7 +6,6 @@ namespace Xamarin.Forms.Xaml
     [Flags]
     public enum XamlCompilationOptions
     {
-        Skip = 1 << 0,
         Compile = 1 << 1
     }
 

@@ -180,8 +180,7 @@ namespace Android.App
 
     public enum NotificationImportance
     {
-        Default = 3,
-        High = 4
+        Default = 3
     }
 
     /// <summary>A notification channel (Android 8+).</summary>

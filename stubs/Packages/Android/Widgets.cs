@@ -10,8 +10,7 @@ namespace Android.Widget
 {
     public enum ToastLength
     {
-        Short,
-        Long
+        Short
     }
 
     /// <summary>A short message the host shows.</summary>

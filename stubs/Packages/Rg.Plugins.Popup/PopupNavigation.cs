@@ -13,7 +13,6 @@ namespace Rg.Plugins.Popup.Contracts
         IReadOnlyList<PopupPage> PopupStack { get; }
         Task PushAsync(PopupPage page, bool animate = true);
         Task PopAsync(bool animate = true);
-        Task PopAllAsync(bool animate = true);
         Task RemovePageAsync(PopupPage page, bool animate = true);
     }
 }
@@ -57,12 +56,6 @@ namespace Rg.Plugins.Popup.Services
                 return RemovePageAsync(page, animate);
             }
 
-            public async Task PopAllAsync(bool animate = true)
-            {
-                foreach (var page in PopupStack.Reverse())
-                    await RemovePageAsync(page, animate);
-            }
-
             public async Task RemovePageAsync(PopupPage page, bool animate = true)
             {
                 if (!stack.Contains(page))
@@ -79,19 +72,9 @@ namespace Rg.Plugins.Popup.Services
 
 namespace Rg.Plugins.Popup.Extensions
 {
-    using Rg.Plugins.Popup.Services;
-
+    /// <summary>Imported by SessionDetailPage and the tablet PlanningPage; nothing of it is called.</summary>
     public static class NavigationExtension
     {
-        public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true)
-        {
-            return PopupNavigation.Instance.PushAsync(page, animate);
-        }
-
-        public static Task PopPopupAsync(this INavigation sender, bool animate = true)
-        {
-            return PopupNavigation.Instance.PopAsync(animate);
-        }
     }
 }
 

@@ -47,13 +47,6 @@ namespace Rg.Plugins.Popup.Pages
             return CloseWhenBackgroundIsClicked;
         }
 
-        /// <summary>Host: the user taps outside the popup.</summary>
-        public async Task SendBackgroundClick()
-        {
-            if (OnBackgroundClicked())
-                await Services.PopupNavigation.Instance.RemovePageAsync(this);
-        }
-
         internal async Task AppearingAnimationAsync()
         {
             await OnAppearingAnimationBeginAsync();

@@ -22,7 +22,6 @@ namespace Xamarin.Forms.Xaml
     /// <summary>The object and property a markup extension's value goes to.</summary>
     public interface IProvideValueTarget
     {
-        object TargetObject { get; }
         object TargetProperty { get; }
     }
 
@@ -40,7 +39,6 @@ namespace Xamarin.Forms.Xaml
     public interface IXamlTypeResolver
     {
         Type Resolve(string qualifiedTypeName, IServiceProvider serviceProvider = null);
-        bool TryResolve(string qualifiedTypeName, out Type type);
     }
 
     public interface IReferenceProvider

@@ -202,20 +202,6 @@ namespace Xamarin.Forms.Xaml
 
             public Type Resolve(string qualifiedTypeName, IServiceProvider serviceProvider = null) => _loader.ResolveTypeName(qualifiedTypeName, Context);
 
-            public bool TryResolve(string qualifiedTypeName, out Type type)
-            {
-                try
-                {
-                    type = Resolve(qualifiedTypeName);
-                    return true;
-                }
-                catch (XamlParseException)
-                {
-                    type = null;
-                    return false;
-                }
-            }
-
             public object FindByName(string name)
             {
                 for (var loader = _loader; loader != null; loader = loader._outer)

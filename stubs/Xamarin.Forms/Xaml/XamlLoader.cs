@@ -29,13 +29,6 @@ namespace Xamarin.Forms.Xaml
             new XamlLoader(view, callingType.Assembly, source).Load(xaml);
             return view;
         }
-
-        /// <summary>Loads a XAML text into <paramref name="view"/>.</summary>
-        public static TXaml LoadFromXaml<TXaml>(this TXaml view, string xaml)
-        {
-            new XamlLoader(view, view?.GetType().Assembly, null).Load(xaml);
-            return view;
-        }
     }
 
     internal sealed partial class XamlLoader
