@@ -14,7 +14,7 @@ namespace TrainingByRalsaro.Tests
     /// </summary>
     public sealed class DeviceRun
     {
-        private static readonly string Root = CreateRoot();
+        private static readonly string Root = Path.Combine(Path.GetTempPath(), "ralsaro-tests-" + Environment.ProcessId);
 
         private readonly List<KeyValuePair<string, string>> screens = new List<KeyValuePair<string, string>>();
 
@@ -79,23 +79,37 @@ namespace TrainingByRalsaro.Tests
             return run;
         }
 
-        /// <summary>A new home folder, under one folder of this test run that goes when the run ends.</summary>
+        /// <summary>A new home folder, under one folder of this test run (removed at the end of <see cref="AppCollection"/>).</summary>
         public static string NewHome()
         {
             return Path.Combine(Root, Guid.NewGuid().ToString("N"));
         }
 
-        private static string CreateRoot()
+        /// <summary>Removes the home folders of this test run.</summary>
+        internal static void DeleteHomes()
         {
-            var root = Path.Combine(Path.GetTempPath(), "ralsaro-tests-" + Environment.ProcessId);
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            if (Directory.Exists(Root))
             {
-                if (Directory.Exists(root))
-                {
-                    Directory.Delete(root, true);
-                }
-            };
-            return root;
+                Directory.Delete(Root, true);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The tests that run the app, one after another; the collection's end removes the home folders they made.
+    /// </summary>
+    [Xunit.CollectionDefinition(Name)]
+    public sealed class AppCollection : Xunit.ICollectionFixture<AppCollection.Homes>
+    {
+        public const string Name = "App";
+
+        /// <summary>Removes the run's home folders when the last test of the collection has run.</summary>
+        public sealed class Homes : IDisposable
+        {
+            public void Dispose()
+            {
+                DeviceRun.DeleteHomes();
+            }
         }
     }
 }

@@ -55,6 +55,7 @@ namespace TrainingByRalsaro.Tests
     /// <summary>
     /// Flight hour records (F1–F4), run on the tablet as an instructor does.
     /// </summary>
+    [Collection(AppCollection.Name)]
     public class FlightJobTests
     {
         [Fact]
@@ -165,6 +166,7 @@ namespace TrainingByRalsaro.Tests
     /// Grade sheets from a flight hour record, block off / on, equipment and cancellation, synchronisation (F5–F8), run on
     /// the tablet as an instructor does.
     /// </summary>
+    [Collection(AppCollection.Name)]
     public class FlightPlanningJobTests
     {
         [Fact]

@@ -10,6 +10,7 @@ namespace TrainingByRalsaro.Tests
     /// <summary>
     /// Grade sheets (G1–G6) and the synchronisation hub (O3), run on the tablet as an instructor does.
     /// </summary>
+    [Collection(AppCollection.Name)]
     public class GradeSheetJobTests
     {
         private static readonly string[] Instructor =

@@ -8,6 +8,7 @@ namespace TrainingByRalsaro.Tests
     /// <summary>
     /// Planning (P1–P5), run on the device as a user does, and the rules they rest on.
     /// </summary>
+    [Collection(AppCollection.Name)]
     public class PlanningJobTests
     {
         private static readonly string[] TabletJean = { "tap I agree", "tap Subscriptions", "pick #1 Toulouse", "type Email jean.dupont@aib.test", "type PIN 1234", "tap REGISTER", "tap Planning" };

@@ -8,6 +8,7 @@ namespace TrainingByRalsaro.Tests
     /// <summary>
     /// Shell, reference data, site info and other jobs (S4, S5, D1–D3, O4–O6), run on the device as a user does.
     /// </summary>
+    [Collection(AppCollection.Name)]
     public class ShellJobTests
     {
         private const string RegisterJean = "type Email jean.dupont@aib.test";

@@ -18,6 +18,7 @@ namespace TrainingByRalsaro.Tests
     /// <summary>
     /// The start as the host runs it: MainActivity on the main thread, the app against the backend stand-in.
     /// </summary>
+    [Collection(AppCollection.Name)]
     public class StartTests : IClassFixture<BackendFixture>, IDisposable
     {
         private readonly BackendFixture backend;

@@ -16,6 +16,7 @@ namespace TrainingByRalsaro.Tests
     /// <summary>
     /// Subscriptions (U1–U5), run on the device as a user does.
     /// </summary>
+    [Collection(AppCollection.Name)]
     public class SubscriptionJobTests
     {
         [Fact]

@@ -18,6 +18,7 @@ namespace TrainingByRalsaro.Tests
     /// The trainee's jobs (T1–T6) and the news and profile (O1, O2), run on the device as a user does; then the rules of the
     /// registration they rest on.
     /// </summary>
+    [Collection(AppCollection.Name)]
     public class TraineeJobTests : IClassFixture<TraineeJobTests.RegisteredTrainee>
     {
         private static readonly string[] PaulLogin =
