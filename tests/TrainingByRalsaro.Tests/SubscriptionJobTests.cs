@@ -168,11 +168,7 @@ namespace TrainingByRalsaro.Tests
         {
             Task<T> task = null;
             Device.BeginInvokeOnMainThread(() => task = call());
-            var limit = DateTime.Now.AddSeconds(30);
-            while ((task == null || !task.IsCompleted) && DateTime.Now < limit)
-            {
-                MainThread.RunFor(TimeSpan.FromMilliseconds(20));
-            }
+            StartTests.PumpUntil(() => task != null && task.IsCompleted);
             Assert.True(task != null && task.IsCompleted, "the call did not end");
             return task.GetAwaiter().GetResult();
         }
