@@ -26,8 +26,11 @@ namespace TrainingByRalsaro.Helpers
             {
                 if (!SubscriptionHelper.DeviceHasActiveSubscriptions())
                 {
-                    DependencyService.Get<IFileHelper>().SaveText(Enums.ApplicationFiles.Courses.ToString(), JsonConvert.SerializeObject(new List<CourseViewModel>()));
-                    DependencyService.Get<IFileHelper>().SaveText(Enums.ApplicationFiles.Sessions.ToString(), JsonConvert.SerializeObject(new List<SessionViewModel>()));
+                    if (!SubscriptionHelper.HasSubscriptions())
+                    {
+                        DependencyService.Get<IFileHelper>().SaveText(Enums.ApplicationFiles.Courses.ToString(), JsonConvert.SerializeObject(new List<CourseViewModel>()));
+                        DependencyService.Get<IFileHelper>().SaveText(Enums.ApplicationFiles.Sessions.ToString(), JsonConvert.SerializeObject(new List<SessionViewModel>()));
+                    }
                     return planningResult;
                 }
 

@@ -198,7 +198,7 @@ namespace Backend
                 ["FlightDuration"] = (int)(end - start).TotalMinutes, ["FlightFHRComment"] = holder["FlightFHRComment"],
                 ["IsFlight"] = flight != null, ["RowVerStr"] = holder["RowVerStr"] ?? "RV0",
                 ["BlockOffSaveStatus"] = Saved(flight?["BlockOff"] != null), ["BlockOnSaveStatus"] = Saved(flight?["BlockOn"] != null),
-                ["PhysicalResourceSaveStatus"] = 0, ["CancellationReasonSaveStatus"] = Saved(cancelled), ["FlightHourRecordSaveStatus"] = Saved(records.Count > 0),
+                ["PhysicalResourceSaveStatus"] = Saved(flight?["Eqp"] != null), ["CancellationReasonSaveStatus"] = Saved(cancelled), ["FlightHourRecordSaveStatus"] = Saved(records.Count > 0),
                 ["IsFlightPlanned"] = flight != null && !cancelled && flight["BlockOff"] == null && flight["BlockOn"] == null,
                 ["IsFlightStarted"] = flight?["BlockOff"] != null && flight["BlockOn"] == null, ["IsFlightLanded"] = flight?["BlockOn"] != null,
                 ["FlightHourRecord"] = new JArray(records.Select(r => r.DeepClone())),

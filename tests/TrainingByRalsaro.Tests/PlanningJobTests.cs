@@ -51,6 +51,24 @@ namespace TrainingByRalsaro.Tests
         }
 
         [Fact]
+        public async Task Refresh_with_only_expired_subscriptions_keeps_the_stored_planning()
+        {
+            var home = DeviceRun.NewHome();
+            await using (var granted = ShellJobTests.Patched("{\"tokenHours\":0.002}"))
+            {
+                await DeviceRun.Start(granted, "Tablet", home, Then(TabletJean, "wait 7.5"));
+            }
+            await using var expired = ShellJobTests.Patched("{\"subscribers\":[{\"ExpiresInDays\":-1}]}");
+            var run = await DeviceRun.Start(expired, "Tablet", home, "tap REFRESH", "answer Ok", "answer Ok");
+
+            var refreshed = run.After("tap REFRESH");
+            Assert.Contains("Your subscription on Training center TLS has expired", refreshed);
+            Assert.Contains("ListView #CoursesListView (5 items)", refreshed);
+            Assert.Contains("ListView #ListSessions (8 items)", refreshed);
+            Assert.DoesNotContain("You don't have activities to display.", run.After("answer Ok", 2));
+        }
+
+        [Fact]
         public async Task Jumping_to_a_date_scrolls_to_its_first_session_or_to_the_last_one()
         {
             await using var backend = new BackendFixture();
