@@ -109,11 +109,12 @@ namespace TrainingByRalsaro.Tests
             await using var backend = new BackendFixture();
             await DeviceRun.Start(backend, "Tablet", home, "tap I agree", "tap Subscriptions", "pick #1 Toulouse", RegisterJean, "type PIN 1234", "tap REGISTER");
             await backend.DisposeAsync();
-            var run = await DeviceRun.Start(backend, "Tablet", home,
-                "tap Admin", "tap Error log", "refresh ListTraceError", "tap Clear file", "answer No", "tap Clear file", "answer Yes");
+            // The start's checks of the network trace at once from two threads, so the log is cleared before one REFRESH traces.
+            var run = await DeviceRun.Start(backend, "Tablet", home, "tap Admin", "tap Error log", "tap Clear file", "answer Yes",
+                "tap Planning", "tap REFRESH", "answer Ok", "tap Admin", "refresh ListTraceError", "tap Clear file", "answer No", "tap Clear file", "answer Yes");
 
+            Assert.Contains("ListView #ListTraceError (0 items)", run.After("answer Yes", 1));
             Assert.Contains("Connection refused", run.After("refresh ListTraceError"));
-            Assert.DoesNotContain("ListView #ListTraceError (0 items)", run.After("refresh ListTraceError"));
             Assert.DoesNotContain("ListView #ListTraceError (0 items)", run.After("answer No"));
             Assert.Contains("ListView #ListTraceError (0 items)", run.After("answer Yes"));
         }
