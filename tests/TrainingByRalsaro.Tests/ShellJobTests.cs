@@ -115,6 +115,7 @@ namespace TrainingByRalsaro.Tests
 
             Assert.Contains("ListView #ListTraceError (0 items)", run.After("answer Yes", 1));
             Assert.Contains("Connection refused", run.After("refresh ListTraceError"));
+            Assert.DoesNotContain("ListView #ListTraceError (0 items)", run.After("refresh ListTraceError"));
             Assert.DoesNotContain("ListView #ListTraceError (0 items)", run.After("answer No"));
             Assert.Contains("ListView #ListTraceError (0 items)", run.After("answer Yes"));
         }
