@@ -478,7 +478,7 @@ namespace TrainingByRalsaro.Helpers
                 {
                     client.Timeout = TimeSpan.FromSeconds(300);
                     var random = new Random();
-                    string url = $"{BackendHelper.UrlWebServiceResetPIN}?tcCode={subscription.TC}&oldEmail={subscription.Login}&pin={subscription.PIN}&newEmail={newMailAddress}&profile={(int)subscription.Profile}&NoCache={random.Next(1, 10000)}";
+                    string url = $"{BackendHelper.UrlWebServiceResetPIN}?tcCode={Uri.EscapeDataString(subscription.TC ?? string.Empty)}&oldEmail={Uri.EscapeDataString(subscription.Login ?? string.Empty)}&pin={Uri.EscapeDataString(subscription.PIN ?? string.Empty)}&newEmail={Uri.EscapeDataString(newMailAddress ?? string.Empty)}&profile={(int)subscription.Profile}&NoCache={random.Next(1, 10000)}";
 
                     string token = "";
                     if (Application.Current.Properties.ContainsKey(ApplicationProperties.Token.ToString()))
