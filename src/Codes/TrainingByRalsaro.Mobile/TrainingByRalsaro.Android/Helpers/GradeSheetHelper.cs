@@ -83,7 +83,7 @@ namespace TrainingByRalsaro.Helpers
                                             //lors de la synchronisation tant que la valeur de l'item est différente de la version serveur
                                             if (string.IsNullOrEmpty(topic.TraineeValue?.RowVerStr) || topic.TraineeValue.RowVerStr == localTopic.TraineeValue.RowVerStr)
                                             {
-                                                topic.TraineeValue = topic.TraineeValue.Copy(localTopic.TraineeValue, false, true);
+                                                topic.TraineeValue = topic.TraineeValue?.Copy(localTopic.TraineeValue, false, true) ?? localTopic.TraineeValue;
 
                                                 topic.SelectedObservables = localTopic.SelectedObservables;
                                             }
