@@ -29,7 +29,7 @@ namespace TrainingByRalsaro.Helpers
 
             if (gradeSheetPageVM != null && gradeSheetPageVM.GradeSheetTypes != null && gradeSheetPageVM.GradeSheetTypes.Count > 0)
             {
-                gradeSheetPageVM.SelectedGradeSheetType = gradeSheetPageVM.GradeSheetTypes.Where(o => o.Id == gradeSheetPageVM.CurrentGradeSheet.GradeSheetTypeId && o.Version == gradeSheetPageVM.CurrentGradeSheet.Version).FirstOrDefault();
+                gradeSheetPageVM.SelectedGradeSheetType = gradeSheetPageVM.GradeSheetTypes.Where(o => o.Id == gradeSheetPageVM.CurrentGradeSheet?.GradeSheetTypeId && o.Version == gradeSheetPageVM.CurrentGradeSheet?.Version).FirstOrDefault();
             }
 
             gradeSheetPageVM.IsValidateButtonEnabled = CheckIfAllValuesAreFilled(gradeSheetPageVM.CurrentGradeSheet) && !gradeSheetPageVM.CurrentGradeSheet.Validate;
