@@ -86,7 +86,7 @@ namespace TrainingByRalsaro.Helpers
                                     var loginResult = await SubscriptionHelper.Login(null, null);
                                     if (loginResult != null && loginResult.IsOk)
                                     {
-                                        gradeSheets.AddData(await LoadGradeSheets(sessions));
+                                        return await LoadGradeSheets(sessions);
                                     }
                                 }
                                 catch (Exception exp)
