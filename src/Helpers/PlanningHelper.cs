@@ -946,7 +946,7 @@ namespace TrainingByRalsaro.Helpers
                     }
                     #endregion
 
-                    foreach (TraineeSessionHttpModel trainee in session.ListOfTrns)
+                    foreach (TraineeSessionHttpModel trainee in session.ListOfTrns ?? Enumerable.Empty<TraineeSessionHttpModel>())
                     {
                         TraineeHttpModel traineeHM = tc.Trainees.FirstOrDefault(o => o.Id == trainee.Id);
                         if (traineeHM != null)
@@ -979,7 +979,7 @@ namespace TrainingByRalsaro.Helpers
                 foreach (TraineeViewModel trainee in sessionVM.Trainees)
                 {
                     List<SessionHttpModel> traineeSessions = new List<SessionHttpModel>();
-                    IEnumerable<IGrouping<string, SessionHttpModel>> teachingUnits = sessions.Where(s => s.ListOfTrns.Any(t => t.Id == trainee.Id)).GroupBy(p => p.TU);
+                    IEnumerable<IGrouping<string, SessionHttpModel>> teachingUnits = sessions.Where(s => s.ListOfTrns != null && s.ListOfTrns.Any(t => t.Id == trainee.Id)).GroupBy(p => p.TU);
                     foreach (IGrouping<string, SessionHttpModel> teachingUnit in teachingUnits)
                     {
                         SessionHttpModel sessionToKeep = new SessionHttpModel();
@@ -1011,7 +1011,7 @@ namespace TrainingByRalsaro.Helpers
                             HasGradeSheet = currentSession.HasGradeSheet,
                             GradeSheetStatus = currentSession.GradeSheetStatus,
                             GradeSheetIsVisible = currentSession.HasGradeSheet,
-                            SelectedStatus = missionStatusListDistinct.FirstOrDefault(o => o.Id == 0),
+                            SelectedStatus = missionStatusListDistinct?.FirstOrDefault(o => o.Id == 0),
                             FromDate = AbInitioHelper.RemoveSecondsFromDateTime(currentSession.From),
                             ToDate = AbInitioHelper.RemoveSecondsFromDateTime(currentSession.To),
                             AllStatusMissions = missionStatusList,
@@ -1026,7 +1026,7 @@ namespace TrainingByRalsaro.Helpers
                     //Init for instructor
                     foreach (InstructorViewModel instructor in sessionVM.Instructors)
                     {
-                        IOrderedEnumerable<SessionHttpModel> instructorSessions = sessions.Where(s => s.ListOfInsts.Any(t => t.Code == instructor.Code && t.Role.Equals("TRN", StringComparison.OrdinalIgnoreCase)))
+                        IOrderedEnumerable<SessionHttpModel> instructorSessions = sessions.Where(s => s.ListOfInsts != null && s.ListOfInsts.Any(t => t.Code == instructor.Code && t.Role.Equals("TRN", StringComparison.OrdinalIgnoreCase)))
                                                                                       .OrderByDescending(o => o.Id)
                                                                                       .GroupBy(p => p.TU)
                                                                                       .Select(o => o.FirstOrDefault())
@@ -1040,7 +1040,7 @@ namespace TrainingByRalsaro.Helpers
                                 TeachingUnit = GetFullTeachingUnitString(instructorSession),
                                 HasGradeSheet = false,
                                 GradeSheetIsVisible = false,
-                                SelectedStatus = missionStatusListDistinct.FirstOrDefault(o => o.Id == 0),
+                                SelectedStatus = missionStatusListDistinct?.FirstOrDefault(o => o.Id == 0),
                                 FromDate = AbInitioHelper.RemoveSecondsFromDateTime(instructorSession.From),
                                 ToDate = AbInitioHelper.RemoveSecondsFromDateTime(instructorSession.To),
                                 AllStatusMissions = missionStatusList,
