@@ -62,7 +62,7 @@ namespace TrainingByRalsaro.Models.GradeSheet
             {
                 Assessments = new List<AssessmentValue>();
             }
-            foreach (var assessmentB in data?.Assessments)
+            foreach (var assessmentB in data.Assessments ?? new List<AssessmentValue>())
             {
                 var assessmentA = Assessments.FirstOrDefault((o) => o.SessionId == assessmentB.SessionId && o.TraineeId == assessmentB.TraineeId && o.TopicId == assessmentB.TopicId);
                 if (assessmentA != null)
@@ -81,7 +81,7 @@ namespace TrainingByRalsaro.Models.GradeSheet
             {
                 GradeSheets = new List<GradeSheetInformation>();
             }
-            foreach (var gradesheetB in data?.GradeSheets)
+            foreach (var gradesheetB in data.GradeSheets ?? new List<GradeSheetInformation>())
             {
                 var gradesheetA = GradeSheets.FirstOrDefault((g) => g.SessionId == gradesheetB.SessionId && g.TraineeId == gradesheetB.TraineeId && g.GradeSheetTypeId == gradesheetB.GradeSheetTypeId);
                 if (gradesheetA != null)
@@ -99,7 +99,7 @@ namespace TrainingByRalsaro.Models.GradeSheet
             if (SessionInformations == null)
                 SessionInformations = new List<SessionInformation>();
 
-            foreach (var sessionB in data?.SessionInformations)
+            foreach (var sessionB in data.SessionInformations ?? new List<SessionInformation>())
             {
                 var sessionA = SessionInformations.FirstOrDefault((s) => s.Id == sessionB.Id);
                 if (sessionA != null)
@@ -115,7 +115,7 @@ namespace TrainingByRalsaro.Models.GradeSheet
             if (CourseInformations == null)
                 CourseInformations = new List<CourseInformation>();
 
-            foreach (var courseB in data?.CourseInformations)
+            foreach (var courseB in data.CourseInformations ?? new List<CourseInformation>())
             {
                 var courseA = CourseInformations.FirstOrDefault((s) => s.Id == courseB.Id);
                 if (courseA != null)
@@ -130,7 +130,7 @@ namespace TrainingByRalsaro.Models.GradeSheet
             #region Topics Informations
             if (Topics == null) Topics = new List<TopicInformation>();
 
-            foreach (var topicB in data?.Topics)
+            foreach (var topicB in data.Topics ?? new List<TopicInformation>())
             {
                 var topicA = Topics.FirstOrDefault((s) => s.Id == topicB.Id);
                 if (topicA != null)
@@ -144,7 +144,7 @@ namespace TrainingByRalsaro.Models.GradeSheet
 
             if (Instructors == null) Instructors = new List<InstructorInformation>();
 
-            foreach (var instructorB in data?.Instructors)
+            foreach (var instructorB in data.Instructors ?? new List<InstructorInformation>())
             {
                 var instructorA = Instructors.FirstOrDefault((s) => s.Id == instructorB.Id);
                 if (instructorA != null)
@@ -157,7 +157,7 @@ namespace TrainingByRalsaro.Models.GradeSheet
 
             if (Trainees == null) Trainees = new List<TraineeInformation>();
 
-            foreach (var traineeB in data?.Trainees)
+            foreach (var traineeB in data.Trainees ?? new List<TraineeInformation>())
             {
                 var traineeA = Trainees.FirstOrDefault((s) => s.TraineeId == traineeB.TraineeId);
                 if (traineeA != null)
@@ -170,7 +170,7 @@ namespace TrainingByRalsaro.Models.GradeSheet
 
             if (GradeSheetTypes == null) GradeSheetTypes = new List<GradeSheetType>();
 
-            foreach (var gstB in data?.GradeSheetTypes)
+            foreach (var gstB in data.GradeSheetTypes ?? new List<GradeSheetType>())
             {
                 var gstA = GradeSheetTypes.FirstOrDefault((s) => s.Id == gstB.Id && s.Ver == gstB.Ver);
                 if (gstA != null)
