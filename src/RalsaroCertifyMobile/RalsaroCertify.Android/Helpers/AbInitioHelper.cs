@@ -508,6 +508,7 @@ namespace TrainingByRalsaro.Helpers
         {
             List<FlightMissionViewModel> missions = new List<FlightMissionViewModel>();
             List<FhrSavedEntryViewModel> traineeSavedEntries = flight.FhrSavedEntries.Where(o => o.TraineeId == selectedTrainee.Id).ToList();
+            List<string> completedTeachingUnits = new List<string>();
             if (traineeSavedEntries != null && traineeSavedEntries.Count > 0)
             {
                 foreach (FhrSavedEntryViewModel fhrSavedEntry in traineeSavedEntries)
@@ -529,12 +530,13 @@ namespace TrainingByRalsaro.Helpers
                         {
                             foreach (FlightMissionViewModel mission in completed)
                             {
-                                missions.Remove(mission);
+                                completedTeachingUnits.Add(mission.TeachingUnit);
                             }
                         }
                     }
                 }
 
+                missions.RemoveAll(o => completedTeachingUnits.Contains(o.TeachingUnit));
                 missions = missions.OrderByDescending(o => o.FromDate).GroupBy(o => o.TeachingUnit).Select(o => o.FirstOrDefault()).ToList();
             }
             return missions;
@@ -1303,7 +1305,7 @@ namespace TrainingByRalsaro.Helpers
                             {
                                 if (SubscriptionHelper.Login(null, null, true).Result.IsOk)
                                 {
-                                    await SavePhysicalResourceFhr(flightId, physicalResourceCode, trainingCenterCode, true);
+                                    isSaveOk = await SavePhysicalResourceFhr(flightId, physicalResourceCode, trainingCenterCode, true);
                                 }
                             }
                             catch (Exception loginEx)
@@ -1719,6 +1721,7 @@ namespace TrainingByRalsaro.Helpers
 
             if (index == -1)
             {
+                flightData.Sessions = flightData.Sessions ?? new List<Flight>();
                 flightData.Sessions.Add(flight);
             }
             else
@@ -2105,8 +2108,8 @@ namespace TrainingByRalsaro.Helpers
                         PhysicalResources = new List<PhysicalResourceFhr>(),
                         FlightCancellationReasons = new List<FlightCancellationReason>()
                     };
-                    localInfos.PhysicalResources.AddRange(flightGlobalInfosHttpModel.PhysicalResources);
-                    localInfos.FlightCancellationReasons.AddRange(flightGlobalInfosHttpModel.FlightCancellationReasons);
+                    localInfos.PhysicalResources.AddRange(flightGlobalInfosHttpModel.PhysicalResources ?? new List<PhysicalResourceFhr>());
+                    localInfos.FlightCancellationReasons.AddRange(flightGlobalInfosHttpModel.FlightCancellationReasons ?? new List<FlightCancellationReason>());
                 }
                 DependencyService.Get<IFileHelper>().SaveText(Enums.ApplicationFiles.FlightGlobalInfos.ToString(), JsonConvert.SerializeObject(localInfos));
             }
