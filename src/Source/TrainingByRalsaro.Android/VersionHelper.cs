@@ -140,18 +140,26 @@ namespace TrainingByRalsaro.Services
                 = sortedList
                     .Select(o => GetVersionConcatened(o));
 
-            var isObsoleteVersion = !digitList.Contains(versionToCompareDigit);
+            var isObsoleteVersion = !sortedList.Any(o => CompareVersions(o, versionToCompare) == 0);
 
             if (isObsoleteVersion)
             {
-                var maxVersionInList = digitList.LastOrDefault();
-                if (maxVersionInList <= versionToCompareDigit)
+                var maxVersionInList = sortedList.LastOrDefault();
+                if (CompareVersions(maxVersionInList, versionToCompare) <= 0)
                 {
                     isObsoleteVersion = false;
                 }
             }
 
             return isObsoleteVersion;
+        }
+
+        private static int CompareVersions(VersionInformation first, VersionInformation second)
+        {
+            if (first.Major != second.Major) return first.Major.CompareTo(second.Major);
+            if (first.Minor != second.Minor) return first.Minor.CompareTo(second.Minor);
+            if (first.Build != second.Build) return first.Build.CompareTo(second.Build);
+            return first.Revision.CompareTo(second.Revision);
         }
 
         private static double GetVersionConcatened(VersionInformation versionInformation)
