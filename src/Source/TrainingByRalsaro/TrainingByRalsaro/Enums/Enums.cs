@@ -173,7 +173,7 @@ namespace TrainingByRalsaro
             HelpMyTasksLoaded,
             [StringValue("RefreshFeedbackNumber")]
             RefreshFeedbackNumber,
-            [StringValue("RefreshFeedbackNumber")]
+            [StringValue("NetworkConnectivityChanged")]
             NetworkConnectivityChanged,
             [StringValue("RefreshGradeSheet")]
             RefreshGradeSheet,
