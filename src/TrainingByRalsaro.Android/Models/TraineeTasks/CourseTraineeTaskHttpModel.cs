@@ -11,7 +11,7 @@ namespace TrainingByRalsaro.Models.TraineeTasks
         public int Id { get; set; }
         public int SeatId { get; set; }
         public DateTime To { get; set; }
-        public DateTime ToStr { get; set; }
+        public string ToStr { get; set; }
         public string AppVersion { get; set; }
     }
 }
