@@ -60,6 +60,14 @@ namespace TrainingByRalsaro.Views.Phone
                     AbInitioHelper.SaveFlightToBeSynchronizedToMyTeam(null, flight.FlightId).ContinueWith(
                         (data) =>
                         {
+                            if (data.IsFaulted || data.IsCanceled)
+                            {
+                                flight.IsBusy = false;
+                                Device.BeginInvokeOnMainThread(() =>
+                                    MessagingCenter.Send<string>("An error occured while trying to read the flight hour record / debriefing. Please try later.",
+                                        MessagingCenterKey.ApplicationMessage.ToString()));
+                                return;
+                            }
                             PageFlightSynchronizationViewModel contextViewModel = AbInitioHelper.LoadFlightsToSynchronize();
                             FlightSynchronizationViewModel flightSynch = contextViewModel.FhrsToSynchronize.Where(o => o.FlightId == flight.FlightId).FirstOrDefault();
                             // Reselect 
@@ -73,13 +81,21 @@ namespace TrainingByRalsaro.Views.Phone
                                 // We reinit b/c a complex object has changed. Really bad habit, but very useful and sometimes mandatory :p
                                 this.Content.BindingContext = contextViewModel;
                             });
-                        }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                        }, TaskContinuationOptions.None);
                 }
                 else
                 {
                     AbInitioHelper.SaveFlightToBeSynchronizedToMyTeam(flight.SessionId, null).ContinueWith(
                         (data) =>
                         {
+                            if (data.IsFaulted || data.IsCanceled)
+                            {
+                                flight.IsBusy = false;
+                                Device.BeginInvokeOnMainThread(() =>
+                                    MessagingCenter.Send<string>("An error occured while trying to read the flight hour record / debriefing. Please try later.",
+                                        MessagingCenterKey.ApplicationMessage.ToString()));
+                                return;
+                            }
                             PageFlightSynchronizationViewModel contextViewModel = AbInitioHelper.LoadFlightsToSynchronize();
                             FlightSynchronizationViewModel flightSynch = contextViewModel.FhrsToSynchronize.Where(o => o.SessionId == flight.SessionId).FirstOrDefault();
                             // Reselect 
@@ -93,7 +109,7 @@ namespace TrainingByRalsaro.Views.Phone
                                 // We reinit b/c a complex object has changed. Really bad habit, but very useful and sometimes mandatory :p
                                 this.Content.BindingContext = contextViewModel;
                             });
-                        }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                        }, TaskContinuationOptions.None);
                 }
             }
             catch (Exception ex)
