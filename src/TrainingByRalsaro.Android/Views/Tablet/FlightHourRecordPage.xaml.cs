@@ -166,6 +166,7 @@ namespace TrainingByRalsaro.Views.Tablet
                 var aaa = ex.Message;
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    FlightHourRecordHelper.DisplayAlertPopupMessage("An error occured while loading the saved entry. Please try again.");
                 });
             }
         }
