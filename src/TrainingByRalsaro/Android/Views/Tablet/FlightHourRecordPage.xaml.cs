@@ -90,7 +90,7 @@ public partial class FlightHourRecordPage : BaseContentPage
             {
                 if (vm.IsFlightNoCursusWithTraineeMission)
                 {
-                    bool oneInstructor = vm.Pilots.Any(o => o.PilotType == PilotType.Instructor && o.SelectedTraineeFhrRole.Role == "INST");
+                    bool oneInstructor = vm.Pilots.Any(o => o.PilotType == PilotType.Instructor && o.SelectedTraineeFhrRole?.Role == "INST");
                     if (!oneInstructor)
                     {
                         FlightHourRecordHelper.DisplayAlertPopupMessage("Please select a role INST for an instructor.");
@@ -129,7 +129,7 @@ public partial class FlightHourRecordPage : BaseContentPage
 
                     List<FlightMissionViewModel> missions = 
                         pilotTrainee.Missions
-                            .Where(o => o.SelectedStatus.Code == "C" || o.SelectedStatus.Code == "PC")
+                            .Where(o => o.SelectedStatus?.Code == "C" || o.SelectedStatus?.Code == "PC")
                             .ToList();
 
                     if (missions != null && missions.Count > 0)
@@ -169,18 +169,18 @@ public partial class FlightHourRecordPage : BaseContentPage
                 return true;
             }
 
-            PilotViewModel invalidPilot = vm.Pilots.FirstOrDefault(o => o.SelectedTraineeFhrRole != null && o.SelectedTraineeFhrRole.Id == 0);
+            PilotViewModel invalidPilot = vm.Pilots.FirstOrDefault(o => o.SelectedTraineeFhrRole == null || o.SelectedTraineeFhrRole.Id == 0);
             if (invalidPilot != null)
             {
                 FlightHourRecordHelper.DisplayAlertPopupMessage("Please select a role for each pilot.");
                 return true;
             }
 
-            int captainCount = vm.Pilots.ToList().Where(o => o.SelectedTraineeFhrRole.Role == "CAPTAIN").Count();
-            int firstOffCount = vm.Pilots.ToList().Where(o => o.SelectedTraineeFhrRole.Role == "FIRSTOFF").Count();
-            int spicaCount = vm.Pilots.ToList().Where(o => o.SelectedTraineeFhrRole.Role == "SPICA").Count();
-            int picCount = vm.Pilots.ToList().Where(o => o.SelectedTraineeFhrRole.Role == "PIC").Count();
-            int dcCount = vm.Pilots.ToList().Where(o => o.SelectedTraineeFhrRole.Role == "DC").Count();
+            int captainCount = vm.Pilots.ToList().Where(o => o.SelectedTraineeFhrRole?.Role == "CAPTAIN").Count();
+            int firstOffCount = vm.Pilots.ToList().Where(o => o.SelectedTraineeFhrRole?.Role == "FIRSTOFF").Count();
+            int spicaCount = vm.Pilots.ToList().Where(o => o.SelectedTraineeFhrRole?.Role == "SPICA").Count();
+            int picCount = vm.Pilots.ToList().Where(o => o.SelectedTraineeFhrRole?.Role == "PIC").Count();
+            int dcCount = vm.Pilots.ToList().Where(o => o.SelectedTraineeFhrRole?.Role == "DC").Count();
             int pfDurationCount = vm.Pilots.ToList().Where(o => o.PfDuration > new TimeSpan()).Count();
 
             bool isTooManyCaptainRole = captainCount > 2;
