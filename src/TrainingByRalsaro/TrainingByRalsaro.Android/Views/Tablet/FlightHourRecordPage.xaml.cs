@@ -231,7 +231,7 @@ namespace TrainingByRalsaro.Views.Tablet
 
                 if (sessionVm.Flight.IsFlight && !sessionVm.IsFlightNoCursus)
                 {
-                    var traineeRoleCode = sessionVm.Flight.FlightHourRecords.Where(o => o.TraineeId != null).FirstOrDefault().TraineeRoleCode;
+                    var traineeRoleCode = sessionVm.Flight.FlightHourRecords.Where(o => o.TraineeId != null).FirstOrDefault()?.TraineeRoleCode;
                     if (listRolePicDcSpica.Contains(traineeRoleCode))
                     {
                         // try to find trainne and mission with no status comment
