@@ -46,6 +46,10 @@ public partial class MyTasksPage : BaseContentPage {
 						LoginResult loginResult = await SubscriptionHelper.Login(null, null, true);
 						if (loginResult.IsOk) {
 							traineeTasks = await TraineeTasksHelper.LoadTraineeTasks(true, true, true, true);
+						} else {
+							MyTasksViewModel.IsBusy = false;
+							MessagingCenter.Send<string>("Login failed. Please try later.", Enums.MessagingCenterKey.ApplicationMessage.ToString());
+							return;
 						}
 					} else {
 						traineeTasks = await TraineeTasksHelper.LoadTraineeTasks(true, true, true, true);
