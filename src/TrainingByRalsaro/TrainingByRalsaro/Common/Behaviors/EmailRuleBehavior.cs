@@ -18,7 +18,7 @@ namespace TrainingByRalsaro.Common.Behaviors
 
         private void BindableOnTextChanged(object sender, TextChangedEventArgs e)
         {
-            string text = e.NewTextValue;
+            string text = e.NewTextValue ?? string.Empty;
             Entry pic = sender as Entry;
             string regex = @"^([A-Za-z0-9_\-\.])+\@([A-Za-z0-9_\-\.])+\.([A-Za-z]{2,6})$";
             if (System.Text.RegularExpressions.Regex.IsMatch(text, regex))
