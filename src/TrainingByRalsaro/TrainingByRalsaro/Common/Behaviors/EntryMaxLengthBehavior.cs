@@ -22,7 +22,7 @@ namespace TrainingByRalsaro.Common.Behaviors
         {
             var entry = (Entry)sender;
 
-            if (entry.Text.Length > MaxLength)
+            if (entry.Text != null && entry.Text.Length > MaxLength)
             {
                 var text = entry.Text;
                 text = text.Remove(text.Length - 1); // remove last char
