@@ -24,7 +24,7 @@ namespace TrainingByRalsaro.Helpers
             {
                 GoogleAnalyticsHelper googleAnalyticsHelper = new GoogleAnalyticsHelper();
                 googleAnalyticsHelper.TrackException(ex, false);
-                new AlertDialog.Builder(Android.App.Application.Context).SetPositiveButton("Ok", (sender, args) => { return; }).SetMessage(ex.ToString()).SetTitle("Android exception").Show();
+                new AlertDialog.Builder(Xamarin.Essentials.Platform.CurrentActivity).SetPositiveButton("Ok", (sender, args) => { return; }).SetMessage(ex.ToString()).SetTitle("Android exception").Show();
             }
         }
     }
