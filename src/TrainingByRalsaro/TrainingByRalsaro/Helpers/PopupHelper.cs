@@ -28,7 +28,7 @@ namespace TrainingByRalsaro.Helpers
                     else
                     {
                         inputView.IsValidationLabelVisible = false;
-                        popup.PageClosedTaskCompletionSource.SetResult(inputView.TextInputResult);
+                        popup.PageClosedTaskCompletionSource.TrySetResult(inputView.TextInputResult);
                     }
                 }
                 else
@@ -41,7 +41,7 @@ namespace TrainingByRalsaro.Helpers
             inputView.CancelButtonEventHandler += (sender, obj) =>
             {
                 inputView.IsValidationLabelVisible = false;
-                popup.PageClosedTaskCompletionSource.SetResult("");
+                popup.PageClosedTaskCompletionSource.TrySetResult("");
             };
 
             await PopupNavigation.Instance.PushAsync(popup);
