@@ -24,7 +24,7 @@ namespace TrainingByRalsaro.Views.Tablet
                 pickerGradeSheetType.IsEnabled = false;
                 return;
             }
-            else if (viewModel != null && (viewModel.GradeSheetTypes.Count > 1 && previousGradeSheetTypeSelectedIndex != -1) && selectedIndex != -1 &&
+            else if (viewModel?.GradeSheetTypes != null && (viewModel.GradeSheetTypes.Count > 1 && previousGradeSheetTypeSelectedIndex != -1) && selectedIndex != -1 &&
                 selectedIndex != previousGradeSheetTypeSelectedIndex)
             {
                 var savedData = GradeSheetHelper.GetGradeSheetLocalData();
