@@ -61,6 +61,20 @@ namespace TrainingByRalsaro.Views.Phone
 
                 GradeSheetHelper.SaveGradeSheetToBeSynchronizedToMyTeam(gradeSheet.SessionId, gradeSheet.Trainee.Id).ContinueWith((data) =>
                 {
+                    if (data.IsFaulted || data.IsCanceled)
+                    {
+                        gradeSheet.IsBusy = false;
+                        if (data.Exception != null)
+                            DependencyService.Get<IGoogleAnalyticsHelper>().TrackException(data.Exception, false);
+
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            MessagingCenter.Send("An error occured while trying to read the grade sheet. Please try later.",
+                                                 MessagingCenterKey.ApplicationMessage.ToString());
+                        });
+                        return;
+                    }
+
                     // Reload grade sheet to synchronize
                     PageGradeSheetSynchronizationViewModel contextViewModel = GradeSheetHelper.LoadGradeSheetsToSynchronize();
 
@@ -77,7 +91,7 @@ namespace TrainingByRalsaro.Views.Phone
                     {
                         Content.BindingContext = contextViewModel;
                     });
-                }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                }, TaskContinuationOptions.None);
             }
             catch (Exception ex)
             {
