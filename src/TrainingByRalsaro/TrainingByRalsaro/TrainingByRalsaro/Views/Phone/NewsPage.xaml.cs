@@ -154,6 +154,8 @@ namespace TrainingByRalsaro.Views.Phone
             }
             catch (Exception e)
             {
+                PageNewsViewModel.IsBusy = false;
+                await DisplayAlert("News", Constants.NEWS_ERROR, "Ok");
             }
         }
 
