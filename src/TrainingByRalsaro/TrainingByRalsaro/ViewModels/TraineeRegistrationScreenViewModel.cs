@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
@@ -198,6 +199,7 @@ namespace TrainingByRalsaro.ViewModels
 
         public async void OnRegistration()
         {
+            bool modalPopped = false;
             try
             {
                 IsBusy = true;
@@ -303,7 +305,7 @@ namespace TrainingByRalsaro.ViewModels
                         CourseType = current.CourseType,
                         Crew = current.Crew,
                         DateOfBirthStr = current.DateOfBirth.HasValue
-                            ? current.DateOfBirth.Value.ToString("yyyy-MM-ddTHH:mm:ss")
+                            ? current.DateOfBirth.Value.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture)
                             : "",
                         GenderId = current.GenderSelected?.Id,
                         Email = current.Email,
@@ -356,11 +358,13 @@ namespace TrainingByRalsaro.ViewModels
                         next.VisaNumber = current.VisaNumber;
                         next.PrefixRankSelected = current.PrefixRankSelected;
                         await Navigation.PopModalAsync();
+                        modalPopped = true;
                         await Navigation.PushModalAsync(new TraineeRegistrationPage(ListRemainingTraineeRegistrations, Navigation));
                         return;
                     }
 
                     await Navigation.PopModalAsync();
+                    modalPopped = true;
                     var planningResult = await PlanningHelper.LoadPlanning(true);
                     MyTasksViewModel myTasks = await TraineeTasksHelper.LoadTraineeTasks(planningResult.HasPtrTasks, planningResult.HasAttendance, planningResult.HasAssessment, true);
                     MessagingCenter.Send(myTasks, Enums.MessagingCenterKey.MyTasksLoaded.ToString());
@@ -380,7 +384,10 @@ namespace TrainingByRalsaro.ViewModels
             {
                 DependencyService.Get<IGoogleAnalyticsHelper>().TrackException(ex, false);
                 StopWithMessage("An error occured while trying to save registration. Please try later.");
-                await Navigation.PopModalAsync();
+                if (!modalPopped)
+                {
+                    await Navigation.PopModalAsync();
+                }
             }
         }
 
