@@ -357,7 +357,7 @@ namespace TrainingByRalsaro.Views.Phone
                 if (session.Place == null || !session.Place.IsValid)
                 {
                         if (viewModel.CurrentUser.Role != Role.TPE || 
-                            viewModel.CurrentUser.RoleVerification != RoleVerificationType.Pending ||
+                            viewModel.CurrentUser.RoleVerification != RoleVerificationType.Pending &&
                             viewModel.CurrentUser.RoleVerification != RoleVerificationType.None)
                         {
                             viewModel.SelectSessionsSubscriptions(session);
