@@ -23,7 +23,7 @@ namespace TrainingByRalsaro.Views.Tablet
                     foreach (var pilot in vm.Session.Pilots)
                     {
                         var traineeFhrAllRoles = pilot.TraineeFhrAllRoles?.Where(o => (o.IsRoleMulti == null) || (o.IsRoleMulti == true)).ToList();
-                        var traineeFhrAllrolesToshow = new ObservableCollection<TraineeRoleViewModel>(traineeFhrAllRoles);
+                        var traineeFhrAllrolesToshow = new ObservableCollection<TraineeRoleViewModel>(traineeFhrAllRoles ?? Enumerable.Empty<TraineeRoleViewModel>());
                         pilot.TraineeFhrRoles.Clear();
                         foreach (var role in traineeFhrAllrolesToshow.OrderBy(o => o.Id))
                         {
@@ -38,7 +38,7 @@ namespace TrainingByRalsaro.Views.Tablet
                     foreach (var pilot in vm.Session.Pilots)
                     {
                         var traineeFhrAllRoles = pilot.TraineeFhrAllRoles?.Where(o => (o.IsRoleMulti == null) || (o.IsRoleMulti == false)).ToList();
-                        var traineeFhrAllrolesToshow = new ObservableCollection<TraineeRoleViewModel>(traineeFhrAllRoles);
+                        var traineeFhrAllrolesToshow = new ObservableCollection<TraineeRoleViewModel>(traineeFhrAllRoles ?? Enumerable.Empty<TraineeRoleViewModel>());
                         pilot.TraineeFhrRoles.Clear();
                         foreach (var role in traineeFhrAllrolesToshow.OrderBy(o => o.Id))
                         {
@@ -67,7 +67,7 @@ namespace TrainingByRalsaro.Views.Tablet
                     foreach (var pilot in vm.Session.Pilots)
                     {
                         var traineeFhrAllRoles = pilot.TraineeFhrAllRoles?.Where(o => (o.IsRoleMulti == null || o.IsRoleMulti == false) && o.Role != "INST").ToList();
-                        var traineeFhrAllrolesToshow = new ObservableCollection<TraineeRoleViewModel>(traineeFhrAllRoles);
+                        var traineeFhrAllrolesToshow = new ObservableCollection<TraineeRoleViewModel>(traineeFhrAllRoles ?? Enumerable.Empty<TraineeRoleViewModel>());
                         pilot.TraineeFhrRoles.Clear();
                         foreach (var role in traineeFhrAllrolesToshow.OrderBy(o => o.Id))
                         {
