@@ -130,7 +130,7 @@ namespace TrainingByRalsaro.Views.Tablet
 					{
 						if (listRoleFirstOffCaptain.Contains(o.SelectedTraineeFhrRole.Role))
 						{
-							if (o.Id != trainee.Id)
+							if (o.Id != trainee?.Id)
 							{
 								return o.PfPmSwitchToggle.HasValue ? !o.PfPmSwitchToggle.Value : false;
 							}
@@ -161,7 +161,7 @@ namespace TrainingByRalsaro.Views.Tablet
 						}
 					}
 
-					var otherTrainees = vm.Session.Flight.Trainees.Where(o => listRoleFirstOffCaptain.Contains(o.SelectedTraineeFhrRole.Role));
+					var otherTrainees = vm.Session.Flight.Trainees.Where(o => o != trainee && listRoleFirstOffCaptain.Contains(o.SelectedTraineeFhrRole.Role));
 
 					foreach (var otherTrainee in otherTrainees)
 					{
@@ -231,6 +231,7 @@ namespace TrainingByRalsaro.Views.Tablet
 							}
 						}
 
+						if (trainee != null)
 						foreach (var attributionValidation in trainee.Missions)
 						{
 							attributionValidation.IsEditable = trainee.IsEditable;
@@ -280,6 +281,7 @@ namespace TrainingByRalsaro.Views.Tablet
 							}
 						}
 
+						if (trainee != null)
 						foreach (var attributionValidation in trainee.Missions)
 						{
 							attributionValidation.IsEditable = trainee.IsEditable;
