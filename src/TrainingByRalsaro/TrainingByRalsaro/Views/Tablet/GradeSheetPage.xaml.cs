@@ -73,7 +73,7 @@ namespace TrainingByRalsaro.Views.Tablet
         /// <param name="args">The <see cref="EventArgs" /> instance containing the event data.</param>
         private async void RefreshGradeSheetClick(Object sender, EventArgs args)
         {
-            await Task.Run(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 GradeSheetPageViewModel pageVM = (GradeSheetPageViewModel)Content.BindingContext;
                 GradeSheetViewModel vm = pageVM.CurrentGradeSheet;
