@@ -391,7 +391,6 @@ namespace TrainingByRalsaro.Helpers
 
                 while (true)
                 {
-                    HasNetwork = false;
 
                     if (token.IsCancellationRequested)
                     {
@@ -401,6 +400,8 @@ namespace TrainingByRalsaro.Helpers
                     try
                     {
                         await System.Threading.Tasks.Task.Delay(30000);
+
+                        HasNetwork = false;
 
                         //Call la methode pour verifier le reseau
                         await IsReachable(null, true, true).ContinueWith((data) =>
@@ -429,7 +430,7 @@ namespace TrainingByRalsaro.Helpers
                                     {
                                         synchroGradeSheet = true;
                                     },
-                                      System.Threading.Tasks.TaskContinuationOptions.OnlyOnRanToCompletion);
+                                      System.Threading.Tasks.TaskContinuationOptions.None);
                                 }
                             }
                             if (synchroFHR_BlockOffBlockOn)
@@ -444,7 +445,7 @@ namespace TrainingByRalsaro.Helpers
                                     {
                                         synchroFHR_BlockOffBlockOn = true;
                                     },
-                                      System.Threading.Tasks.TaskContinuationOptions.OnlyOnRanToCompletion);
+                                      System.Threading.Tasks.TaskContinuationOptions.None);
                                 }
                             }
                         }
@@ -452,7 +453,7 @@ namespace TrainingByRalsaro.Helpers
                     catch (Exception ex)
                     {
                         DependencyService.Get<IGoogleAnalyticsHelper>().TrackException(ex);
-                        break;
+                        continue;
                     }
                 }
             }).ContinueWith((data) =>
