@@ -452,7 +452,7 @@ namespace TrainingByRalsaro.Helpers
             }
 
             // get grade sheets to synchronize
-            List<GradeSheetInformation> gshToSynchronize = mainDataFromLocal.GradeSheets.Where(o => o.HasPendingChanges || o.HasError == !excludeGradeSheetInError).ToList();
+            List<GradeSheetInformation> gshToSynchronize = mainDataFromLocal.GradeSheets.Where(o => (o.HasPendingChanges || o.HasError) && !(excludeGradeSheetInError && o.HasError)).ToList();
 
             mainDataFromLocal.GradeSheets = gshToSynchronize;
 
