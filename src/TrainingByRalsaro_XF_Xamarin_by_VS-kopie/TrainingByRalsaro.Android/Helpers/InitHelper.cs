@@ -84,6 +84,8 @@ namespace TrainingByRalsaro.Helpers
                             {
                                 SubscriptionHelper.Login(null, null, true).ContinueWith((dataSubscription) =>
                                 {
+                                    Task.Run(async () => { await GetSurveyTemplatesInfos(); });
+
                                     if (dataSubscription.Result.IsOk)
                                     {
                                         PlanningHelper.LoadPlanning(true).ContinueWith(dataLoadPlanning =>
@@ -126,10 +128,14 @@ namespace TrainingByRalsaro.Helpers
                                 Device.BeginInvokeOnMainThread(() => { MessagingCenter.Send<PlanningRefreshModel>(new PlanningRefreshModel() { ListSessions = sessions, IsRedirectPlanningScreen = false }, MessagingCenterKey.PlanningLoaded.ToString()); });
 
                                 Application.Current.Properties[ApplicationProperties.FirstInitDataOK.ToString()] = true;
+
+                                Task.Run(async () => { await GetSurveyTemplatesInfos(); });
                             }
                         }
                         else
                         {
+                            Task.Run(async () => { await GetSurveyTemplatesInfos(); });
+
                             PlanningHelper.LoadPlanning(true).ContinueWith(dataLoadPlanning =>
                             {
                                 PlanningResult planningResul = dataLoadPlanning.Result;
@@ -172,8 +178,6 @@ namespace TrainingByRalsaro.Helpers
                     }
 
                     Task.Run(async () => { await GetAirports(page, getAirportsRequestModel, existingAirport); });
-
-                    Task.Run(async () => { await GetSurveyTemplatesInfos(); });
                 }
                 else
                 {
