@@ -225,7 +225,7 @@ namespace TrainingByRalsaro.Helpers
 
                             if (srcDestinationObj != null)
                             {
-                                srcDestinationObj.SetValue(destinationObject, property.GetValue(destination));
+                                srcDestinationObj.SetValue(destinationObject, srcDestinationObj.GetValue(destination));
 
                                 if (!property.PropertyType.IsSimple() && typeof(System.Collections.IEnumerable).IsAssignableFrom(property.PropertyType))
                                 {
@@ -266,6 +266,10 @@ namespace TrainingByRalsaro.Helpers
                                         if (destCollValue == null || (!idFound && !codeFound && !internalGuidFound) || !copyByRowVerStr)
                                         {
                                             destCollValue = (System.Collections.IList)Activator.CreateInstance(listType);
+                                        }
+                                        else if (destCollValue.IsFixedSize)
+                                        {
+                                            destCollValue = (System.Collections.IList)Activator.CreateInstance(listType, destCollValue);
                                         }
 
                                         foreach (var sourcItemObj in sourceCollValue)
@@ -382,10 +386,17 @@ namespace TrainingByRalsaro.Helpers
                                             }
                                         }
 
+                                        if (srcDestinationObj.PropertyType.IsArray)
+                                        {
+                                            var destArray = Array.CreateInstance(innerType, destCollValue.Count);
+                                            destCollValue.CopyTo(destArray, 0);
+                                            destCollValue = destArray;
+                                        }
+
                                         srcDestinationObj.SetValue(destinationObject, destCollValue);
                                     }
                                 }
-                                else if (!property.PropertyType.IsSimple())
+                                else if (!property.PropertyType.IsSimple() && !property.PropertyType.IsValueType)
                                 {
                                     //We copy the sub object property.
                                     var sourceSimpleTypeProp = property.GetValue(source);
