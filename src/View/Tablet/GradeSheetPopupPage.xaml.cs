@@ -65,6 +65,9 @@ namespace TrainingByRalsaro.Views.Tablet
 
         public async void OnValidateButtonClicked(object sender, EventArgs e)
         {
+            if (_userTapped)
+            { return; }
+
             string comment = GradeSheetComment.Text;
 
             if (string.IsNullOrWhiteSpace(comment))
@@ -72,6 +75,8 @@ namespace TrainingByRalsaro.Views.Tablet
                 GradeSheetCommentFrame.BorderColor = Color.Red;
                 return;
             }
+
+            _userTapped = true;
 
             GradeSheetPageViewModel pageVM = (GradeSheetPageViewModel)this.Content.BindingContext;
             GradeSheetViewModel gradeSheetViewModel = pageVM.CurrentGradeSheet;
@@ -105,6 +110,8 @@ namespace TrainingByRalsaro.Views.Tablet
             pageVM.IsBusy = false;
 
             ReturnToGradeSheetMainPage();
+
+            _userTapped = false;
 
         }
 
