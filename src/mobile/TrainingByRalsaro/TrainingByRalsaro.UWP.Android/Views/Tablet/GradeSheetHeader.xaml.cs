@@ -67,6 +67,8 @@ namespace TrainingByRalsaro.Views.Tablet
                     previousTraineeSelectedIndex = selectedIndex;
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                      try
+                      {
                         var vm = (GradeSheetPageViewModel)Content.BindingContext;
 
                         if (vm.Trainees != null && vm.Trainees.Count == 1)
@@ -88,6 +90,12 @@ namespace TrainingByRalsaro.Views.Tablet
 
                         GradeSheetHelper.DisplayHistoSessionInNotationPage(currentGradeSheet);
                         GradeSheetHelper.DisplayPopupCommentOnSelectedTrainee(vm);
+                      }
+                      catch (Exception ex)
+                      {
+                        DependencyService.Get<IGoogleAnalyticsHelper>().TrackException(ex, false);
+                        MessagingCenter.Send("An error occured, please contact support.", MessagingCenterKey.ApplicationMessage.ToString());
+                      }
                     });
                 }
             }
