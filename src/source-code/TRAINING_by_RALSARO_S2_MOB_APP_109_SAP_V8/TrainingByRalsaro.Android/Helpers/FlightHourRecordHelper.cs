@@ -61,7 +61,7 @@ namespace TrainingByRalsaro.Helpers
 
 		public static bool CheckIfAirportEntryValueIsValid(Entry entry)
 		{
-			string lastTypedAirportCode = entry.Text.ToUpper();
+			string lastTypedAirportCode = entry.Text?.ToUpper();
 
 			var resultString = DependencyService.Get<IFileHelper>().LoadText(Enums.ApplicationFiles.Airports.ToString());
 			var airportsModel = JsonConvert.DeserializeObject<AirportsModel>(resultString);
@@ -90,6 +90,11 @@ namespace TrainingByRalsaro.Helpers
 				if (airportsModel != null)
 				{
                     var correspondingAirport = airportsModel.Airports.Where(o => o.Id == id).FirstOrDefault();
+
+					if (correspondingAirport == null)
+					{
+						return null;
+					}
 
                     var viewModel = new AirportViewModel
 					{
