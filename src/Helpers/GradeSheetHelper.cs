@@ -72,7 +72,7 @@ namespace TrainingByRalsaro.Helpers
                                 if (responseResult.Data != null)
                                 {
                                     TurnSavedInDatabaseGradeSheetIntoSavedLocally(responseResult.Data, gsSessionIds);
-                                    foreach (var _gs in responseResult.Data.GradeSheets)
+                                    foreach (var _gs in responseResult.Data.GradeSheets ?? new List<GradeSheetInformation>())
                                     {
                                         _gs.SaveStatus = GradeSheetSaveStatus.SavedInDatabase.GetStringValue();
                                     }
