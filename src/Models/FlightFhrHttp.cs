@@ -122,7 +122,7 @@ namespace TrainingByRalsaro.Models.AbInitio
 
             Instructors = Instructors ?? new List<InstructorInformation>();
 
-            foreach (var instructorB in data?.Instructors)
+            foreach (var instructorB in data.Instructors ?? new List<InstructorInformation>())
             {
                 var instructorA = new InstructorInformation();
                 instructorA = Instructors.FirstOrDefault((s) => s.Id == instructorB.Id || (s.Code == instructorB.Code));
@@ -140,7 +140,7 @@ namespace TrainingByRalsaro.Models.AbInitio
 
             Trainees = Trainees ?? new List<TraineeInformation>();
 
-            foreach (var traineeB in data?.Trainees)
+            foreach (var traineeB in data.Trainees ?? new List<TraineeInformation>())
             {
                 var traineeA = new TraineeInformation();
                 traineeA = Trainees.FirstOrDefault((s) => s.TraineeId == traineeB.TraineeId);
@@ -158,7 +158,7 @@ namespace TrainingByRalsaro.Models.AbInitio
 
             SeatRoles = SeatRoles ?? new List<SeatRoleInformation>();
 
-            foreach (var seatRoleB in data?.SeatRoles)
+            foreach (var seatRoleB in data.SeatRoles ?? new List<SeatRoleInformation>())
             {
                 var seatRoleA = new SeatRoleInformation();
                 seatRoleA = SeatRoles.FirstOrDefault((s) => s.Code == seatRoleB.Code);
