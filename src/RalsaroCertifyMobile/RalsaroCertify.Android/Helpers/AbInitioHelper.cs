@@ -106,8 +106,7 @@ namespace TrainingByRalsaro.Helpers
                                         LoginResult loginResult = await SubscriptionHelper.Login(null, null, true);
                                         if (loginResult != null && loginResult.IsOk)
                                         {
-                                            FlightHttpModel reloadedData = await LoadFlights(sessions);
-                                            flightLocalData.AddData(reloadedData, true);
+                                            return await LoadFlights(sessions);
                                         }
                                     }
                                     catch (Exception loginEx)
@@ -1399,7 +1398,7 @@ namespace TrainingByRalsaro.Helpers
                             {
                                 if (SubscriptionHelper.Login(null, null, true).Result.IsOk)
                                 {
-                                    await SaveFlightCancellationReason(flightId, flightCancellationReasonLabelId, flightCancellationDate, true);
+                                    isSaveOk = await SaveFlightCancellationReason(flightId, flightCancellationReasonLabelId, flightCancellationDate, true);
                                 }
                             }
                             catch (Exception loginEx)
