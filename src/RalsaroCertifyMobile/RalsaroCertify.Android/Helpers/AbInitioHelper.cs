@@ -1816,11 +1816,11 @@ namespace TrainingByRalsaro.Helpers
             {
                 if (pilot.IsTraineePax)
                 {
-                    pilot.SelectedTraineeFhrRole = pilot.TraineeFhrAllRoles.Where(o => o.Id == 6).FirstOrDefault();
+                    pilot.SelectedTraineeFhrRole = pilot.TraineeFhrAllRoles?.Where(o => o.Id == 6).FirstOrDefault();
                 }
                 else
                 {
-                    pilot.SelectedTraineeFhrRole = pilot.TraineeFhrAllRoles.Where(o => o.Id == 0).FirstOrDefault();
+                    pilot.SelectedTraineeFhrRole = pilot.TraineeFhrAllRoles?.Where(o => o.Id == 0).FirstOrDefault();
                 }
             }
         }
@@ -1830,11 +1830,11 @@ namespace TrainingByRalsaro.Helpers
             if (trainee.IsTraineePax)
             {
                 trainee.SelectedTraineeFhrRole = new TraineeRoleViewModel { Id = 6, Role = "OBS", IsRoleMulti = null };
-                trainee.SelectedTraineeFhrRole = trainee.TraineeFhrAllRoles.Where(o => o.Id == 6).FirstOrDefault();
+                trainee.SelectedTraineeFhrRole = trainee.TraineeFhrAllRoles?.Where(o => o.Id == 6).FirstOrDefault();
                 return;
             }
             trainee.SelectedTraineeFhrRole = new TraineeRoleViewModel { Id = 0, Role = "-", IsRoleMulti = null };
-            trainee.SelectedTraineeFhrRole = trainee.TraineeFhrAllRoles.Where(o => o.Id == 0).FirstOrDefault();
+            trainee.SelectedTraineeFhrRole = trainee.TraineeFhrAllRoles?.Where(o => o.Id == 0).FirstOrDefault();
         }
 
         public static void DisplayMissionBlock(FlightViewModel flightVm, bool show)
