@@ -218,7 +218,7 @@ namespace TrainingByRalsaro.Views.Tablet
             {
                 if (!switch_.IsToggled)
                 {
-                    if (pilot.SelectedTraineeFhrRole.Role == "CAPTAIN" || pilot.SelectedTraineeFhrRole.Role == "FIRSTOFF")
+                    if (pilot.SelectedTraineeFhrRole?.Role == "CAPTAIN" || pilot.SelectedTraineeFhrRole?.Role == "FIRSTOFF")
                     {
                         if (pilot.Id != selectedPilot.Id)
                         {
@@ -236,7 +236,7 @@ namespace TrainingByRalsaro.Views.Tablet
                 }
                 else
                 {
-                    if (pilot.SelectedTraineeFhrRole.Role == "CAPTAIN" || pilot.SelectedTraineeFhrRole.Role == "FIRSTOFF")
+                    if (pilot.SelectedTraineeFhrRole?.Role == "CAPTAIN" || pilot.SelectedTraineeFhrRole?.Role == "FIRSTOFF")
                     {
                         pilot.PmDuration = pilot.Id != selectedPilot.Id ? tsZero : tsFlightTime;
                     }
@@ -246,7 +246,7 @@ namespace TrainingByRalsaro.Views.Tablet
                     }
                 }
 
-                if (pilot.SelectedTraineeFhrRole.Role == "CAPTAIN" || pilot.SelectedTraineeFhrRole.Role == "FIRSTOFF")
+                if (pilot.SelectedTraineeFhrRole?.Role == "CAPTAIN" || pilot.SelectedTraineeFhrRole?.Role == "FIRSTOFF")
                 {
                     pilot.PfDuration = pilot.PmDuration > new TimeSpan() ? tsZero : tsFlightTime;
                 }
