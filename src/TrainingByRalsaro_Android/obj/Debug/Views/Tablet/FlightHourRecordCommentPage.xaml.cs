@@ -65,7 +65,7 @@ namespace TrainingByRalsaro.Views.Tablet {
         {
             var vm = (FlightHourRecordPageViewModel)Content.BindingContext;
 
-            var editorText = e.NewTextValue;
+            var editorText = e.NewTextValue ?? string.Empty;
             var numberOfCharacters = CountNumberOfCharacters(editorText);
             vm.CommentCharacterCount = numberOfCharacters.ToString();
         }
