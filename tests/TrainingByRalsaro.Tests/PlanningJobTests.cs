@@ -69,6 +69,16 @@ namespace TrainingByRalsaro.Tests
         }
 
         [Fact]
+        public async Task Planning_with_flights_loads_when_the_centre_has_no_mission_status_list()
+        {
+            await using var backend = ShellJobTests.Patched("{\"missionStatus\":null}");
+            var run = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(), TabletJean);
+
+            Assert.DoesNotContain("An error occured while trying to get planning.", run.After("tap Planning"));
+            Assert.Contains("ListView #ListSessions (8 items)", run.After("tap Planning"));
+        }
+
+        [Fact]
         public async Task Jumping_to_a_date_scrolls_to_its_first_session_or_to_the_last_one()
         {
             await using var backend = new BackendFixture();

@@ -88,10 +88,12 @@ namespace TrainingByRalsaro.Tests
             Assert.Contains("CALL +33500000001", tablet.After("tap phonewhite.png"));
         }
 
-        [Fact]
-        public async Task An_obsolete_app_version_makes_grade_sheets_read_only()
+        [Theory]
+        [InlineData("2.8.0.0")]
+        [InlineData("2.7.0.1")]
+        public async Task An_obsolete_app_version_makes_grade_sheets_read_only(string newerVersion)
         {
-            await using var backend = Patched("{\"companies\":[{\"MobileAppCompatibilities\":[{\"ListOfMobileAppCompatibilityVersion\":[\"2.6.0.0\",\"2.8.0.0\"]}]}]}");
+            await using var backend = Patched("{\"companies\":[{\"MobileAppCompatibilities\":[{\"ListOfMobileAppCompatibilityVersion\":[\"2.6.0.0\",\"" + newerVersion + "\"]}]}]}");
             var run = await DeviceRun.Start(backend, "Tablet", DeviceRun.NewHome(),
                 "tap I agree", "tap Subscriptions", "pick #1 Toulouse", RegisterJean, "type PIN 1234", "tap REGISTER", "tap Planning", "tap FFS2", "tap OpenGradeSheet #1");
 
