@@ -252,7 +252,7 @@ namespace TrainingByRalsaro.Helpers
                                         listType = typeof(System.Collections.ObjectModel.ObservableCollection<>).MakeGenericType(innerType);
                                     }
 
-                                    var sourceCollValue = (System.Collections.IList)property.GetValue(source) as System.Collections.IList;
+                                    var sourceCollValue = (System.Collections.IList)property.GetValue(source);
 
                                     if (sourceCollValue != null)
                                     {

@@ -187,7 +187,7 @@ namespace TrainingByRalsaro.Views
 
                     if (subscriptionsLinkedOtherThanThisOne.Count > 0)
                     {
-                        listOfProfileOfLinkedSubscription = " (type of profile of the linked subscription " + string.Join(",", subscriptionsLinkedOtherThanThisOne.Select(o => (int)o.Profile == (int)Profile.TRN ? "Trainee" : "Instructor")) + ")";
+                        listOfProfileOfLinkedSubscription = " (type of profile of the linked subscription " + string.Join(",", subscriptionsLinkedOtherThanThisOne.Select(o => o.Profile == (int)Profile.TRN ? "Trainee" : "Instructor")) + ")";
                     }
                 }
 

@@ -58,7 +58,7 @@ namespace TrainingByRalsaro.Views.Phone
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            DependencyService.Get<IGoogleAnalyticsHelper>().TrackPage(((Enums.TrackingPage)Enums.TrackingPage.SessionsList).GetStringValue());
+            DependencyService.Get<IGoogleAnalyticsHelper>().TrackPage(Enums.TrackingPage.SessionsList.GetStringValue());
         }
 
         private async void ListSessions_BindingContextChanged(object sender, EventArgs e)
