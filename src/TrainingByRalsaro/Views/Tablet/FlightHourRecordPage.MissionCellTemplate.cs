@@ -5,7 +5,7 @@ namespace TrainingByRalsaro.Views.Tablet
 {
 	public partial class FlightHourRecordPage : BaseContentPage
 	{
-		private sealed partial class dk
+		private sealed partial class MissionCellTemplate
 		{
 			internal FlightHourRecordPage root;
 

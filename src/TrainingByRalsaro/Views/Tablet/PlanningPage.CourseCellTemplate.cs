@@ -6,7 +6,7 @@ namespace TrainingByRalsaro.Views.Tablet
 {
     public partial class PlanningPage : BaseContentPage
     {
-        private sealed partial class gp
+        private sealed partial class CourseCellTemplate
         {
             internal object LoadDataTemplate()
             {
