@@ -73,7 +73,7 @@ namespace TrainingByRalsaro.Helpers
                                             foreach (Flight localFlight in localFlights)
                                             {
                                                 Flight remoteFlight = new Flight();
-                                                if (localFlight.BlockOffSaveStatus == 2 || localFlight.BlockOnSaveStatus == 2 || localFlight.FlightHourRecordSaveStatus == 2)
+                                                if (localFlight.BlockOffSaveStatus == (int)Constants.FlightSaveStatus.SavedLocally || localFlight.BlockOnSaveStatus == (int)Constants.FlightSaveStatus.SavedLocally || localFlight.FlightHourRecordSaveStatus == (int)Constants.FlightSaveStatus.SavedLocally)
                                                 {
                                                     if (localFlight.IsFlight)
                                                     {
@@ -1028,19 +1028,19 @@ namespace TrainingByRalsaro.Helpers
                                     flightSync.Equipments.Add(flight.PhysicalResourceCode);
                                 }
 
-                                if (flight.CancellationReasonSaveStatus == 2)
+                                if (flight.CancellationReasonSaveStatus == (int)Constants.FlightSaveStatus.SavedLocally)
                                 {
                                     flightSync.Message = "The flight cancellation is saved in mobile device not yet sent to MyTeam.";
                                 }
-                                else if (flight.FlightHourRecordSaveStatus == 2)
+                                else if (flight.FlightHourRecordSaveStatus == (int)Constants.FlightSaveStatus.SavedLocally)
                                 {
                                     flightSync.Message = "The flight hour record / debriefing is saved in mobile device not yet sent to MyTeam.";
                                 }
-                                else if (flight.BlockOffSaveStatus == 2 || flight.BlockOnSaveStatus == 2)
+                                else if (flight.BlockOffSaveStatus == (int)Constants.FlightSaveStatus.SavedLocally || flight.BlockOnSaveStatus == (int)Constants.FlightSaveStatus.SavedLocally)
                                 {
                                     flightSync.Message = "The block off / block on is saved in mobile device not yet sent to MyTeam.";
                                 }
-                                else if (flight.PhysicalResourceSaveStatus == 2)
+                                else if (flight.PhysicalResourceSaveStatus == (int)Constants.FlightSaveStatus.SavedLocally)
                                 {
                                     flightSync.Message = "The equipment is saved in mobile device not yet sent to MyTeam.";
                                 }
@@ -1973,25 +1973,25 @@ namespace TrainingByRalsaro.Helpers
                                 currentSessionWithFlight.SessionId = flightVm.SessionId;
                             }
 
-                            if (flight.CancellationReasonSaveStatus == 2)
+                            if (flight.CancellationReasonSaveStatus == (int)Constants.FlightSaveStatus.SavedLocally)
                             {
                                 bool cancellationSaved = await SaveFlightCancellationReason(currentSessionWithFlight.Flight.Id, currentSessionWithFlight.Flight.FlightCancellationReasonLabelId.Value, currentSessionWithFlight.Flight.FlightCancellationDate.Value, false);
                                 MessagingCenter.Send<FlightPlanningRefreshModel>(new FlightPlanningRefreshModel { FlightId = currentSessionWithFlight.Flight.Id, SavedInDatabase = cancellationSaved }, Enums.MessagingCenterKey.RefreshFlightCancellationPlanning.ToString());
                             }
-                            if (flight.BlockOffSaveStatus == 2)
+                            if (flight.BlockOffSaveStatus == (int)Constants.FlightSaveStatus.SavedLocally)
                             {
                                 await SaveFlightBlockOnOff(currentSessionWithFlight, Enums.BlockType.BlockOff, false);
                             }
-                            if (flight.BlockOnSaveStatus == 2)
+                            if (flight.BlockOnSaveStatus == (int)Constants.FlightSaveStatus.SavedLocally)
                             {
                                 await SaveFlightBlockOnOff(currentSessionWithFlight, Enums.BlockType.BlockOn, false);
                             }
-                            if (flight.PhysicalResourceSaveStatus == 2)
+                            if (flight.PhysicalResourceSaveStatus == (int)Constants.FlightSaveStatus.SavedLocally)
                             {
                                 bool physicalResourceSaved = await SavePhysicalResourceFhr(currentSessionWithFlight.Flight.Id, currentSessionWithFlight.Flight.PhysicalResourceCode, currentSessionWithFlight.TcCode, true);
                                 MessagingCenter.Send<PhysicalResourcePlanningRefreshModel>(new PhysicalResourcePlanningRefreshModel { FlightId = currentSessionWithFlight.Flight.Id, PhysicalResourceCode = currentSessionWithFlight.Flight.PhysicalResourceCode, SavedInDatabase = physicalResourceSaved }, Enums.MessagingCenterKey.RefreshPhysicalResourcePlanning.ToString());
                             }
-                            if (flight.FlightHourRecordSaveStatus == 2)
+                            if (flight.FlightHourRecordSaveStatus == (int)Constants.FlightSaveStatus.SavedLocally)
                             {
                                 await SaveFlightHourRecords(currentSessionWithFlight, false);
                             }

@@ -294,7 +294,7 @@ namespace TrainingByRalsaro.Helpers
                                 {
                                     matchingGradeSheetTopic.IsNoNaTopicFromTU = true;
 
-                                    if (matchingGradeSheetTopic.TraineeValue.Value == -1 || matchingGradeSheetTopic.TraineeValue.Value == 0)
+                                    if (matchingGradeSheetTopic.TraineeValue.Value == Enums.GradeSheetTrainingTopicValue.None || matchingGradeSheetTopic.TraineeValue.Value == 0)
                                     {
                                         matchingGradeSheetTopic.TraineeValue.Value = 0;
                                     }
