@@ -64,7 +64,7 @@ namespace TrainingByRalsaro.Views.Phone
                             {
                                 flight.IsBusy = false;
                                 Device.BeginInvokeOnMainThread(() =>
-                                    MessagingCenter.Send<string>("An error occured while trying to read the flight hour record / debriefing. Please try later.",
+                                    MessagingCenter.Send<string>(Constants.FLIGHT_HOUR_RECORD_READ_LOCALLY,
                                         MessagingCenterKey.ApplicationMessage.ToString()));
                                 return;
                             }
@@ -92,7 +92,7 @@ namespace TrainingByRalsaro.Views.Phone
                             {
                                 flight.IsBusy = false;
                                 Device.BeginInvokeOnMainThread(() =>
-                                    MessagingCenter.Send<string>("An error occured while trying to read the flight hour record / debriefing. Please try later.",
+                                    MessagingCenter.Send<string>(Constants.FLIGHT_HOUR_RECORD_READ_LOCALLY,
                                         MessagingCenterKey.ApplicationMessage.ToString()));
                                 return;
                             }

@@ -69,7 +69,7 @@ namespace TrainingByRalsaro.Views.Phone
 
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            MessagingCenter.Send("An error occured while trying to read the grade sheet. Please try later.",
+                            MessagingCenter.Send(Constants.GRADE_SHEET_READ_LOCALLY,
                                                  MessagingCenterKey.ApplicationMessage.ToString());
                         });
                         return;

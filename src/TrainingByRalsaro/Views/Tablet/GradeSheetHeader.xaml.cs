@@ -94,7 +94,7 @@ namespace TrainingByRalsaro.Views.Tablet
                       catch (Exception ex)
                       {
                         DependencyService.Get<IGoogleAnalyticsHelper>().TrackException(ex, false);
-                        MessagingCenter.Send("An error occured, please contact support.", MessagingCenterKey.ApplicationMessage.ToString());
+                        MessagingCenter.Send(Constants.GLOBAL_ERROR, MessagingCenterKey.ApplicationMessage.ToString());
                       }
                     });
                 }
