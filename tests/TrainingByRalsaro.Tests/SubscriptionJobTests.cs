@@ -115,7 +115,7 @@ namespace TrainingByRalsaro.Tests
         }
 
         [Fact]
-        public void Login_keeps_unavailable_and_refused_subscriptions_with_their_profile_and_one_trainee_per_centre()
+        public void Login_keeps_unavailable_and_refused_subscriptions_with_their_profile_and_one_trainee_per_centre_and_an_unreadable_file()
         {
             var backend = new BackendFixture();
             var activity = new MainActivity();
@@ -150,10 +150,16 @@ namespace TrainingByRalsaro.Tests
                 var second = OnMainThread(() => SubscriptionHelper.AddSubscription(new SubscriptionModel { TC = "TLS", Login = "paul.martin@airtest.test", PIN = "4321" }));
                 Assert.False(second.IsOk);
                 Assert.DoesNotContain(SubscriptionHelper.GetAllSubscriptions(), o => o.Login == "paul.martin@airtest.test");
-                StartTests.PumpUntil(() => messages.Any(m => m.StartsWith("A trainee subscription already exists")));
+
+                var unreadable = "[{\"TC\":\"TLS\",\"Login\":\"anna.berg@aib.test\",\"PIN\":\"5678\"";
+                DependencyService.Get<IFileHelper>().SaveText(ApplicationFiles.Subscriptions.ToString(), unreadable);
+                Assert.False(OnMainThread(() => SubscriptionHelper.AddSubscription(new SubscriptionModel { TC = "TLS", Login = "jean.dupont@aib.test", PIN = "1234" })).IsOk);
+                Assert.Equal(unreadable, DependencyService.Get<IFileHelper>().LoadText(ApplicationFiles.Subscriptions.ToString()));
+                StartTests.PumpUntil(() => messages.Any(m => m.EndsWith("error on reading the saved subscriptions")));
                 Assert.Contains("Training center ZRH is not available. Please try to subscribe later.", messages);
                 Assert.Contains("You're not authorized to subscribe to training center MIA. Please check your credentials.", messages);
                 Assert.Contains("A trainee subscription already exists on this training center. Please remove it before registering a new one.", messages);
+                Assert.Contains("An error occured while trying to register subscription.: error on reading the saved subscriptions", messages);
             }
             finally
             {

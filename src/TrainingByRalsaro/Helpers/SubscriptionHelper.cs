@@ -25,7 +25,7 @@ namespace TrainingByRalsaro.Helpers
                 using (var client = new HttpClient(new ModernHttpClient.NativeMessageHandler()))
                 {
                     client.Timeout = TimeSpan.FromSeconds(300);
-                    var listSubscriptions = GetAllSubscriptions();
+                    var listSubscriptions = GetAllSubscriptions(true);
                     LoginResult result = await Login(listSubscriptions, subscription);
                     //Implemented in case authentication is refused
                     if (result.IsOk && result.ListSubscriptions.Count == 0)
@@ -49,7 +49,7 @@ namespace TrainingByRalsaro.Helpers
             }
         }
 
-        public static List<SubscriptionModel> GetAllSubscriptions()
+        public static List<SubscriptionModel> GetAllSubscriptions(bool nullOnError = false)
         {
             var lstReturn = new List<SubscriptionModel>();
             try
@@ -67,6 +67,10 @@ namespace TrainingByRalsaro.Helpers
             catch (Exception e)
             {
                 var mess = e.Message;
+                if (nullOnError)
+                {
+                    lstReturn = null;
+                }
             }
 
             return lstReturn;
@@ -86,7 +90,17 @@ namespace TrainingByRalsaro.Helpers
             };
             if (listSubscriptions == null)
             {
-                listSubscriptions = GetAllSubscriptions();
+                listSubscriptions = GetAllSubscriptions(true);
+                //Stored subscriptions unreadable: don't overwrite them with the server result
+                if (listSubscriptions == null)
+                {
+                    result.IsOk = false;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        MessagingCenter.Send("An error occured while trying to register subscription.: error on reading the saved subscriptions", MessagingCenterKey.ApplicationMessage.ToString());
+                    });
+                    return result;
+                }
             }
 
             var HasNetwork = await BackendHelper.IsReachable(null, true, true);
